@@ -1965,23 +1965,10 @@ public class CharacterCreation2 : MonoBehaviour {
 		}
 		String[] files = Directory.GetFiles(Application.dataPath + path);
 		for (int i = 0; i < files.Length; i++) {
-			// After splitting on '/', the last segment still begins with the folder name and one
-			// separator. The 10, 9 and 7 character cuts match "NPCRoster", "Dialogue" and "Roster"
-			// plus that separator, and the first letter picks which cut applies.
-			string[] temp = files[i].Split(new char[] {'/'});
+			string[] temp = files[i].Split(new char[] {'/', '\\'});
 			files[i] = temp[temp.Length-1];
 			// Assumes a three-letter extension plus its dot.
 			files[i] = files[i].Substring(0,files[i].Length-4);
-			string preF = files[i].Substring(0,1);
-			if (preF == "N") {
-				files[i] = files[i].Substring(10,files[i].Length-10);
-			}
-			else if (preF == "D") {
-				files[i] = files[i].Substring(9,files[i].Length-9);
-			}
-			else {
-				files[i] = files[i].Substring(7,files[i].Length-7);
-			}
 		}
 		List<string> temps = new List<string>();
 		foreach(string s in files) {

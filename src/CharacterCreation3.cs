@@ -962,11 +962,10 @@ public class CharacterCreation3 : MonoBehaviour
         string[] roster = Directory.GetFiles(Application.dataPath + "/../NPCRoster");
         for (int i = 0; i < roster.Length; i++)
         {
-            // This expects the final path piece to look like "NPCRoster\Name.ext". It takes the
-            // text after the first backslash and before the first dot.
+            // It takes the file name up to the first dot.
             string[] words = roster[i].Split('/');
             string fn = words[words.Length - 1];
-            fn = fn.Split('\\')[1].Split('.')[0];
+            fn = Path.GetFileName(fn).Split('.')[0];
             badnames.Add(fn);
         }
         // Save slots 0 to 7 are checked. A missing or unreadable slot throws and is skipped, so
@@ -2461,11 +2460,9 @@ public class CharacterCreation3 : MonoBehaviour
             goUntil = 200;
         for (int i = 0; i < goUntil; i++)
         {
-            // GetFiles on the path ending in "/../Roster" returns names like "Roster\Name.png"
-            // after the last '/'. Skipping 7 characters ("Roster\") and the 4-character ".png"
-            // leaves the bare name.
-            string[] words = existingCharacterList[i].Split('/');
-            string writename = words[words.Length - 1].Substring(7, words[words.Length - 1].Length - 11);
+            // Dropping the 4-character ".png" from the last path piece leaves the bare name.
+            string[] words = existingCharacterList[i].Split('/', '\\');
+            string writename = words[words.Length - 1].Substring(0, words[words.Length - 1].Length - 4);
 
             CharacterListLabels[i] = PGUI.MakeLabel("charlist", CCPanel.transform.position + new Vector3(-630 + (i / perColumn) * columnWidth, 730 + (i % perColumn) * 16, 0), writename, 1, 100, false, TextAnchor.UpperLeft);
             CharacterListLabels[i].gameObject.AddComponent<tk2dButton>().targetScale = 1;

@@ -1063,10 +1063,8 @@ public class CharacterCreationLight : MonoBehaviour
 				{
 						string[] piecetemp = npclist[p].Split('/');
 						string tempname = piecetemp[piecetemp.Length-1];
-						// Takes the part after the first backslash and before the first dot. The
-						// path left after the last '/' must therefore contain a backslash, as in
-						// "NPCRoster\Name.ext".
-						tempname = tempname.Split('\\')[1].Split('.')[0];
+						// Takes the file name up to the first dot.
+						tempname = Path.GetFileName(tempname).Split('.')[0];
 						namelist.Add(tempname);
 				}
 			
@@ -2501,10 +2499,9 @@ public class CharacterCreationLight : MonoBehaviour
 			if (existingCharacterList.Length > 200) { goUntil = 200; }
 			for (int i = 0; i < goUntil; i++)
 			{
-				string[] words = existingCharacterList[i].Split('/');
-				// Strips a 7-character folder prefix before the name and the 4-character ".png".
-				// This expects paths ending in "Roster\<name>.png".
-				string writename = words[words.Length-1].Substring(7, words[words.Length-1].Length-11);
+				string[] words = existingCharacterList[i].Split('/', '\\');
+				// Strips the 4-character ".png".
+				string writename = words[words.Length-1].Substring(0, words[words.Length-1].Length-4);
 				CharacterListLabels[i] = PGUI.MakeLabel("charlist", CCPanel.transform.position + new Vector3(-630f+((i/perColumn)*columnWidth), 730+((i%perColumn)*16), 0f), writename, 1, 100, false);
 				CharacterListLabels[i].gameObject.AddComponent<tk2dButton>().targetScale = 1f;
 				CharacterListLabels[i].gameObject.AddComponent<tk2dUIItem>().OnClickUIItem += ButtonHandler_LoadThisOutfit;

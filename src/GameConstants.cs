@@ -124,8 +124,21 @@ public enum skill
 	Helpless = 113,
 	LeviathanArm = 114,
 	Leviathan = 115,
+	Enduring = 116,
+	HeroicPower = 117,
+	nopassageCry = 118,
+	WhippingTail = 119,
+	IronsCry = 120,
+	ChainsArrow = 121,
+	ArrestArrow = 122,
+	CuresArrow = 123,
+	PossessionOrb = 124,
+	OblaysCall = 125,
+	AssassinsShot = 126,
+	JusticeCry = 127,
+	CHEAT = 128,
 	/// <summary>
-	/// Length takes 116, one past Leviathan, and serves as a count rather than a real skill.
+	/// Length takes 129, one past CHEAT, and serves as a count rather than a real skill.
 	/// </summary>
 	Length
 }

@@ -26,6 +26,10 @@ static public class Gmath {
 		return returnval;
 	}
 
+	static public bool CheckRange(this ushort variable, float min, float max, bool inclusive = true) {
+		return CheckRange((float)variable, min, max, inclusive);
+	}
+
 	static public bool ClickRect(Vector2 inputPoint, Rect rectangle) {
 		// Flips mouse y (origin at the bottom) into GUI space (origin at the top) before testing.
 		Vector2 actualpoint = new Vector2(inputPoint.x, Screen.height - inputPoint.y);

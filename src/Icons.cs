@@ -24,12 +24,12 @@ public class Icons : MonoBehaviour {
 	/// collection indexes spriteCollections; size multiplies the prefab's existing scale rather
 	/// than replacing it.
 	/// </summary>
-	public tk2dSprite MakeIcon (Vector3 coord, int collection, int index, Color col, float size = 1) {
+	public tk2dSprite MakeIcon (Vector3 coord, int collection, int index, Color? col = null, float size = 1) {
 		GameObject ico = (GameObject)Instantiate(icon, coord, Quaternion.identity);
 		ico.transform.localScale = ico.transform.localScale * size;
 		tk2dSprite icos = ico.GetComponent<tk2dSprite>();
 		icos.SetSprite(spriteCollections[collection], index);
-		icos.color = col;
+		icos.color = col ?? Color.white;
 		return icos;
 	}
 }

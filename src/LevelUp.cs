@@ -227,11 +227,9 @@ public class LevelUp : MonoBehaviour {
 		else { subnames = System.IO.Directory.GetFiles(Application.dataPath+"/../"+foldername); }
 		
 		foreach (string subn in subnames) {
-			subname = subn.Split('/');
-			// This strips the folder-name prefix and a four-character extension from the file
-			// name. It assumes the files are named "NPCRoster" plus one separator character plus
-			// the name plus the extension. A shorter name throws.
-			names.Add(subname[subname.Length-1].Substring(foldername.Length+1, subname[subname.Length-1].Length-(foldername.Length+5)));
+			subname = subn.Split('/', '\\');
+			// This strips a four-character extension from the file name.
+			names.Add(subname[subname.Length-1].Substring(0, subname[subname.Length-1].Length-4));
 		}
 		
 		foreach (string n in names) {
@@ -485,9 +483,8 @@ public class LevelUp : MonoBehaviour {
 					// Only 80x64 PNGs are packed. They fill a 12-wide atlas in the order found,
 					// and slot i matches modlist[i].
 					if (workTex.width == 80 && workTex.height == 64) {
-						// The mod name is taken from the text after the first backslash. This
-						// depends on the path containing exactly one backslash separator.
-						string temp = s.Split('\\')[1].Split('.')[0];
+						// The mod name is the file name up to its first dot.
+						string temp = Path.GetFileName(s).Split('.')[0];
 						
 						Debug.Log("Found a mod file for "+temp);
 						
@@ -1332,7 +1329,7 @@ public class LevelUp : MonoBehaviour {
 			yield return new WaitForSeconds(0f);
 		}
 		
-		if (Paging.LoadScene == Paging.Scene.FromCutscene) {
+		if (Paging.LoadScene != cutscene.None) {
 			Application.LoadLevel("Cutscene");
 		} else {
 			Application.LoadLevel("Overworld");

@@ -56,12 +56,10 @@ public class MapEditor : MonoBehaviour
 		
 		for(int i=0;i<availableNPCs.Length;i++)
 		{
-			string[] splitString = availableNPCs[i].Split(new char[] {'/'}); 
+			string[] splitString = availableNPCs[i].Split(new char[] {'/', '\\'}); 
 			string preProcessString = splitString[splitString.Length-1];
-			// The name drops a 10-character prefix and a 4-character suffix from each roster file
-			// name. Example: a 22-character name keeps characters 10..17. Names shorter than 14
-			// characters throw.
-			preProcessString = preProcessString.Substring(10,preProcessString.Length-14);
+			// The name drops the 4-character suffix from each roster file name.
+			preProcessString = preProcessString.Substring(0,preProcessString.Length-4);
 			availableNPCShort[i] = preProcessString;
 		}
 		
@@ -443,9 +441,7 @@ public class MapEditor : MonoBehaviour
 							{
 								string long_file = PNGShortList[k];
 								
-								// Assumes Windows path separators, with exactly one backslash
-								// before the file name.
-								long_file = long_file.Split(new char[]{'\\'})[1];
+								long_file = Path.GetFileName(long_file);
 								
 								long_file = long_file.Split(new char[]{'.'})[0];
 								
@@ -1165,11 +1161,11 @@ public class MapEditor : MonoBehaviour
 				actor convSheet  = new actor();
 				
 				string source = loadFile.ToString();
-				string[] splitString = source.Split(new char[] {'/'}); 
+				string[] splitString = source.Split(new char[] {'/', '\\'}); 
 				string preProcessString = splitString[splitString.Length-1];
 				// Same name trimming as in Start, so actor names match the attendee keys used in
 				// UpdateSprites.
-				convSheet.name = preProcessString.Substring(10,preProcessString.Length-14);
+				convSheet.name = preProcessString.Substring(0,preProcessString.Length-4);
 
 				convSheet.crime = workSheet.sCrime;
 				if(workSheet.cGuilt==0)
@@ -2724,9 +2720,9 @@ public class MapEditor : MonoBehaviour
 	private void PopulateFilesList()
 	{
 		availableMaps = System.IO.Directory.GetFiles(Application.dataPath+filePath);
-		// Drops a 5-character prefix and the 4-character extension from each map file name. These
-		// short names are what LoadMapData and delete re-expand with ".bbm".
-		for(int i=0;i<availableMaps.Length;i++){string[] destring = availableMaps[i].Split(new char[] {'/'}); availableMaps[i] = destring[destring.Length-1]; availableMaps[i]=availableMaps[i].Substring(5,availableMaps[i].Length-9);};
+		// Drops the 4-character extension from each map file name. These short names are what
+		// LoadMapData and delete re-expand with ".bbm".
+		for(int i=0;i<availableMaps.Length;i++){string[] destring = availableMaps[i].Split(new char[] {'/', '\\'}); availableMaps[i] = destring[destring.Length-1]; availableMaps[i]=availableMaps[i].Substring(0,availableMaps[i].Length-4);};
 	}
 	
 	

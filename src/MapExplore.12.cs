@@ -117,9 +117,9 @@ public partial class MapExplore : MonoBehaviour
 		string[] allMobs = Directory.GetFiles(Application.dataPath + "/../Roster");
 		for (int i1 = 0; i1 < allMobs.Length; i1++)
 		{
-			// Keeps the file name after the first backslash and drops the last four characters, so
-			// every roster file name must carry a four-character extension such as ".xml".
-			allMobs[i1] = allMobs[i1].Split('\\')[1];
+			// Keeps the file name and drops the last four characters, so every roster file name
+			// must carry a four-character extension such as ".xml".
+			allMobs[i1] = Path.GetFileName(allMobs[i1]);
 			allMobs[i1] = allMobs[i1].Substring(0, allMobs[i1].Length - 4);
 		}
 		

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
 public partial class MapExplore : MonoBehaviour {
@@ -284,7 +282,7 @@ public partial class MapExplore : MonoBehaviour {
                         }
     
                     if (isInspiring)
-                        damage += actors[perp].level / 5;
+                        damage += (int)(actors[perp].level / 5);
     
                     if (actors[perp].skills.Contains(skill.Graceful))
                         riskIncrease -= 0.1f;
@@ -355,7 +353,7 @@ public partial class MapExplore : MonoBehaviour {
     
                     // The crit bonus is flat and added before scaling. Level 9 adds 2 + 4 = 6.
                     if (critical)
-                        damage += 2 + actors[perp].level / 2;
+                        damage += 2 + (int)(actors[perp].level / 2);
     
                     // Damage is scaled by the percent, plus percent / 50. For example, 20 at 150%
                     // gives 30 + 3 = 33. A negative percent gives a negative result, which the
@@ -484,7 +482,7 @@ public partial class MapExplore : MonoBehaviour {
                             }
     
                             if (critical)
-                                damage += 2 + actors[perp].level / 2;
+                                damage += 2 + (int)(actors[perp].level / 2);
     
                             damage = (int)(damage * (damagePercent / 100f) + damagePercent / 50f);
                             damage = Mathf.Clamp(damage, 0, 999);

@@ -58,7 +58,7 @@ public partial class MapExplore : MonoBehaviour
     /// adds risk. Hero moves stop on the first step-on event tile in the path that no actor
     /// occupies.
     /// </summary>
-    private IEnumerator ActionMove(actor a, Point p, bool reckless)
+    private IEnumerator ActionMove(actor a, Point p, bool reckless = false)
     {
         if (actors[whoseTurn].Equals(a))
         {

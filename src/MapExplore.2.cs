@@ -32,11 +32,10 @@ public partial class MapExplore : MonoBehaviour {
 		string[] files;
 		for (int i = 0; i < DialogueDirectories.Length; i++)
 		{
-		files=DialogueDirectories[i].Split(new char[]{'/'});
+		files=DialogueDirectories[i].Split(new char[]{'/', '\\'});
 		DialogueDirectories[i] = files[files.Length-1];
-		// This drops the first 9 and the last 4 characters of the file name. A 20-character name
-		// keeps characters 9 to 15, which is 7 characters.
-		DialogueDirectories[i] = DialogueDirectories[i].Substring(9,DialogueDirectories[i].Length-13);
+		// This drops the last 4 characters of the file name.
+		DialogueDirectories[i] = DialogueDirectories[i].Substring(0,DialogueDirectories[i].Length-4);
 		}
 
 
@@ -47,11 +46,10 @@ public partial class MapExplore : MonoBehaviour {
 		NPC tN = (NPC)EasySerializer.DeserializeObjectFromFile(RosterDirectories[i]);
 		player = new actor();
 		
-		files = RosterDirectories[i].Split(new char[]{'/'});
+		files = RosterDirectories[i].Split(new char[]{'/', '\\'});
 		player.name = (files[files.Length-1]);
-		// This drops actorOffset leading characters and keeps Length-14 characters after them.
-		// With actorOffset at 10, a 30-character file name keeps characters 10 to 25.
-		player.name = player.name.Substring(actorOffset,player.name.Length-14);
+		// This drops the last 4 characters (the extension).
+		player.name = player.name.Substring(0,player.name.Length-4);
 		// The roster name goes into UniquePeople before anything else is read, so the name is
 		// registered even if a later step throws.
 		UniquePeople.Add(player.name);

@@ -6,42 +6,6 @@ using System;
 
 public partial class MapExplore : MonoBehaviour
 {
-    private const int actorOffset = 10;
-    private const float oneFrame = 1f / 60f;
-    public static Sprite sprite;
-    public static PixelGUI PGUI;
-    public static GAudio gaudio;
-    public static string LevelToLoad;
-    private bool suspend;
-    public static Camera cam;
-    private GameObject followIcon;
-    private GameObject skillIcon;
-    private GameObject callIcon;
-    private GameObject searchIcon;
-    private GameObject exitIcon;
-    private Texture2D miniMapTex;
-    private tk2dSprite backPanel;
-    private Color32 AmbientColor;
-    public float XPBonus;
-    private bool showSkills;
-    private bool areaSecured;
-    private bool exitInProgress;
-    private int peopleGettingXP;
-    private bool isStronghold;
-    private ItemSlotScript[] stash;
-    private ItemSlotScript[] qm;
-    private ItemSlotScript[] sale;
-    private ItemSlotScript[] porterInventory;
-    private bool ready;
-    private List<actor> actors;
-    private List<Dialogue> DialogueList;
-    private bool follow;
-    private int useThisLevel;
-    private List<string> UniquePeople;
-    private List<persistentEffect> ongoingEffects;
-    private string[] tempParty;
-    public static SaveData activeFile;
-    public static bool? priorityGuiSwitch;
 
     /// <summary>
     /// Runs once when the party leaves the area. It stores the area's state, plays the experience,

@@ -2,10 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.IO;
-using class_combat;
 using System.Linq;
-using geo;
-using class_generator;
 
 //MapExplore
 public partial class MapExplore : MonoBehaviour{ 
@@ -71,10 +68,8 @@ public partial class MapExplore : MonoBehaviour{
 					ss.LoadImage (sb);
 					sst.Close ();
 					if (ss.width == 80 && ss.height == 64) {
-						// The name is taken as the second piece after splitting on a backslash, so
-						// this depends on the path containing exactly one backslash before the
-						// file name.
-						name = s.Split (new char[]{ '\\' }) [1].Split (new char[]{ '.' }) [0];
+						// The name is the file name up to its first dot.
+						name = Path.GetFileName (s).Split (new char[]{ '.' }) [0];
 						for (int a2 = 0; a2 < 64; a2++) {
 							for (int b2 = 0; b2 < 80; b2++) {
 								int c = b2;
@@ -90,7 +85,7 @@ public partial class MapExplore : MonoBehaviour{
 					}
 					bool modded=false;
 					foreach (string n in files2) {
-						string name2 = n.Split (new char[]{ '\\' }) [1].Split (new char[]{ '.' }) [0];
+						string name2 = Path.GetFileName (n).Split (new char[]{ '.' }) [0];
 						if (name2 == name) {
 							ss = new Texture2D (4, 4);			
 							sst = new FileStream(n, FileMode.Open, FileAccess.Read);

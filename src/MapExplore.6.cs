@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class MapExplore : MonoBehaviour
+public partial class MapExplore : MonoBehaviour
 {
     /// <summary>
     /// Builds the floor, prop and wall meshes from activeFile's tile grids, places lock and exit

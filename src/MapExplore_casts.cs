@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System.Xml.Serialization;
 using UnityEngine;
-using Vectrosity;
 
 public partial class MapExplore : MonoBehaviour {
     

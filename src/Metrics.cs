@@ -236,13 +236,10 @@ public class Metrics : MonoBehaviour
         {
             hold = (NPC)EasySerializer.DeserializeObjectFromFile(s);
             creatureMetric tempm = new creatureMetric();
-            // Paths are split on '/', while map paths are split on '\\'. The two lookups depend on
-            // different separators.
-            string[] temps = s.Split('/');
+            string[] temps = s.Split('/', '\\');
             string tempn = temps[temps.Length - 1];
-            // Takes the file name after the last '/' and drops a 10-character prefix and a
-            // 4-character suffix. File names shorter than 14 characters throw here.
-            tempm.name = tempn.Substring(10, tempn.Length - 14);
+            // Takes the file name after the last separator and drops a 4-character suffix.
+            tempm.name = tempn.Substring(0, tempn.Length - 4);
             tempm.behavior = hold.cBehaviour;
             tempm.intelligence = hold.cIntelligence;
             tempm.dialogue = hold.sDialogue;
@@ -407,7 +404,7 @@ public class Metrics : MonoBehaviour
         loadingText = baseText + "Parsing map inclusions ";
         yield return new WaitForSeconds(0f);
 
-        areaNames = Directory.GetFiles(Application.dataPath + "/../Maps");
+        areaNames = Directory.GetFiles(Application.dataPath + "/../MAPS");
         areaSleepSpots = new int[areaNames.Length];
         areaUpkeep = new int[areaNames.Length];
         SaveData checkFile = new SaveData();
@@ -418,10 +415,10 @@ public class Metrics : MonoBehaviour
         {
             loadingText = baseText + "Parsing map inclusions \n" + areaNames[i];
             yield return new WaitForSeconds(0f);
-            // Splits on backslash to strip the directory, then drops the last four characters (a
+            // Splits on separators to strip the directory, then drops the last four characters (a
             // dot and a three-letter extension). The result must match LocationData.name exactly,
             // or the map gets no counts and no stronghold data.
-            string[] hold = areaNames[i].Split('\\');
+            string[] hold = areaNames[i].Split('\\', '/');
             string forLoadFile = areaNames[i];
             areaNames[i] = hold[hold.Length - 1].Substring(0, hold[hold.Length - 1].Length - 4);
 

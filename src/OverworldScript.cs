@@ -549,8 +549,7 @@ public class OverworldScript : MonoBehaviour
 	}
 	/// <summary>
 	/// Lists map files in the folder under the data path and returns bare names. The directory is
-	/// cut at '/', a 4-character extension is removed, and a prefix is removed whose length depends
-	/// on the first letter: 10 for N, 9 for D, 5 for M, and 7 otherwise.
+	/// cut at '/' or '\\', and a 4-character extension is removed.
 	/// </summary>
 	private string[] PopulateFilesList(string path)
 	{
@@ -561,26 +560,9 @@ public class OverworldScript : MonoBehaviour
 		string[] files = Directory.GetFiles(Application.dataPath + path);
 		for(int i=0; i<files.Length; i++)
 		{
-			string[] temp = files[i].Split('/');
+			string[] temp = files[i].Split('/', '\\');
 			files[i] = temp[temp.Length - 1];
 			files[i] = files[i].Substring(0, files[i].Length - 4);
-			string check = files[i].Substring(0, 1);
-			if(check == "N")
-			{
-				files[i] = files[i].Substring(10, files[i].Length - 10);
-			}
-			else if(check == "D")
-			{
-				files[i] = files[i].Substring(9, files[i].Length - 9);
-			}
-			else if(check == "M")
-			{
-				files[i] = files[i].Substring(5, files[i].Length - 5);
-			}
-			else 
-			{
-				files[i] = files[i].Substring(7, files[i].Length - 7);
-			}
 		}
 		return files;
 	}
@@ -2363,7 +2345,7 @@ public class OverworldScript : MonoBehaviour
 		{
 			this.WDBase = (WorldData)EasySerializer.DeserializeObjectFromFile(folderPath + "/WDBase.bbw");
 		}
-		this.unusedMaps = this.PopulateFilesList("/../Maps");
+		this.unusedMaps = this.PopulateFilesList("/../MAPS");
 		
 		foreach(string s in this.unusedMaps)
 		{

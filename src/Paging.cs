@@ -1,10 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Holoville.HOTween;
-using Holoville.HOTween.Core;
-using RedBlueGames.Tools.TextTyper;
-using System.Reflection.Emit;
 
     public class Paging : MonoBehaviour
     {

@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using tk2dRuntime.TileMap;
 
 public class PartyOrganization : MonoBehaviour {
     public static Sprite sprite;
@@ -175,15 +174,13 @@ public class PartyOrganization : MonoBehaviour {
         string[] fileEntries = Directory.GetFiles(Application.dataPath + "/../Roster");
         List<string> pc_list = new List<string>();
         for (int i = 0; i < fileEntries.Length; i++) {
-            // The file name is taken as the text after the first backslash, up to the first dot.
-            // This only matches the folder layout when paths use backslashes and have exactly one
-            // backslash before the name.
-            pc_list.Add(fileEntries[i].Split('\\')[1].Split('.')[0]);
+            // The file name is taken up to the first dot.
+            pc_list.Add(Path.GetFileName(fileEntries[i]).Split('.')[0]);
         }
         string[] npcfileEntries = Directory.GetFiles(Application.dataPath + "/../NPCRoster");
         List<string> npc_list = new List<string>();
         for (int i = 0; i < npcfileEntries.Length; i++) {
-            npc_list.Add(npcfileEntries[i].Split('\\')[1].Split('.')[0]);
+            npc_list.Add(Path.GetFileName(npcfileEntries[i]).Split('.')[0]);
         }
 
 
@@ -290,7 +287,7 @@ public class PartyOrganization : MonoBehaviour {
                     loadStream.Close();
                     // Only 80x64 PNGs are accepted. Other sizes are skipped and take no cell.
                     if (loadTex.width == 80 && loadTex.height == 64) {
-                        string modname = file.Split('\\')[1].Split('.')[0];
+                        string modname = Path.GetFileName(file).Split('.')[0];
                         //found custom , inject into texBuffer->modsprites
                         for (int loop = 0; loop < 64; loop++) {
                             for (int loopb = 0; loopb < 80; loopb++) {

@@ -39,7 +39,7 @@ public class Sprite : MonoBehaviour {
 	/// <summary>
 	/// collection indexes spriteCollections and must be in range; index picks a sprite within it.
 	/// </summary>
-	public tk2dSprite MakeSprite (string name, Vector3 coord, int collection, int index, Color col, float size = 1.0f) {
+	public tk2dSprite MakeSprite (string name, Vector3 coord, int collection, int index, Color? col = null, float size = 1.0f) {
 		
 		GameObject newSprite = (GameObject) Instantiate(sprite, (coord - ZOffset), Quaternion.identity);
 		newSprite.name = name;
@@ -50,7 +50,7 @@ public class Sprite : MonoBehaviour {
 		
 		tk2dSprite sp = newSprite.GetComponent<tk2dSprite>();
 		sp.SetSprite(spriteCollections[collection], index);
-		sp.color = col;
+		sp.color = col ?? Color.white;
 		
 		return sp;
 	}

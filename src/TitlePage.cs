@@ -328,12 +328,10 @@ public class TitlePage
         string[] rfiles = System.IO.Directory.GetFiles(Application.dataPath + "/../NPCRoster");
         for (int i = 0; i < rfiles.Length; i++)
         {
-            // The path is split on '/' and then on '\\', taking element 1 of the second split.
-            // This works only when the final path piece holds exactly one backslash before the
-            // file name. The name keeps only what comes before its first dot.
+            // The name keeps only what comes before the first dot of the file name.
             string[] chunks = rfiles[i].Split('/');
             string name = chunks[(chunks.Length - 1)];
-            name = name.Split('\\')[1].Split('.')[0];
+            name = System.IO.Path.GetFileName(name).Split('.')[0];
             cnames.Add(name);
         }
 

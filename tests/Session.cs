@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One run of the program on a temporary copy of game/: starts the host in the boot scene and
+/// plays input lines as a user types them. Out holds what the program printed.
+/// </summary>
+public sealed class Session : IDisposable
+{
+	public readonly string Data;
+	public readonly GameHost Host;
+	private readonly StringWriter output = new StringWriter();
+	private readonly TextWriter console = Console.Out;
+
+	public Session(Action<string> prepare = null)
+	{
+		Data = Path.Combine(Path.GetTempPath(), "bbtest-" + Guid.NewGuid().ToString("N"));
+		Copy(Path.Combine(RepoRoot(), "game"), Data);
+		if (prepare != null)
+		{
+			prepare(Data);
+		}
+		Console.SetOut(output);
+		Host = new GameHost(Data);
+		Host.Start();
+	}
+
+	public string Out { get { return output.ToString(); } }
+
+	/// <summary>
+	/// Plays the lines; returns what they printed (show output and log lines).
+	/// </summary>
+	public string Run(params string[] lines)
+	{
+		int from = output.GetStringBuilder().Length;
+		foreach (string line in lines)
+		{
+			output.Write(Host.Run(line));
+		}
+		return output.ToString().Substring(from);
+	}
+
+	public string File(string relative)
+	{
+		return Path.Combine(Data, relative);
+	}
+
+	public void Dispose()
+	{
+		Console.SetOut(console);
+		UnityEngine.Engine.LoadLevel("Empty");
+		try { Directory.Delete(Data, true); } catch (IOException) { }
+	}
+
+	private static string RepoRoot()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "game")) || !Directory.Exists(Path.Combine(dir, "src")))
+		{
+			dir = Path.GetDirectoryName(dir);
+		}
+		return dir;
+	}
+
+	private static void Copy(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string d in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+		{
+			Directory.CreateDirectory(d.Replace(from, to));
+		}
+		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".keep")))
+		{
+			System.IO.File.Copy(f, f.Replace(from, to));
+		}
+	}
+}
