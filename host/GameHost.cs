@@ -24,9 +24,9 @@ public class GameHost
 		Engine.SceneBuilder = Scenes.Build;
 	}
 
-	public void Start()
+	public void Start(string scene = "Initialize")
 	{
-		Engine.LoadLevel("Initialize");
+		Engine.LoadLevel(scene);
 		Frames(2);
 	}
 

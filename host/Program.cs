@@ -10,7 +10,7 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		GameHost host = new GameHost(args.Length > 0 ? args[0] : "game");
-		host.Start();
+		host.Start(args.Length > 1 ? args[1] : "Initialize");
 		string line;
 		while (!host.Finished && (line = Console.ReadLine()) != null)
 		{

@@ -7,7 +7,7 @@ using UnityEngine;
 /// inspector fields, as blank placeholders of the sizes the code reads. A scene name with no
 /// script here loads an empty scene.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
 	public static void Build(string name)
 	{
@@ -20,8 +20,38 @@ public static class Scenes
 		case "TitlePage":
 			Title(Common(new Vector3(640, 360, 0)));
 			break;
+		case "CharacterCreation3": CharacterCreation3(); break;
+		case "CharacterCreationLight": CharacterCreationLight(); break;
+		case "LoadFiles": LoadFiles(); break;
+		case "SaveFiles": SaveFiles(); break;
+		case "PartyOrganization": PartyOrganization(); break;
+		case "Overworld": Overworld(); break;
+		case "MapExplore": MapExplore(); break;
+		case "LevelUp": LevelUp(); break;
+		case "Cutscene": Cutscene(); break;
+		case "GameOver": GameOver(); break;
+		case "MapEditor": MapEditor(); break;
+		case "CharacterCreation2": CharacterCreation2(); break;
+		case "Metrics": Metrics(); break;
+		case "NameBrain": NameBrain(); break;
 		}
 	}
+
+	// Each scene's builder lives in its own file (Scenes.<Area>.cs); a scene without one loads empty.
+	static partial void CharacterCreation3();
+	static partial void CharacterCreationLight();
+	static partial void LoadFiles();
+	static partial void SaveFiles();
+	static partial void PartyOrganization();
+	static partial void Overworld();
+	static partial void MapExplore();
+	static partial void LevelUp();
+	static partial void Cutscene();
+	static partial void GameOver();
+	static partial void MapEditor();
+	static partial void CharacterCreation2();
+	static partial void Metrics();
+	static partial void NameBrain();
 
 	private static void Title(Camera cam)
 	{

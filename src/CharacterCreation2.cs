@@ -1287,7 +1287,7 @@ public class CharacterCreation2 : MonoBehaviour {
 	/// </summary>
 	byte[] DecodePng (String file) {
 		Texture2D body = new Texture2D(4,4);
-		String path = "Roster/" + file + ".png";
+		String path = Application.dataPath + "/../Roster/" + file + ".png";
 		FileStream bits = new FileStream(path, FileMode.Open, FileAccess.Read);
 		byte[] imgbytes = new byte[bits.Length];
 		bits.Read(imgbytes, 0, (int)bits.Length);
@@ -1537,9 +1537,7 @@ public class CharacterCreation2 : MonoBehaviour {
 			File.WriteAllBytes(Application.dataPath + "/../Roster/" + cName+".png", returnedbytes);
 		}
 		catch {
-			// CreateDirectory here uses a path relative to the working directory, while the write
-			// goes under Application.dataPath/../Roster.
-			Directory.CreateDirectory("Roster");
+			Directory.CreateDirectory(Application.dataPath + "/../Roster");
 			File.WriteAllBytes(Application.dataPath + "/../Roster/" + cName+".png", returnedbytes);
 		}
 		return bits;

@@ -306,8 +306,8 @@ public partial class MapExplore : MonoBehaviour
             a.baseMove = data[19];
             // Same behaviour as a sheet that names none.
             a.behavior = 5;
-            // The sprite is this character's cell in the sheet LoadCustomSprites builds, in the
-            // same sorted Roster order.
+            // The sprite is this character's cell in the custom sheet (collection 10), in sorted
+            // Roster order.
             a.portraitCollection = 10;
             string[] pcfiles = Directory.GetFiles(Application.dataPath + "/../Roster", "*.png");
             Array.Sort(pcfiles);
@@ -550,104 +550,11 @@ public partial class MapExplore : MonoBehaviour
     }
 
     /// <summary>
-    /// Draws every player character of the Roster folder (sorted by path) from its 180-byte record
-    /// into one 1024x1024 sheet of 40x64 cells, 25 to a row: the tinted body from charBase, then
-    /// the coloured outfit layers from charOL, as SaveFiles and PartyOrganization draw them. The
-    /// sheet is written to CustomSprites/AA-CustomSprites.png, where LevelUp reads it, and
-    /// registered as sprite collection 10 with LevelUp's cell layout.
+    /// Registers the custom character sheet CustomSprites/AA-CustomSprites.png as sprite
+    /// collection 10, with the same cell layout as LevelUp.
     /// </summary>
     void LoadCustomSprites()
     {
-        Texture2D tex = new Texture2D(1024, 1024);
-        for (int y = 0; y < 1024; y++)
-        {
-            for (int x = 0; x < 1024; x++)
-            {
-                tex.SetPixel(x, y, Color.clear);
-            }
-        }
-
-        string[] pcfiles = Directory.GetFiles(Application.dataPath + "/../Roster", "*.png");
-        Array.Sort(pcfiles);
-        for (int p = 0; p < pcfiles.Length; p++)
-        {
-            byte[] data = DecodePng(pcfiles[p]);
-            int body = data[17];
-            int gender = data[11];
-            int race = data[12];
-            int skin = data[15];
-            int cellX = (p % 25) * 40;
-            int cellY = (p / 25) * 64;
-
-            // Body cells sit 51 to a row, counting rows down from row 31.
-            int index = body + gender * 6 + race * 12 + skin / 4 * 51;
-            int pointX = 40 * (index % 51);
-            int pointY = 64 * (31 - (index / 51));
-
-            Color blendColor = Color.white;
-            switch (skin % 4)
-            {
-                case 1:
-                    blendColor = new Color32(160, 160, 128, 255);
-                    break;
-                case 2:
-                    blendColor = new Color32(160, 128, 128, 255);
-                    break;
-                case 3:
-                    blendColor = new Color32(128, 128, 160, 255);
-                    break;
-            }
-            for (int y = 0; y < 64; y++)
-            {
-                for (int x = 0; x < 40; x++)
-                {
-                    Color src = charBase.GetPixel(pointX + x, pointY + y);
-                    if (src.a != 0)
-                    {
-                        tex.SetPixel(cellX + x, cellY + y, src * blendColor);
-                    }
-                }
-            }
-
-            // Outfit layers are drawn from last to first, so lower-numbered layers end up on top.
-            // A piece above 64 marks an empty slot.
-            for (int i = 39; i >= 0; i--)
-            {
-                int where = 19 + i * 4;
-                if (data[where + 1] > 64)
-                {
-                    continue;
-                }
-                Color recolor = Color.clear;
-                if (data[where + 2] > 0)
-                    recolor.r = data[where + 2] / 255f;
-                if (data[where + 3] > 0)
-                    recolor.g = data[where + 3] / 255f;
-                if (data[where + 4] > 0)
-                    recolor.b = data[where + 4] / 255f;
-                if (recolor.r + recolor.g + recolor.b > 0)
-                    recolor.a = 255;
-
-                // Overlay cells sit 48 to a row, 24 cells per layer.
-                index = body + gender * 6 + race * 12 + data[where + 1] * 24;
-                pointX = 40 * (index % 48);
-                pointY = 64 * (31 - (index / 48));
-                for (int y = 0; y < 64; y++)
-                {
-                    for (int x = 0; x < 40; x++)
-                    {
-                        Color src = charOL.GetPixel(pointX + x, pointY + y);
-                        if (src.a != 0)
-                        {
-                            tex.SetPixel(cellX + x, cellY + y, src * recolor);
-                        }
-                    }
-                }
-            }
-        }
-        tex.Apply();
-        File.WriteAllBytes(Application.dataPath + "/../CustomSprites/AA-CustomSprites.png", tex.EncodeToPNG());
-
         //project characters are 40(w)x64(h), so 25 fit horizontally and 16 vertically
         string[] customVisuals = new string[400];
         Rect[] customCoordinates = new Rect[400];
@@ -658,7 +565,7 @@ public partial class MapExplore : MonoBehaviour
             customCoordinates[i] = new Rect((i%25)*40, 1024 - ((i/25)*64) - 64, 40, 64);
             customColliders[i] = new Vector2(20, 52);
         }
-        sprite.spriteCollections[10] = tk2dSpriteCollectionData.CreateFromTexture(tex, tk2dSpriteCollectionSize.PixelsPerMeter(0.5f), customVisuals, customCoordinates, customColliders);
+        sprite.spriteCollections[10] = tk2dSpriteCollectionData.CreateFromTexture(GFile.LoadPNGToTexture("AA-CustomSprites"), tk2dSpriteCollectionSize.PixelsPerMeter(0.5f), customVisuals, customCoordinates, customColliders);
         sprite.spriteCollections[10].textures[0].filterMode = FilterMode.Point;
         sprite.spriteCollections[10].material.shader = customCharShader;
     }

@@ -120,19 +120,19 @@ namespace UnityEngine
 
 		public Vector3 position
 		{
-			get { return parentT == null ? localPos : parentT.position + Vector3.Scale(parentT.lossyScale, localPos); }
-			set { localPos = parentT == null ? value : Divide(value - parentT.position, parentT.lossyScale); }
+			get { return (object)parentT == null ? localPos : parentT.position + Vector3.Scale(parentT.lossyScale, localPos); }
+			set { localPos = (object)parentT == null ? value : Divide(value - parentT.position, parentT.lossyScale); }
 		}
 
 		public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
 		public Vector3 localScale { get { return localScl; } set { localScl = value; } }
 
-		internal Vector3 lossyScale { get { return parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl); } }
+		internal Vector3 lossyScale { get { return (object)parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl); } }
 
 		public Quaternion rotation
 		{
-			get { return parentT == null ? localRot : parentT.rotation * localRot; }
-			set { localRot = parentT == null ? value : parentT.rotation.inverse * value; }
+			get { return (object)parentT == null ? localRot : parentT.rotation * localRot; }
+			set { localRot = (object)parentT == null ? value : parentT.rotation.inverse * value; }
 		}
 
 		// Keeps the world position, rotation and scale, as Unity does.
@@ -141,16 +141,16 @@ namespace UnityEngine
 			get { return parentT; }
 			set
 			{
-				if (value == parentT) return;
+				if ((object)value == parentT) return;
 				Vector3 pos = position, scl = lossyScale;
 				Quaternion rot = rotation;
 				bool wasActive = go.activeInHierarchy;
-				if (parentT != null) parentT.children.Remove(this);
+				if ((object)parentT != null) parentT.children.Remove(this);
 				parentT = value;
-				if (value != null) value.children.Add(this);
+				if ((object)value != null) value.children.Add(this);
 				position = pos;
 				rotation = rot;
-				localScl = parentT == null ? scl : Divide(scl, parentT.lossyScale);
+				localScl = (object)parentT == null ? scl : Divide(scl, parentT.lossyScale);
 				bool nowActive = go.activeInHierarchy;
 				if (wasActive && !nowActive) Engine.Deactivated(go);
 				if (!wasActive && nowActive) Engine.AwakeTree(go);

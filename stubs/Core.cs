@@ -89,7 +89,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				for (Transform t = tf; t != null; t = t.parentT)
+				for (Transform t = tf; (object)t != null; t = t.parentT)
 					if (!t.go.activeFlag) return false;
 				return true;
 			}
@@ -189,7 +189,7 @@ namespace UnityEngine
 				for (int i = parts.Length - 2; i >= 0 && match; i--)
 				{
 					t = t.parentT;
-					match = t != null && t.go.name == parts[i];
+					match = (object)t != null && t.go.name == parts[i];
 				}
 				if (match) return g;
 			}
@@ -248,6 +248,8 @@ namespace UnityEngine
 				g.Attach(copy);
 				map[c] = copy;
 			}
+			foreach (Component c in g.components)
+				if (!(c is Transform)) c.OnAttached();
 			foreach (Transform child in source.tf.children) CopyTree(child.go, g.tf, map, copies);
 			return g;
 		}
@@ -306,7 +308,7 @@ namespace UnityEngine
 				}
 				return list;
 			}
-			if (t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			if (t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System") && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
 				object copy = Activator.CreateInstance(t, true);
 				CopyFields(v, copy, map, depth + 1);

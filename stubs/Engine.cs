@@ -57,6 +57,7 @@ namespace UnityEngine
 			coroutines.Clear();
 			hovered = mouseDownOn = null;
 			pressedItem = null;
+			GUI.NewScene();
 			LoadedLevel = name;
 			if (SceneBuilder != null) SceneBuilder(name);
 		}
@@ -108,9 +109,13 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
+		static readonly MonoBehaviour[] none = new MonoBehaviour[0];
+
 		static MonoBehaviour[] Behaviours(GameObject g)
 		{
-			return g.components.OfType<MonoBehaviour>().ToArray();
+			foreach (Component c in g.components)
+				if (c is MonoBehaviour) return g.components.OfType<MonoBehaviour>().ToArray();
+			return none;
 		}
 
 		// ---- lifecycle ----
@@ -193,7 +198,7 @@ namespace UnityEngine
 				foreach (Transform child in g.tf.children.ToArray()) DestroyNow(child.go);
 				foreach (Component c in g.components.ToArray()) DestroyComponent(c);
 				g.destroyed = true;
-				if (g.tf.parentT != null) g.tf.parentT.children.Remove(g.tf);
+				if ((object)g.tf.parentT != null) g.tf.parentT.children.Remove(g.tf);
 				sceneDirty = true;
 			}
 			else if (o is Transform) Console.Error.WriteLine("Destroying the transform component is not allowed.");

@@ -72,9 +72,7 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 		public static bool operator ==(Vector3 a, Vector3 b) { Vector3 d = a - b; return Dot(d, d) < 9.99999944E-11f; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
@@ -231,10 +229,10 @@ namespace UnityEngine
 
 		public Rect(float x, float y, float width, float height) { px = x; py = y; w = width; h = height; }
 
-		public float x { get { return px; } set { px = value; } }
-		public float y { get { return py; } set { py = value; } }
-		public float width { get { return w; } set { w = value; } }
-		public float height { get { return h; } set { h = value; } }
+		public float x { get { return px; } }
+		public float y { get { return py; } }
+		public float width { get { return w; } }
+		public float height { get { return h; } }
 		public float xMin { get { return px; } }
 		public float yMin { get { return py; } }
 		public float xMax { get { return px + w; } }

@@ -119,7 +119,10 @@ namespace UnityEngine
 						float wc = 1f - wa - wb;
 						const float e = -1e-4f;
 						if (wa >= e && wb >= e && wc >= e)
-							return uv[tri[i]] * wa + uv[tri[i + 1]] * wb + uv[tri[i + 2]] * wc;
+						{
+							Vector2 ua = uv[tri[i]], ub = uv[tri[i + 1]], uc = uv[tri[i + 2]];
+							return new Vector2(ua.x * wa + ub.x * wb + uc.x * wc, ua.y * wa + ub.y * wb + uc.y * wc);
+						}
 					}
 				}
 			}
@@ -193,6 +196,9 @@ namespace UnityEngine
 
 		// Stand-in extra for the Overworld's perspective zoom; 1 = the mapping above.
 		public float zoom = 1f;
+		// Stand-in extra for a perspective camera: the distance ahead at which one unit is one pixel
+		// (0 = none). Offsets at distance d then scale by perspective / d, and rays leave the camera.
+		public float perspective = 0f;
 		Matrix4x4 projection = Matrix4x4.identity;
 
 		internal override void OnAttached() { all.Add(this); }
@@ -222,6 +228,7 @@ namespace UnityEngine
 		{
 			Vector3 p = transform.position;
 			float z = zoom == 0f ? 1f : zoom;
+			if (perspective > 0f) return new Ray(p, new Vector3((position.x - Screen.width / 2f) / z, (Screen.height / 2f - position.y) / z, perspective));
 			return new Ray(new Vector3(p.x + (position.x - Screen.width / 2f) / z, p.y + (Screen.height / 2f - position.y) / z, p.z), new Vector3(0f, 0f, 1f));
 		}
 
@@ -229,6 +236,7 @@ namespace UnityEngine
 		{
 			Vector3 p = transform.position;
 			float z = zoom == 0f ? 1f : zoom;
+			if (perspective > 0f && position.z != p.z) z *= perspective / (position.z - p.z);
 			return new Vector3(Screen.width / 2f + (position.x - p.x) * z, Screen.height / 2f - (position.y - p.y) * z, position.z - p.z);
 		}
 	}

@@ -315,8 +315,13 @@ namespace UnityEngine
 	{
 	}
 
+	// Starts with a default particle material, as Unity's does.
 	sealed class ParticleSystemRenderer : Renderer
 	{
+		internal override void OnAttached()
+		{
+			if (sharedMaterial == null) sharedMaterial = new Material("Default-Particle");
+		}
 	}
 
 	// Text is measured as monospace cells of 8 by 16 units; the anchor places the box in the game's

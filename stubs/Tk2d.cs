@@ -22,6 +22,8 @@ public class tk2dSpriteDefinition
 	public string name = "";
 	public Vector2[] uvs = new Vector2[4];
 	internal Vector2 size = new Vector2(16f, 16f);
+	// The object's place in the sprite, in world units from its top-left corner.
+	internal Vector2 anchor = new Vector2(8f, 8f);
 }
 
 public class tk2dSpriteCollectionData : MonoBehaviour
@@ -49,6 +51,7 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 				name = names != null && i < names.Length ? names[i] : "",
 				uvs = new Vector2[] { new Vector2(u0, v0), new Vector2(u1, v0), new Vector2(u0, v1), new Vector2(u1, v1) },
 				size = new Vector2(r.width / ppm, r.height / ppm),
+				anchor = anchors != null && i < anchors.Length ? new Vector2(anchors[i].x / ppm, anchors[i].y / ppm) : new Vector2(r.width / ppm / 2f, r.height / ppm / 2f),
 			};
 		}
 		data.textures = new Texture[] { texture };
@@ -126,14 +129,15 @@ public class tk2dBaseSprite : MonoBehaviour
 		}
 	}
 
-	// Centred on the object: the definition's size times scale.
+	// The definition's size times scale, placed by its anchor (centred when it has none).
 	internal virtual void LocalBox(out Vector3 min, out Vector3 max)
 	{
 		tk2dSpriteDefinition d = Definition;
 		Vector2 s = d == null ? new Vector2(16f, 16f) : d.size;
-		float w = Math.Abs(s.x * scl.x), h = Math.Abs(s.y * scl.y);
-		min = new Vector3(-w / 2f, -h / 2f, 0f);
-		max = new Vector3(w / 2f, h / 2f, 0f);
+		Vector2 a = d == null ? new Vector2(8f, 8f) : d.anchor;
+		float sx = Math.Abs(scl.x), sy = Math.Abs(scl.y);
+		min = new Vector3(-a.x * sx, -a.y * sy, 0f);
+		max = new Vector3((s.x - a.x) * sx, (s.y - a.y) * sy, 0f);
 	}
 }
 
@@ -174,6 +178,18 @@ public class tk2dButton : MonoBehaviour
 	public string buttonUpSprite = "";
 	public string buttonPressedSprite = "";
 	public float targetScale = 1.1f;
+
+	// As tk2d does: a button without a collider gets a box fitted to its sprite.
+	void Start()
+	{
+		if (gameObject.collider == null)
+		{
+			BoxCollider box = gameObject.AddComponent<BoxCollider>();
+			Vector3 size = box.size;
+			size.z = 0.2f;
+			box.size = size;
+		}
+	}
 }
 
 // OnClickUIItem is raised when the left button goes down and comes up over this item's collider.
@@ -184,6 +200,8 @@ public class tk2dUIItem : MonoBehaviour
 	// For the host.
 	public void SimulateClick()
 	{
-		if (OnClickUIItem != null) OnClickUIItem(this);
+		if (OnClickUIItem == null) return;
+		try { OnClickUIItem(this); }
+		catch (Exception e) { Engine.Report(e); }
 	}
 }

@@ -16,7 +16,7 @@ public sealed class Session : IDisposable
 	private readonly StringWriter output = new StringWriter();
 	private readonly TextWriter console = Console.Out;
 
-	public Session(Action<string> prepare = null)
+	public Session(Action<string> prepare = null, string scene = "Initialize")
 	{
 		Data = Path.Combine(Path.GetTempPath(), "bbtest-" + Guid.NewGuid().ToString("N"));
 		Copy(Path.Combine(RepoRoot(), "game"), Data);
@@ -26,7 +26,7 @@ public sealed class Session : IDisposable
 		}
 		Console.SetOut(output);
 		Host = new GameHost(Data);
-		Host.Start();
+		Host.Start(scene);
 	}
 
 	public string Out { get { return output.ToString(); } }
