@@ -70,6 +70,30 @@ public class GameHost
 			Input.SetKey(Key(w[1]), false);
 			Frames(1);
 			break;
+		case "axis":
+		{
+			// The name may hold spaces ("Mouse X"); the value and the optional seconds close the line.
+			float f;
+			int n = w.Length - 1;
+			while (n > 2 && float.TryParse(w[n - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out f))
+			{
+				n--;
+			}
+			string axis = string.Join(" ", w, 1, n - 1);
+			Input.SetAxis(axis, Num(w[n]));
+			if (n < w.Length - 1)
+			{
+				Wait(Num(w[n + 1]));
+				Input.SetAxis(axis, 0);
+			}
+			Frames(1);
+			break;
+		}
+		case "down":
+		case "up":
+			Input.SetMouseButton(w.Contains("right") ? 1 : 0, w[0] == "down");
+			Frames(1);
+			break;
 		case "mouse":
 			Input.SetMousePosition(new Vector3(Num(w[1]), Num(w[2]), 0));
 			Frames(1);
@@ -132,7 +156,7 @@ public class GameHost
 			Console.WriteLine("nothing named " + name);
 			return;
 		}
-		Vector3 p = go.collider != null ? go.collider.bounds.center : go.transform.position;
+		Vector3 p = go.collider != null ? go.collider.bounds.center : go.renderer != null ? go.renderer.bounds.center : go.transform.position;
 		Input.SetMousePosition(Camera.main.WorldToScreenPoint(p));
 		Frames(1);
 	}
@@ -183,7 +207,7 @@ public class GameHost
 				continue;
 			}
 			Vector3 p = cam != null ? cam.WorldToScreenPoint(go.transform.position) : go.transform.position;
-			if (p.x < 0 || p.y < 0 || p.x > Screen.width || p.y > Screen.height)
+			if (p.x < 0 || p.y < 0 || p.x > Screen.width || p.y > Screen.height || p.z < 0)
 			{
 				continue;
 			}

@@ -18,6 +18,7 @@ public static partial class Scenes
 		{
 			pg.textField.AddComponent<LOC>();
 		}
+		pg.DDIcon.GetComponent<BoxCollider>().size = new Vector3(32, 32, 1);
 		if (pg.GUIFollowButton.GetComponent<tk2dButton>() == null)
 		{
 			pg.GUIFollowButton.AddComponent<tk2dButton>();
@@ -28,11 +29,11 @@ public static partial class Scenes
 		}
 		MapExplore m = Script<MapExplore>("MapExplore");
 		m.MenuSkin = new GUISkin();
-		// The HUD pieces are placed by index up to 32 (offsets from the bottom-left corner).
+		// The HUD pieces are placed by index up to 32, inside each hero's 320-wide block, eight a row.
 		m.HudCoords = new Vector3[33];
 		for (int i = 0; i < m.HudCoords.Length; i++)
 		{
-			m.HudCoords[i] = new Vector3(40 + 36 * i, 60, 0);
+			m.HudCoords[i] = new Vector3(20 + 36 * (i % 8), 20 + 30 * (i / 8), 0);
 		}
 		m.customCharShader = Shader.Find("CustomChar");
 		m.floorMat = Mat("Floor", 1024, 1024);

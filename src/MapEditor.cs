@@ -2426,7 +2426,7 @@ public class MapEditor : MonoBehaviour
 		UpdateAllTransparency();
 	}
 	
-	private int GetItemPrice(item it)
+	public static int GetItemPrice(item it)
 	{
 		int r = 0;
 		float delusional = 1;

@@ -52,7 +52,7 @@ public partial class MapExplore : MonoBehaviour
             }
             shop.merch[i].price = price;
 
-            Vector2 row = coords + new Vector2(-200, -262 + 30*i);
+            Vector2 row = coords + new Vector2(-200, -112 + 30*i);
             Vector3 rowPos = corner + new Vector3(row.x, row.y, 0.5f);
 
             shop.merch[i].icon = sprite.MakeSprite("Merch" + i.ToString(), rowPos, 7, ware.index, Color.white, 1);
@@ -88,7 +88,7 @@ public partial class MapExplore : MonoBehaviour
             }
         }
 
-        button = PGUI.MakeGUIButton(cam, coords+new Vector2(0,-52), "Done");
+        button = PGUI.MakeGUIButton(cam, coords+new Vector2(0,138), "Done");
         uiIBtn = button.GetComponent<tk2dUIItem>();
         uiIBtn.OnClickUIItem+=ButtonHandler_EventCloseShop;
         priorityGui.Add(button);
@@ -128,7 +128,7 @@ public partial class MapExplore : MonoBehaviour
             shop.merch[i].name = ((key)i).ToString() + " Key";
             shop.merch[i].price = 500 << i;
 
-            Vector2 row = coords + new Vector2(-200, -202 + 30*i);
+            Vector2 row = coords + new Vector2(-200, -112 + 30*i);
             Vector3 rowPos = corner + new Vector3(row.x, row.y, 0.5f);
 
             shop.merch[i].icon = icons.MakeIcon(rowPos, 0, keyIcons[i], Color.white, 1);
@@ -160,7 +160,7 @@ public partial class MapExplore : MonoBehaviour
             }
         }
 
-        button = PGUI.MakeGUIButton(cam, coords+new Vector2(0,-52), "Done");
+        button = PGUI.MakeGUIButton(cam, coords+new Vector2(0,18), "Done");
         uiIBtn = button.GetComponent<tk2dUIItem>();
         uiIBtn.OnClickUIItem+=ButtonHandler_EventCloseShop;
         priorityGui.Add(button);
@@ -189,7 +189,7 @@ public partial class MapExplore : MonoBehaviour
         smithLabel = new TextMesh[2];
         for (int i = 0; i < 2; i++)
         {
-            Vector3 slotPos = corner + new Vector3(coords.x - 100, coords.y - 172 + 40*i, 0.5f);
+            Vector3 slotPos = corner + new Vector3(coords.x - 100, coords.y - 112 + 40*i, 0.5f);
             tk2dSprite _slot = sprite.MakeSprite("smith" + i.ToString(), slotPos, 7, 0, Color.white, 1.0f);
             _slot.transform.parent = cam.transform;
             _slot.gameObject.AddComponent<BoxCollider>();
@@ -204,14 +204,14 @@ public partial class MapExplore : MonoBehaviour
             priorityGui.Add(smithLabel[i].gameObject);
         }
 
-        button = PGUI.MakeGUIButton(cam, coords+new Vector2(-80,-52), "Combine");
+        button = PGUI.MakeGUIButton(cam, coords+new Vector2(-80,-2), "Combine");
         uiIBtn = button.GetComponent<tk2dUIItem>();
         uiIBtn.OnClickUIItem+=ButtonHandler_TryCombine;
         CombineButton = button.GetComponentInChildren<TextMesh>();
         CombineButton.color = Color.gray;
         priorityGui.Add(button);
 
-        button = PGUI.MakeGUIButton(cam, coords+new Vector2(80,-52), "Done");
+        button = PGUI.MakeGUIButton(cam, coords+new Vector2(80,-2), "Done");
         uiIBtn = button.GetComponent<tk2dUIItem>();
         uiIBtn.OnClickUIItem+=ButtonHandler_FinishedSmithing;
         priorityGui.Add(button);
@@ -423,87 +423,7 @@ public partial class MapExplore : MonoBehaviour
     /// </summary>
     int GetItemPrice(string name)
     {
-        item it = GetItem(name);
-        int r = 0;
-        float delusional = 1;
-
-        //figure in slot value
-        switch (it.slot)
-        {
-            //default small value
-            default: r += 10; break;
-
-            //pay for the food type
-            case itemSlot.Food: r += 20; break;
-
-            //pay extra for potions
-            case itemSlot.Potion: r += 100; delusional += 0.1f; break;
-
-            //don't pay for ruined things, supplies
-            case itemSlot.Junk: r += 10; break;
-            case itemSlot.Supplies: r += 20; break;
-
-            //pay to own armor
-            case itemSlot.Weapon: r += 30; break;
-            case itemSlot.Armour: r += 30; break;
-            case itemSlot.Accessory: r += 50; break;
-            case itemSlot.Artifact: r += 100; break;
-        }
-
-        //factor in effect values
-        foreach (itemEffect ie in it.effects)
-        {
-            switch (ie.Power)
-            {
-                case ItPow.Cursed: delusional -= 0.5f; break;
-                case ItPow.Lucky: delusional += 1f; break;
-
-                case ItPow.Critical: case ItPow.Evasion:
-                    r += ie.magnitude; delusional += ie.magnitude*0.05f;
-                    break;
-
-                case ItPow.Healing: r += ie.magnitude; break;
-
-                case ItPow.Illumination: r += 50; break;
-
-                case ItPow.Load: r += ie.magnitude*10; delusional += ie.magnitude*0.1f; break;
-
-                case ItPow.Magical: case ItPow.Protection:
-                    r += ie.magnitude; delusional += ie.magnitude*0.1f;
-                    break;
-
-                case ItPow.Physical: case ItPow.Warding:
-                    r += ie.magnitude; delusional += ie.magnitude*0.1f;
-                    break;
-
-                case ItPow.Luxblade: case ItPow.Maxblade: case ItPow.Nixblade: case ItPow.Poxblade: case ItPow.Rexblade:
-                case ItPow.Luxalign: case ItPow.Maxalign: case ItPow.Nixalign: case ItPow.Poxalign: case ItPow.Rexalign:
-                    r += 200; delusional += 0.1f; break;
-
-                case ItPow.Luxmana: case ItPow.Maxmana: case ItPow.Nixmana: case ItPow.Poxmana: case ItPow.Rexmana:
-                    r += 300; delusional += 0.1f; break;
-
-                case ItPow.Movement: r += ie.magnitude*100; break;
-
-                case ItPow.Normalize: r += 20; delusional += 0.1f; break;
-
-                case ItPow.Reach: r += ie.magnitude*50; break;
-
-                case ItPow.Regeneration: r += ie.magnitude*100; delusional += ie.magnitude*0.01f; break;
-
-                case ItPow.Risk: delusional /= 2; break;
-                case ItPow.Riskbreak: r += 100; break;
-                case ItPow.RiskSpell: r += 200; delusional += ie.magnitude*0.05f; break;
-                case ItPow.RiskStrike: delusional += ie.magnitude*0.02f; break;
-
-                case ItPow.Threat: r += ie.magnitude; break;
-                case ItPow.Valuable: delusional += ie.magnitude*0.01f; break;
-
-                case ItPow.Wasting: delusional /= 2; break;
-            }
-        }
-        r = (int)(r*delusional);
-        return r;
+        return MapEditor.GetItemPrice(GetItem(name));
     }
 
     /// <summary>

@@ -44,8 +44,17 @@ namespace UnityEngine
 		}
 
 		// At once: every scene object is destroyed (OnDestroy called), coroutines end, then the
-		// SceneBuilder makes the new scene.
+		// SceneBuilder makes the new scene. Called by the host it is a fresh start: no quit request,
+		// no key or button held, no axis set, no queued GUI click or typing.
 		public static void LoadLevel(string name)
+		{
+			QuitRequested = false;
+			Input.Reset();
+			GUI.ResetQueue();
+			Load(name);
+		}
+
+		static void Load(string name)
 		{
 			pendingLevel = null;
 			destroyQueue.Clear();
@@ -105,7 +114,7 @@ namespace UnityEngine
 				coroutines.RemoveAll(c => c.done);
 				sceneDirty = false;
 			}
-			if (pendingLevel != null) LoadLevel(pendingLevel);
+			if (pendingLevel != null) Load(pendingLevel);
 			Input.EndFrame();
 		}
 

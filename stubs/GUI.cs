@@ -64,6 +64,8 @@ namespace UnityEngine
 		internal static void NewScene() { focused = ""; clickedField = -1; hotKind = null; }
 		public static void Type(string text) { queuedText = text; }
 
+		internal static void ResetQueue() { queuedClick = queuedText = null; LastFrame = new List<Record>(); }
+
 		internal static void RunFrame(GameObject[] objs)
 		{
 			List<MonoBehaviour> targets = new List<MonoBehaviour>();

@@ -54,6 +54,14 @@ namespace UnityEngine
 
 		internal static IEnumerable<KeyCode> KeysDown { get { return keysDown; } }
 
+		internal static void Reset()
+		{
+			keys.Clear();
+			axes.Clear();
+			for (int i = 0; i < 3; i++) buttons[i] = false;
+			EndFrame();
+		}
+
 		internal static void EndFrame()
 		{
 			keysDown.Clear();

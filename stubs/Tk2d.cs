@@ -200,7 +200,7 @@ public class tk2dUIItem : MonoBehaviour
 	// For the host.
 	public void SimulateClick()
 	{
-		if (OnClickUIItem == null) return;
+		if (OnClickUIItem == null || !enabled) return;
 		try { OnClickUIItem(this); }
 		catch (Exception e) { Engine.Report(e); }
 	}

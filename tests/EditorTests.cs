@@ -8,19 +8,21 @@ using Xunit;
 /// J35-J38: the map editor, started as its own scene and driven by input lines. Screen point
 /// (640, 360) is map cell (75, 82) in a new map; one cell right is (+20, -10), one cell down (-20, -10).
 /// </summary>
-public class EditorTests
+public class EditorTests : System.IDisposable
 {
-	private static Session Editor()
+	// The level names the editor and the explorer hand each other are statics; later tests start clean.
+	public void Dispose()
 	{
 		MapExplore.LevelToLoad = null;
 		MapEditor.LevelToLoad = null;
 		Paging.page = new Progress();
+	}
+
+	private Session Editor()
+	{
+		Dispose();
 		return new Session(dir =>
 		{
-			foreach (string d in new[] { "MAPS", "Core", "Temp", "NPCRoster", "Interpreter" })
-			{
-				Directory.CreateDirectory(Path.Combine(dir, d));
-			}
 			File.Delete(Path.Combine(dir, "Temp/RecentEdit.tmp"));
 			EasySerializer.SerializeObjectToFile(new NPC(), Path.Combine(dir, "NPCRoster/Guard.npc"));
 		}, "MapEditor");
@@ -74,17 +76,8 @@ public class EditorTests
 	{
 		using (Session s = Editor())
 		{
-			// A black image with a white 9x9 square at cells 72..80, 79..87 (texture rows run bottom-up).
-			Texture2D png = new Texture2D(160, 160);
-			for (int j = 0; j < 160; j++)
-			{
-				for (int i = 0; i < 160; i++)
-				{
-					png.SetPixel(i, 159 - j, i >= 72 && i <= 80 && j >= 79 && j <= 87 ? Color.white : Color.black);
-				}
-			}
-			File.WriteAllBytes(s.File("Interpreter/room.png"), png.EncodeToPNG());
-			s.Run("button File", "button Interpret a PNG", "button room", "button Discard current map and interpret", "button Floor Plan");
+			// The shipped Interpreter/Room.png is black with a white 9x9 square at cells 72..80, 79..87.
+			s.Run("button File", "button Interpret a PNG", "button Room", "button Discard current map and interpret", "button Floor Plan");
 
 			// A floor drag from (76, 92) to (78, 94); the annex gets a wall rim.
 			s.Run("mouse " + Cell(76, 92));
@@ -101,9 +94,8 @@ public class EditorTests
 				"type Chest", "click 100 320", "type toggle(-1);",
 				"button Actors, Monsters", "button Guard", "click " + Cell(73, 80),
 				"button Sleeping Arrangement", "button Calculate Sleeping Arrangements", "wait 2",
-				"button Theme and Info", "type Vault", "button File", "button Save");
+				"button Theme and Info", "click 100 638", "type Vault", "button File", "button Save");
 
-			File.WriteAllText("/tmp/ed/paint.log", s.Out);
 			SaveData map = (SaveData)EasySerializer.DeserializeObjectFromFile(s.File("MAPS/Vault.bbm"));
 			Assert.True(map.floorData[75, 82] > 0 && map.solidData[75, 82] == 0);
 			Assert.True(map.solidData[71, 82] > 0 && map.solidData[60, 60] == 0);
@@ -151,7 +143,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void SaveAndExploreLoadsTheMapWithTheTestParty()
+	public void SaveAndExploreLoadsTheMapWithTheTestPartyAndLeavingReturns()
 	{
 		using (Session s = Editor())
 		{
@@ -164,6 +156,11 @@ public class EditorTests
 			Assert.True(File.Exists(s.File("MAPS/Trial.bbm")));
 			Assert.Equal("Trial", MapEditor.LevelToLoad);
 			Assert.Equal(new[] { "Barrod", "Ciz", "Hup", "Boulder" }, Paging.page.party);
+
+			// Barrod's exit icon (the last follow button) leaves the map for the editor, which reopens it.
+			shown = s.Run("wait 2", "point GUIFollowButton", "click", "wait 1", "button Theme and Info", "show");
+			Assert.Contains("[scene] MapEditor", shown);
+			Assert.Contains("gui textfield \"Trial\"", shown);
 		}
 	}
 }

@@ -71,7 +71,33 @@ public class ExploreTests
 	private static string Go(Session s, int x, int y, bool right = false)
 	{
 		s.Run(Tile(x, y));
-		return s.Run(right ? "click right" : "click", "wait 2");
+		return s.Run(right ? "click right" : "click", "wait 3");
+	}
+
+
+	// With a key in hand: through the locked door, the lever, and down the corridor to the yard.
+	// Returns what the screen showed, every half second, on the way down the corridor.
+	private static string WalkToTheYard(Session s)
+	{
+		Paging.page.kNor = 1;
+		s.Run("press Okay", "wait 1");
+		Go(s, 13, 12);
+		Go(s, 14, 12, true);
+		s.Run("press Unlock", "wait 2");
+		Go(s, 19, 12);
+		Go(s, 20, 13);
+		Go(s, 21, 14, true);
+		s.Run("press Okay", "wait 2");
+		string shown = string.Empty;
+		foreach (int x in new[] { 25, 31, 37, 43 })
+		{
+			s.Run(Tile(x, 12), "click");
+			for (int i = 0; i < 6; i++)
+			{
+				shown += s.Run("wait 0.5", "show");
+			}
+		}
+		return shown;
 	}
 
 	private static MapExplore Explore()
@@ -82,6 +108,24 @@ public class ExploreTests
 	private static List<actor> Actors()
 	{
 		return (List<actor>)typeof(MapExplore).GetField("actors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Explore());
+	}
+
+
+	// The pointer over a HUD object (an item slot).
+	private static string Over(Component c)
+	{
+		Vector3 p = Camera.main.WorldToScreenPoint(c.transform.position);
+		return "mouse " + (int)p.x + " " + (int)p.y;
+	}
+
+	private static T Field<T>(string name)
+	{
+		return (T)typeof(MapExplore).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Explore());
+	}
+
+	private static statblock Hud(int hero)
+	{
+		return Field<statblock[]>("sb")[hero];
 	}
 
 	private static object Call(string method, params object[] args)
@@ -144,6 +188,140 @@ public class ExploreTests
 			Assert.Equal(8, MapExplore.activeFile.solidData[14, 12]);
 			Go(s, 16, 12);
 			Assert.Equal(new Point(16, 12), Actors()[0].position);
+		}
+	}
+
+	[Fact]
+	public void J23_PickUpEquipDropAndDrink()
+	{
+		using (Session s = Level())
+		{
+			s.Run("press Okay", "wait 1");
+			// The shiv: picked up from the floor, dragged onto the weapon slot.
+			Go(s, 10, 12);
+			Go(s, 10, 13, true);
+			Assert.Equal("Rusty Shiv", ItemFloatingScript.thisItem.name);
+			s.Run(Over(Hud(0).weapon), "click", "wait 1");
+			Assert.Equal("Rusty Shiv", Actors()[0].weapon.name);
+			Assert.DoesNotContain(MapExplore.activeFile.floatingList, f => f.thisItem.name == "Rusty Shiv");
+
+			// Taken off again and dropped where the hero stands.
+			s.Run(Over(Hud(0).weapon), "click", "wait 1");
+			Assert.Equal("Rusty Shiv", ItemFloatingScript.thisItem.name);
+			Go(s, 10, 11, true);
+			Assert.Contains(MapExplore.activeFile.floatingList, f => f.thisItem.name == "Rusty Shiv" && f.position.Equals(new Point(10, 12)));
+			Assert.Equal(string.Empty, Actors()[0].weapon.name);
+
+			// The potion: into the pack, then drunk by holding the right button on it.
+			Go(s, 11, 12);
+			Go(s, 12, 13, true);
+			s.Run(Over(Hud(0).itemPanels[0]), "click", "wait 1");
+			Assert.Equal("Healing Potion", Actors()[0].pack[0].name);
+			Actors()[0].HP -= 12;
+			int hurt = Actors()[0].HP;
+			s.Run("holdclick 1 right", "wait 1");
+			Assert.Equal(hurt + 10, Actors()[0].HP);
+			Assert.Equal(string.Empty, Actors()[0].pack[0].name);
+		}
+	}
+
+	[Fact]
+	public void J24_EventsRunTheirScripts()
+	{
+		using (Session s = Level())
+		{
+			// The start event spawned two items and showed its message.
+			Assert.Contains(MapExplore.activeFile.floatingList, f => f.thisItem.name == "Healing Potion");
+			s.Run("press Okay", "wait 1");
+			// A choice refused stops the script; accepted, it gives the key and disables the event.
+			Go(s, 12, 11);
+			string choice = Go(s, 13, 10, true) + s.Run("show");
+			Assert.Contains("A stone in the wall is loose.", choice);
+			s.Run("press Leave it", "wait 1");
+			Assert.Equal(0, Paging.page.kNor);
+			Go(s, 13, 10, true);
+			s.Run("press Lift it", "wait 1");
+			Assert.Contains("Under the stone lies an ordinary key.", s.Run("show"));
+			s.Run("press Okay", "wait 1");
+			Assert.Equal(1, Paging.page.kNor);
+			Assert.False(MapExplore.activeFile.eventsList[1].enabled);
+
+			// The lever opens the mechanism door.
+			Go(s, 13, 12);
+			Go(s, 14, 12, true);
+			s.Run("press Unlock", "wait 2");
+			Go(s, 19, 12);
+			Go(s, 20, 13);
+			Go(s, 21, 14, true);
+			s.Run("press Okay", "wait 2");
+			Assert.Equal(8, MapExplore.activeFile.solidData[22, 12]);
+		}
+	}
+
+	[Fact]
+	public void J25_ChallengeDiceThenRewardOrDamage()
+	{
+		using (Session s = Level())
+		{
+			s.Run("press Okay", "wait 1");
+			Paging.page.kNor = 1;
+			Go(s, 13, 12);
+			Go(s, 14, 12, true);
+			s.Run("press Unlock", "wait 2");
+			// Greave, who can labour, takes on the crate.
+			Go(s, 16, 12);
+			s.Run("key Tab", "wait 1");
+			Go(s, 15, 11);
+			Go(s, 19, 11);
+			int hp = Actors()[1].HP;
+			string dice = Go(s, 20, 10, true) + s.Run("show");
+			Assert.Equal(new Point(19, 11), Actors()[1].position);
+			Assert.Contains("Labour", dice);
+			Assert.Contains("Clicks Left", dice);
+			// The dice are clicked as a user does, until the clicks run out.
+			foreach (int i in new[] { 0, 5, 10 })
+			{
+				s.Run(Over(Field<GameObject[]>("challengeButtons")[i].transform), "click", "wait 0.3");
+			}
+			string end = s.Run("wait 4", "show");
+			bool rewarded = MapExplore.activeFile.floatingList.Any(f => f.thisItem.name == "Stale Bread");
+			Assert.True(rewarded ? end.Contains("The crate splits open.") : Actors()[1].HP < hp);
+		}
+	}
+
+	[Fact]
+	public void J26_NoEnemyAndTheMapRevealedSecuresTheArea()
+	{
+		using (Session s = Level())
+		{
+			string before = s.Run("wait 3", "show");
+			Assert.DoesNotContain("Area Secured", before);
+			Assert.Null(Field<GameObject>("exitIcon"));
+			string after = WalkToTheYard(s);
+			Assert.Contains("Area Secured", after);
+			Assert.NotNull(Field<GameObject>("exitIcon"));
+		}
+	}
+
+	[Fact]
+	public void J27_LeavingRecordsTheLocationAndMovesOn()
+	{
+		using (Session s = Level())
+		{
+			WalkToTheYard(s);
+			Go(s, 46, 12);
+			string ask = Go(s, 47, 12, true) + s.Run("show");
+			Assert.Contains("Leave The Stocks of Lukatt?", ask);
+			string next = s.Run("press Exit Area", "wait 5", "show");
+			LocationPagingData stocks = Paging.page.locationState.Single(l => l.name == "The Stocks of Lukatt");
+			// A new game holds the prison with status 4, which leaving keeps.
+			Assert.Equal(4, stocks.status);
+			Assert.True(stocks.minimap[12 + 12 * 160]);
+			Assert.Contains(stocks.specialDataList, d => d.index == 10000 && d.position.Equals(new Point(14, 12)));
+			Assert.Contains(stocks.eventsList, e => e.ED.name == "Lever" && !e.ED.enabled);
+			Assert.Equal(0, Paging.page.kNor);
+			// The first escape from the prison is followed by its cutscene.
+			Assert.Contains("[scene] Cutscene", next);
 		}
 	}
 }

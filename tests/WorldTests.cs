@@ -5,8 +5,9 @@ using Xunit;
 
 /// <summary>
 /// J11-J15: the world map (Overworld), started as a game in progress and driven by input lines.
-/// The map is 1280x720 at z 620 with 16-pixel cells; zoomed out, cell (x, y) is at screen
-/// (x*16, 720 - y*16).
+/// The tests write their own small world, so that its rules (links, capacity) are fixed. The
+/// panel's Enter Location and Claim Stronghold labels sit at the bottom right (1180,40 and
+/// 1180,110); Save, Party, Return to Stronghold and Quit to Title along the top.
 /// </summary>
 public class WorldTests
 {
@@ -92,7 +93,6 @@ public class WorldTests
 		tower.status = towerStatus;
 		p.locationState.Add(tower);
 		Paging.page = p;
-		System.Console.SetError(new StreamWriter("/tmp/ow/err-" + at + towerStatus + System.DateTime.Now.Ticks + ".txt") { AutoFlush = true });
 		return new Session(World, "Overworld");
 	}
 
@@ -197,7 +197,6 @@ public class WorldTests
 			Assert.Equal(Road, saved.location);
 			Assert.Equal(new[] { "Somebody", "Ardent", "Bram" }, File.ReadAllLines(s.File("Save/bnl")));
 			Assert.Equal(1, Paging.page.timeServed);
-			File.WriteAllText("/tmp/ow/j13.txt", s.Out);
 		}
 	}
 
@@ -218,7 +217,6 @@ public class WorldTests
 			s.Run("point Return", "click", "wait 2");
 			Assert.Equal(Road, Paging.page.location);
 			Assert.Equal(Road, PanelTitle());
-			File.WriteAllText("/tmp/ow/j14.txt", s.Out);
 		}
 	}
 
