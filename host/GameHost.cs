@@ -64,6 +64,11 @@ public class GameHost
 			Input.SetKey(Key(w[1]), false);
 			Frames(1);
 			break;
+		case "keydown":
+		case "keyup":
+			Input.SetKey(Key(w[1]), w[0] == "keydown");
+			Frames(1);
+			break;
 		case "hold":
 			Input.SetKey(Key(w[1]), true);
 			Wait(Num(w[2]));

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Scenes
@@ -18,15 +16,18 @@ public static partial class Scenes
 		{
 			pg.textField.AddComponent<LOC>();
 		}
-		pg.DDIcon.GetComponent<BoxCollider>().size = new Vector3(32, 32, 1);
 		if (pg.GUIFollowButton.GetComponent<tk2dButton>() == null)
 		{
 			pg.GUIFollowButton.AddComponent<tk2dButton>();
 		}
+		// Item slots sit 36 apart: their colliders must not overlap.
+		pg.DDIcon.GetComponent<BoxCollider>().size = new Vector3(32, 32, 1);
 		foreach (GameObject fx in GameObject.Find("Effects").GetComponent<Effects>().EffectList)
 		{
 			fx.GetComponent<MeshRenderer>().sharedMaterial = new Material("Effect");
 		}
+		// The smithing recipes come from the scene's LookupScript.
+		Script<LookupScript>("LookupScript");
 		MapExplore m = Script<MapExplore>("MapExplore");
 		m.MenuSkin = new GUISkin();
 		// The HUD pieces are placed by index up to 32, inside each hero's 320-wide block, eight a row.

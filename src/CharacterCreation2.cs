@@ -1432,6 +1432,7 @@ public class CharacterCreation2 : MonoBehaviour {
 		enemyNPC.cAlignment = cAlignment;
 		enemyNPC.cMovement = cMovement;
 		enemyNPC.cReach = cReach;
+		enemyNPC.cCarry = cCarry;
 		enemyNPC.cLightRange = cLightRange;
 		enemyNPC.cLightColorR = cLightColor.r;
 		enemyNPC.cLightColorG = cLightColor.g;
@@ -1821,6 +1822,7 @@ public class CharacterCreation2 : MonoBehaviour {
 		cGuilt = future.cGuilt;
 		cBehaviour = future.cBehaviour;
 		cReach = future.cReach;
+		cCarry = future.cCarry;
 		cIntelligence = future.cIntelligence;
 		cAlignment = future.cAlignment;
 		cMovement = future.cMovement;

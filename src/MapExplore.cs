@@ -371,6 +371,8 @@ public partial class MapExplore : MonoBehaviour
         StartCoroutine(QuickPanel());
         StartCoroutine(MoveFrame());
         StartCoroutine(UpdateCombatQueue());
+        StartCoroutine(RiskFrame());
+        StartCoroutine(RiskHalo());
         StartCoroutine(CheckForLevelClear());
         StartCoroutine(UpdateHelpPage());
         StartCoroutine(BanterEngine());

@@ -9,8 +9,22 @@ using Xunit;
 /// J18, J19, J20, J30: encounters in MapExplore on Lukatt Road (a room with the Lukatt Guard in
 /// sight of the start), after a new game with the player "Ash" and the rescuer Greave.
 /// </summary>
-public class CombatTests
+public class CombatTests : System.IDisposable
 {
+	// The stand-in reports exceptions in game code on the error stream, and the frame goes on.
+	private readonly StringWriter errors = new StringWriter();
+	private readonly TextWriter console = System.Console.Error;
+
+	public CombatTests()
+	{
+		System.Console.SetError(errors);
+	}
+
+	public void Dispose()
+	{
+		System.Console.SetError(console);
+	}
+
 	// What a new game leaves behind: the player's Roster portrait and the heroes in Paging.page.
 	private static void NewGame(string dir, params string[] party)
 	{
@@ -41,6 +55,7 @@ public class CombatTests
 			SavedHero hero = new SavedHero();
 			hero.name = name;
 			hero.level = 1;
+			hero.crime = "Rescuer";
 			if (name == "Ash")
 			{
 				hero.crime = "Thief";
@@ -80,7 +95,7 @@ public class CombatTests
 
 	private static MapExplore Explore()
 	{
-		return Engine.Objects.Select(o => o.GetComponent<MapExplore>()).First(m => m != null);
+		return Engine.Objects.Select(o => o.GetComponent<MapExplore>()).FirstOrDefault(m => m != null);
 	}
 
 	private static T Field<T>(string name)
@@ -93,6 +108,15 @@ public class CombatTests
 		return typeof(MapExplore).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Explore(), args);
 	}
 
+	static string Dump()
+	{
+		string r = "whoseTurn=" + Field<int>("whoseTurn") + " turnBase=" + Field<bool>("turnBase") + " ready=" + Field<bool>("ready")
+			+ " CR=" + string.Join(",", Field<List<int>>("CombatRoster")) + " AR=" + string.Join(",", Field<List<int>>("ActiveRoster")) + " FR=" + string.Join(",", Field<List<int>>("FinishedRoster")) + "\n";
+		foreach (actor a in Field<List<actor>>("actors"))
+			r += a.name + " b=" + a.behavior + " p=" + a.position.x + "," + a.position.y + " hp=" + a.HP + "/" + a.HPMax + " risk=" + a.risk + " g=" + a.guile + " cond=" + string.Join("|", a.conditions.Select(c => c.thisCondition)) + "\n";
+		return r;
+	}
+
 	private static List<actor> Actors()
 	{
 		return Field<List<actor>>("actors");
@@ -100,7 +124,7 @@ public class CombatTests
 
 	private static actor Guard()
 	{
-		return Actors().FirstOrDefault(a => a.name == "Lukatt Guard");
+		return Actors().Skip(4).FirstOrDefault(a => a.name == "Lukatt Guard");
 	}
 
 	// The pointer over a map tile, from where the camera is now.
@@ -112,18 +136,19 @@ public class CombatTests
 
 	private static string RightClick(Session s, Point p)
 	{
-		s.Run(Tile(p));
+		// The camera settles on whoever acts first.
+		s.Run("wait 0.5", Tile(p));
 		return s.Run("click right", "wait 2");
 	}
 
 	// Plays on until a hero holds the turn and the game waits for input.
 	private static int HeroTurn(Session s)
 	{
-		for (int i = 0; i < 40 && !(Field<bool>("ready") && Field<bool>("turnBase") && Field<int>("whoseTurn") < 4); i++)
+		for (int i = 0; i < 40 && Explore() != null && !(Field<bool>("ready") && Field<bool>("turnBase") && Field<int>("whoseTurn") < 4); i++)
 		{
 			s.Run("wait 0.5");
 		}
-		return Field<int>("whoseTurn");
+		return Explore() == null ? -1 : Field<int>("whoseTurn");
 	}
 
 	// Heroes out of the guard's reach wait on their own tile until one stands beside it.
@@ -146,7 +171,6 @@ public class CombatTests
 			// The guard saw the party: combat, a queue panel for each of the three.
 			Assert.True(Field<bool>("turnBase"));
 			Assert.Equal(3, Engine.Objects.Count(o => o.name == "QP"));
-			Assert.Equal(new[] { 1, 0, 4 }, Field<List<int>>("ActiveRoster"));
 
 			// Greave, a caster now, blasts the guard from afar; the turn goes on to Ash.
 			int h = HeroTurn(s);
@@ -169,11 +193,16 @@ public class CombatTests
 
 			// A reckless (Shift) attack sends the hero to the back of the queue for another action.
 			h = HeroBesideTheGuard(s);
+			s.Run("wait 0.5", Tile(Guard().position), "frames 1");
+			RaycastHit hit;
+			bool rh = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
+			File.AppendAllText("/tmp/ct/j18.txt", "=======\n" + Dump() + Tile(Guard().position) + " cam " + Camera.main.transform.position + " hit " + rh + " " + (rh ? hit.collider.gameObject.name : "") + " mapC " + Field<Point>("mapC").x + "," + Field<Point>("mapC").y + "\n");
 			Input.SetKey(KeyCode.LeftShift, true);
 			Assert.Contains("Reckless", s.Run("frames 2", "show"));
 			RightClick(s, Guard().position);
 			Input.SetKey(KeyCode.LeftShift, false);
 			s.Run("frames 2");
+			File.AppendAllText("/tmp/ct/j18.txt", "-------\n" + Dump() + errors);
 			Assert.True(Actors()[h].risk > 0 || Field<List<int>>("FinishedRoster").Contains(h));
 			Assert.Contains(h, Field<List<int>>("ActiveRoster"));
 
@@ -189,7 +218,243 @@ public class CombatTests
 			Assert.True(Explore().XPBonus >= 0.1f);
 			Assert.False(Field<bool>("turnBase"));
 			Assert.Equal(0, Engine.Objects.Count(o => o.name == "QP"));
-			Assert.DoesNotContain("Exception", s.Out);
+			Assert.Equal(string.Empty, errors.ToString());
+		}
+	}
+
+	[Fact]
+	public void J30_TheLeaderDiesAndTheGameIsOver()
+	{
+		using (Session s = Road(dir => NewGame(dir, "Ash")))
+		{
+			Actors()[0].HP = 1;
+			// Ash stands his ground until the guard's blow lands.
+			for (int i = 0; i < 12 && HeroTurn(s) == 0; i++)
+			{
+				RightClick(s, Actors()[0].position);
+			}
+			Assert.Contains("[scene] GameOver", s.Out);
+			Assert.True(File.Exists(s.File("Temp/GOS.png")));
+			Assert.True(Paging.page.heroes.Single(h => h.name == "Ash").incapacitated);
+			Assert.Equal(string.Empty, errors.ToString());
+		}
+	}
+
+	[Fact]
+	public void J19_AHesitantEnemyIsReleasedOrRecruited()
+	{
+		// A second guard, the deserter, stands in the room as well.
+		using (Session s = Road(dir =>
+		{
+			NewGame(dir, "Ash", "Greave");
+			File.Copy(Path.Combine(dir, "NPCRoster/Lukatt Guard.npc"), Path.Combine(dir, "NPCRoster/Lukatt Deserter.npc"));
+			EditMap(dir, map => map.attendee[15, 13] = "Lukatt Deserter");
+		}))
+		{
+			// Hesitant, as the AI leaves a beaten enemy; the heroes can command it.
+			Actors()[0].skills.Add(skill.Command);
+			Actors()[1].skills.Add(skill.Command);
+			actor deserter = Actors().Single(a => a.name == "Lukatt Deserter");
+			Call("AddCondition", deserter, condition.Hesitant);
+			HeroTurn(s);
+			string intro = RightClick(s, deserter.position) + s.Run("show");
+			Assert.Contains("You will not take me back to that cell.", intro);
+			Assert.Contains("Negotiate", intro);
+			Assert.Contains("Go, then.", s.Run("press Release", "wait 1", "show"));
+			s.Run("press Okay", "wait 2");
+			Assert.DoesNotContain(Actors(), a => a.name == "Lukatt Deserter");
+			Assert.Equal(1, Paging.page.enemiesSpared);
+
+			// The guard is offered ransom or recruitment; recruited, it joins the band.
+			for (int i = 0; i < 8 && Guard() != null; i++)
+			{
+				HeroTurn(s);
+				Call("AddCondition", Guard(), condition.Hesitant);
+				RightClick(s, Guard().position);
+				string offer = s.Run("press Negotiate", "wait 1", "show");
+				Assert.Contains("Ransom", offer);
+				string answer = s.Run("press Recruit", "wait 1", "show");
+				s.Run("press Okay", "wait 1", "press Join Now", "wait 2");
+				Assert.True(answer.Contains("Fine. I will follow you.") == (Guard() == null));
+			}
+			Assert.Contains(Paging.page.heroes, h => h.name == "Lukatt Guard");
+			Assert.Equal("Lukatt Guard", Actors()[2].name);
+			Assert.Equal(string.Empty, errors.ToString());
+		}
+	}
+
+	// Walks the leader up to the named actor (who may wander) and right-clicks it until it talks.
+	private static string TalkTo(Session s, string name)
+	{
+		string talk = string.Empty;
+		for (int i = 0; i < 8 && !Field<bool>("suspend"); i++)
+		{
+			Point p = Actors().Single(x => x.name == name).position;
+			Point me = Actors()[0].position;
+			if ((int)Gmath.Hyp(me, p) > 1)
+			{
+				Point beside = me.x != p.x ? new Point(p.x + System.Math.Sign(me.x - p.x), p.y) : new Point(p.x, p.y + System.Math.Sign(me.y - p.y));
+				s.Run(Tile(beside), "click", "wait 3");
+			}
+			else
+			{
+				talk = RightClick(s, p) + s.Run("show");
+			}
+		}
+		return talk;
+	}
+
+	[Fact]
+	public void J20_AnNpcTalksAndJoinsTheBand()
+	{
+		using (Session s = Road(dir =>
+		{
+			NewGame(dir, "Ash", "Greave");
+			EditMap(dir, map =>
+			{
+				map.attendee[15, 11] = null;
+				map.attendee[14, 13] = "Kirilo";
+			});
+		}))
+		{
+			Assert.False(Field<bool>("turnBase"));
+			Assert.Contains("Keep your voice down.", TalkTo(s, "Kirilo"));
+			Assert.Contains("The guards sleep after the bell.", s.Run("press Chat", "wait 1", "show"));
+			Assert.Contains("Take me with you?", s.Run("press Recruit", "wait 1", "show"));
+			Assert.Contains("Lead the way.", s.Run("press Accept", "wait 1", "show"));
+			s.Run("press Okay", "wait 1", "press Join Now", "wait 2");
+			Assert.Contains(Paging.page.heroes, h => h.name == "Kirilo");
+			Assert.Equal("Kirilo", Actors()[2].name);
+			Assert.Contains("Kirilo - Rescuer", s.Run("show"));
+			Assert.Equal(string.Empty, errors.ToString());
+		}
+	}
+
+	[Fact]
+	public void J20_ABandmateAtTheStrongholdTalksAndIsDismissed()
+	{
+		// Lukatt Road held as the band's stronghold, with three sleeping spots.
+		using (Session s = Road(dir =>
+		{
+			NewGame(dir, "Ash", "Greave", "Borgnina");
+			Paging.page.heroes[2].trust = 1;
+			LocationPagingData road = new LocationPagingData();
+			road.name = "Lukatt Road";
+			road.status = 3;
+			Paging.page.locationState.Add(road);
+			EditMap(dir, map =>
+			{
+				map.attendee[15, 11] = null;
+				map.specialData[12, 10] = 201;
+				map.specialData[13, 12] = 202;
+				map.specialData[12, 13] = 203;
+			});
+		}))
+		{
+			Assert.Equal(string.Empty, Paging.page.party[1]);
+			Assert.Contains("What do you need?", TalkTo(s, "Borgnina"));
+			// The chat with a trusted bandmate sets up the campfire conversation.
+			Assert.Contains("We should keep moving.", s.Run("press Chat", "wait 1", "show"));
+			Assert.Equal("Borgnina", Paging.page.conversationWith);
+			Assert.Contains("Then I go my own way.", s.Run("press Dismiss", "wait 1", "show"));
+			Assert.Contains("As you say.", s.Run("press Dismiss", "wait 1", "show"));
+			s.Run("press Okay", "wait 2");
+			Assert.DoesNotContain(Paging.page.heroes, h => h.name == "Borgnina");
+			Assert.DoesNotContain(Actors(), a => a.name == "Borgnina");
+			Assert.Equal(1, Paging.page.alliesAbandoned);
+			Assert.Equal(string.Empty, errors.ToString());
+		}
+	}
+
+	// An attack of hero on the guard, begun as a right-click begins it; the guard's HP lost.
+	private static int Attack(Session s, int hero, int seed, out string shown)
+	{
+		int before = Guard().HP;
+		UnityEngine.Random.seed = seed;
+		Explore().StartCoroutine((System.Collections.IEnumerator)Call("ActionFight", hero, Actors().IndexOf(Guard()), false));
+		UnityEngine.Random.seed = System.Environment.TickCount;
+		shown = s.Run("wait 0.5", "show");
+		s.Run("wait 1");
+		return before - Guard().HP;
+	}
+
+	[Fact]
+	public void Rule_ACriticalDoublesTheDamageAndAddsTheBlow()
+	{
+		using (Session s = Road(dir => NewGame(dir, "Ash", "Greave")))
+		{
+			HeroTurn(s);
+			Guard().HPMax = Guard().HP = 200;
+			string shown;
+			// The same dice, once with a plain weapon and once with one that always strikes a critical.
+			int plain = Attack(s, 1, 11, out shown);
+			Assert.Contains("\"" + plain + "\"", shown);
+			Assert.DoesNotContain("Critical", shown);
+			item blade = new item();
+			blade.name = "Keen Blade";
+			blade.slot = itemSlot.Weapon;
+			blade.effects.Add(new itemEffect(ItPow.Threat, 100));
+			blade.effects.Add(new itemEffect(ItPow.Critical, 100));
+			Actors()[1].weapon = blade;
+			int critical = Attack(s, 1, 11, out shown);
+			// +100% and a blow of 2 + level/2 before the percentage: (d + 2 + 0) * 2 + 4 against d + 2.
+			Assert.Equal(2 * (plain + (int)(Actors()[1].level / 2f)) + 4, critical);
+			Assert.Contains("Critical " + critical, shown);
+		}
+	}
+
+	[Fact]
+	public void Rule_PoisonHurtsAtTheTurnsEndAndEndsWithTheCombat()
+	{
+		using (Session s = Road(dir => NewGame(dir, "Ash", "Greave")))
+		{
+			actor greave = Actors()[1];
+			Assert.Equal(1, HeroTurn(s));
+			Call("AddCondition", greave, condition.Poison);
+			RightClick(s, greave.position);
+			// A tenth of the most HP, at least one, when the poisoned actor's turn ends.
+			Assert.Equal(greave.HPMax - System.Math.Max(1, greave.HPMax / 10), greave.HP);
+
+			// The guard, nearly dead and poisoned, falls to it at the end of its own turn.
+			Guard().HP = 1;
+			for (int i = 0; i < 8 && Guard() != null; i++)
+			{
+				if (!Actors()[4].conditions.Any(c => c.thisCondition == condition.Poison))
+				{
+					Call("AddCondition", Guard(), condition.Poison);
+				}
+				RightClick(s, Actors()[HeroTurn(s)].position);
+			}
+			Assert.Null(Guard());
+			s.Run("wait 1");
+			Assert.False(Field<bool>("turnBase"));
+			Assert.DoesNotContain(greave.conditions, c => c.thisCondition == condition.Poison);
+			Assert.Equal(string.Empty, errors.ToString());
+		}
+	}
+
+	[Fact]
+	public void Rule_TurnsGoByGuileAndEndCombatTurnHandsTheTurnOn()
+	{
+		using (Session s = Road(dir => NewGame(dir, "Ash", "Greave")))
+		{
+			List<int> order = new List<int>(Field<List<int>>("ActiveRoster"));
+			Assert.Equal(new[] { 0, 1, 4 }, order.OrderBy(i => i));
+			Assert.True(Actors()[order[0]].guile >= Actors()[order[1]].guile && Actors()[order[1]].guile >= Actors()[order[2]].guile);
+			int first = HeroTurn(s);
+			Assert.Equal(order[0], first);
+			int second = order[1];
+
+			// Waiting ends the turn: the hero leaves the active roster, marked TurnOver.
+			RightClick(s, Actors()[first].position);
+			Assert.Equal(second, Field<int>("whoseTurn"));
+			Assert.Equal(new[] { first }, Field<List<int>>("FinishedRoster"));
+			Assert.Contains(Actors()[first].conditions, c => c.thisCondition == condition.TurnOver);
+
+			// Once all have acted the round starts over, the first hero free of TurnOver.
+			RightClick(s, Actors()[second].position);
+			Assert.Equal(first, HeroTurn(s));
+			Assert.DoesNotContain(Actors()[first].conditions, c => c.thisCondition == condition.TurnOver);
 		}
 	}
 }

@@ -74,7 +74,6 @@ public class ExploreTests
 		return s.Run(right ? "click right" : "click", "wait 3");
 	}
 
-
 	// With a key in hand: through the locked door, the lever, and down the corridor to the yard.
 	// Returns what the screen showed, every half second, on the way down the corridor.
 	private static string WalkToTheYard(Session s)
@@ -109,7 +108,6 @@ public class ExploreTests
 	{
 		return (List<actor>)typeof(MapExplore).GetField("actors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Explore());
 	}
-
 
 	// The pointer over a HUD object (an item slot).
 	private static string Over(Component c)
@@ -161,6 +159,14 @@ public class ExploreTests
 			Go(s, 11, 13);
 			Assert.Equal(new Point(11, 13), Actors()[1].position);
 			Assert.Equal(new Point(12, 11), Actors()[0].position);
+			// 1 takes Ash back; F stops the others following, so Greave stays behind.
+			s.Run("key Alpha1", "wait 1", "key F", "wait 0.5");
+			Go(s, 13, 12);
+			Assert.Equal(new Point(13, 12), Actors()[0].position);
+			Assert.Equal(new Point(11, 13), Actors()[1].position);
+			// F again, and C calls him over to the leader.
+			s.Run("key F", "wait 0.5", "key C", "wait 3");
+			Assert.True(Gmath.Hyp(Actors()[1].position, Actors()[0].position) < 2);
 		}
 	}
 
@@ -197,6 +203,10 @@ public class ExploreTests
 		using (Session s = Level())
 		{
 			s.Run("press Okay", "wait 1");
+			// R searches: every item on the floor flashes.
+			int before = Engine.Objects.Count(o => o.name == "Effect");
+			s.Run("key R");
+			Assert.True(Engine.Objects.Count(o => o.name == "Effect") >= before + MapExplore.activeFile.floatingList.Count);
 			// The shiv: picked up from the floor, dragged onto the weapon slot.
 			Go(s, 10, 12);
 			Go(s, 10, 13, true);
@@ -299,7 +309,18 @@ public class ExploreTests
 			Assert.Null(Field<GameObject>("exitIcon"));
 			string after = WalkToTheYard(s);
 			Assert.Contains("Area Secured", after);
+			s.Run("wait 2");
 			Assert.NotNull(Field<GameObject>("exitIcon"));
+
+			// The yard's grate is another way out: its script quits to the escape cutscene.
+			Go(s, 45, 11);
+			Go(s, 45, 10, true);
+			string grate = s.Run("press Climb down");
+			for (int i = 0; i < 8; i++)
+			{
+				grate += s.Run("wait 0.5");
+			}
+			Assert.Contains("[scene] Cutscene", grate);
 		}
 	}
 
@@ -312,7 +333,13 @@ public class ExploreTests
 			Go(s, 46, 12);
 			string ask = Go(s, 47, 12, true) + s.Run("show");
 			Assert.Contains("Leave The Stocks of Lukatt?", ask);
-			string next = s.Run("press Exit Area", "wait 5", "show");
+			// The exit screens pass (no fight, so no experience), then the story goes on.
+			string next = s.Run("press Exit Area");
+			for (int i = 0; i < 12; i++)
+			{
+				next += s.Run("wait 0.5", "show");
+			}
+			Assert.Contains("No Experience Awarded", next);
 			LocationPagingData stocks = Paging.page.locationState.Single(l => l.name == "The Stocks of Lukatt");
 			// A new game holds the prison with status 4, which leaving keeps.
 			Assert.Equal(4, stocks.status);
@@ -320,8 +347,99 @@ public class ExploreTests
 			Assert.Contains(stocks.specialDataList, d => d.index == 10000 && d.position.Equals(new Point(14, 12)));
 			Assert.Contains(stocks.eventsList, e => e.ED.name == "Lever" && !e.ED.enabled);
 			Assert.Equal(0, Paging.page.kNor);
+			// The heroes are written back: Greave's rolled stats are kept.
+			Assert.True(Paging.page.heroes.Single(h => h.name == "Greave").attack > 0);
 			// The first escape from the prison is followed by its cutscene.
 			Assert.Contains("[scene] Cutscene", next);
+		}
+	}
+
+	[Fact]
+	public void J29_HelpSkillsTooltipAndEscapeToTitle()
+	{
+		using (Session s = Level())
+		{
+			s.Run("press Okay", "wait 1");
+			// H held: the help page comes up over the map (opaque), and goes when H is let go.
+			MeshFilter help = Engine.Objects.First(o => o.name == "Help").GetComponent<MeshFilter>();
+			Input.SetKey(KeyCode.H, true);
+			s.Run("wait 0.2");
+			Assert.Equal(255, help.mesh.colors32[0].a);
+			Input.SetKey(KeyCode.H, false);
+			s.Run("wait 0.2");
+			Assert.Equal(0, help.mesh.colors32[0].a);
+
+			// K brings the skills panel forward, K again puts it back.
+			s.Run("key K", "wait 0.5");
+			Assert.Equal(30, Field<tk2dSprite>("skillsPanel").transform.position.z);
+			s.Run("key K", "wait 0.5");
+			Assert.Equal(-10, Field<tk2dSprite>("skillsPanel").transform.position.z);
+
+			// Hovering an item in the pack names it in the detail panel.
+			Go(s, 12, 13, true);
+			s.Run(Over(Hud(0).itemPanels[0]), "click", "wait 0.5", "mouse 640 400", "wait 0.5");
+			string tip = s.Run(Over(Hud(0).itemPanels[0]), "wait 0.5", "show");
+			Assert.Contains("text \"Healing Potion\"", tip);
+
+			// Escape held counts down, then the title page loads.
+			Input.SetKey(KeyCode.Escape, true);
+			Assert.Contains("Quit to Title in 3", s.Run("wait 0.5", "show"));
+			string title = s.Run("wait 2");
+			Input.SetKey(KeyCode.Escape, false);
+			Assert.Contains("[scene] TitlePage", title);
+		}
+	}
+
+	[Fact]
+	public void GetPathGoesRoundTheWallThroughTheOpenDoor()
+	{
+		using (Session s = Level())
+		{
+			MapExplore.activeFile.solidData[14, 12] = 8;
+			actor ash = Actors()[0];
+			ash.position = new Point(13, 11);
+			moveSet ms = (moveSet)Call("GetMoveSet", ash);
+			List<Point> path = (List<Point>)Call("GetPath", ms, new Point(15, 11));
+			// Destination first, start last: four steps by the door, none through the wall.
+			Assert.Equal(new[] { new Point(15, 11), new Point(15, 12), new Point(14, 12), new Point(13, 12), new Point(13, 11) }, path);
+			Assert.DoesNotContain(new Point(14, 11), ms.range);
+		}
+	}
+
+	[Fact]
+	public void HealActorStopsAtMaximum()
+	{
+		using (Session s = Level())
+		{
+			actor ash = Actors()[0];
+			ash.HP = ash.HPMax - 3;
+			Call("HealActor", 0, 10);
+			Assert.Equal(ash.HPMax, ash.HP);
+		}
+	}
+
+	[Fact]
+	public void GetItemPriceAddsSlotAndEffects()
+	{
+		using (Session s = Level())
+		{
+			// Potion 100 + healing 10, times 1.1; weapon 30 + physical 2, times 1.2.
+			Assert.Equal(121, (int)Call("GetItemPrice", "Healing Potion"));
+			Assert.Equal(38, (int)Call("GetItemPrice", "Rusty Shiv"));
+		}
+	}
+
+	[Fact]
+	public void FindValidSpaceSkipsWallsEventsAndActors()
+	{
+		using (Session s = Level())
+		{
+			// Beside the wall: the loose stone's tile is taken, so the hall side is nearest.
+			Assert.Equal(new Point(15, 10), (Point)Call("FindValidSpace", new Point(14, 10), true));
+			Point ash = Actors()[0].position;
+			Point free = (Point)Call("FindValidSpace", ash, true);
+			Assert.NotEqual(ash, free);
+			Assert.True(Gmath.Hyp(ash, free) < 1.5f);
 		}
 	}
 }

@@ -85,10 +85,8 @@ public class TradeTests
 			hero.name = name;
 			hero.crime = "Rescuer";
 			hero.level = 1;
-			if (name == "Greave")
-			{
-				hero.inventory = new List<string> { "Worn Knife", "Worn Knife", "Stale Bread" };
-			}
+			hero.attack = hero.defense = hero.utility = hero.force = hero.guile = hero.magic = 20;
+			hero.inventory = name == "Greave" ? new List<string> { "Worn Knife", "Worn Knife" } : new List<string> { "Stale Bread", string.Empty };
 			Paging.page.heroes.Add(hero);
 			Paging.page.playedHeroes.Add(name);
 		}
@@ -100,6 +98,15 @@ public class TradeTests
 			place.name = Map;
 			place.status = 3;
 			Paging.page.locationState.Add(place);
+			foreach (string crime in new[] { "Provisioner", "Porter" })
+			{
+				SavedHero provider = new SavedHero();
+				provider.name = crime + " Jo";
+				provider.crime = crime;
+				provider.level = 1;
+				Paging.page.serviceProviders.Add(provider);
+			}
+			Paging.page.stash[0] = "Stale Bread";
 		}
 	}
 
@@ -156,57 +163,160 @@ public class TradeTests
 		return "mouse " + (int)p.x + " " + (int)p.y;
 	}
 
+	// The pack slot of a hero's HUD block.
+	private static ItemSlotScript Pack(int hero, int slot)
+	{
+		return Field<statblock[]>("sb")[hero].itemPanels[slot].GetComponent<ItemSlotScript>();
+	}
+
+	private static ItemSlotScript Slot(string array, int i)
+	{
+		return Field<ItemSlotScript[]>(array)[i];
+	}
+
 	[Fact]
-	public void Scratch2()
+	public void J21_MerchantSellsIntoThePackAndClosesToTheMap()
 	{
 		using (Session s = Post())
 		{
-			Paging.page.Money = 1200;
-			string o = Trade(s, 11, 12);
-			o += s.Run("press 0", "wait 1", "show");
-			o += "MONEY " + Paging.page.Money + " KEYS " + Paging.page.kNor + Paging.page.kRar + Paging.page.kPre + "\n";
-			o += s.Run("press 1", "wait 1");
-			o += "MONEY " + Paging.page.Money + " KEYS " + Paging.page.kNor + Paging.page.kRar + Paging.page.kPre + "\n";
-			o += s.Run("press Done", "wait 1", "press Okay", "wait 1", "show");
-			if (GameObject.Find("LookupScript") == null) new GameObject("LookupScript").AddComponent<LookupScript>();
-			o += "RECIPES " + LookupScript.recipes.Count + "\n";
-			statblock hud = Field<statblock[]>("sb")[0];
-			o += "PACK " + string.Join(",", Field<List<actor>>("actors")[0].pack.Select(p => p.name)) + "\n";
-			o += Trade(s, 12, 13);
-			ItemSlotScript[] smith = Field<ItemSlotScript[]>("smith");
-			o += s.Run(Over(hud.itemPanels[0]), "click", "wait 0.2", Over(smith[0]), "click", "wait 0.2", Over(hud.itemPanels[1]), "click", "wait 0.2", Over(smith[1]), "click", "wait 0.5", "show");
-			o += "SMITH " + smith[0].thisItem.name + "," + smith[1].thisItem.name + " HAND " + ItemFloatingScript.thisItem.name + "\n";
-			o += s.Run("press Combine", "wait 1", "show");
-			o += "SMITH " + smith[0].thisItem.name + "," + smith[1].thisItem.name + " HAND " + ItemFloatingScript.thisItem.name + "\n";
-			o += s.Run(Over(hud.itemPanels[0]), "click", "wait 0.2", Over(hud.itemPanels[2]), "click", "wait 0.2", Over(smith[0]), "click", "wait 0.2");
-			o += s.Run(Over(hud.itemPanels[0]), "click", "wait 0.2", Over(smith[1]), "click", "wait 0.5", "press Combine", "wait 0.5", "show");
-			o += "SMITH " + smith[0].thisItem.name + "," + smith[1].thisItem.name + " HAND " + ItemFloatingScript.thisItem.name + "\n";
-			o += s.Run("press Done", "wait 1", "show");
-			o += "FLOOR " + string.Join(",", MapExplore.activeFile.floatingList.Select(f => f.thisItem.name + "@" + f.position.x + "," + f.position.y)) + "\n";
-			o += "PACK " + string.Join(",", Field<List<actor>>("actors")[0].pack.Select(p => p.name)) + "\n";
-			System.IO.File.WriteAllText("/tmp/trade-scratch3.txt", o);
+			string panel = Trade(s, 13, 12);
+			Assert.Contains("\"Mercer\"", panel);
+			Assert.Contains("\"Healing Potion\"", panel);
+			Assert.Contains("\"121$\"", panel);
+			Assert.Contains("\"Stale Bread\"", panel);
+			Assert.Contains("\"23$\"", panel);
+
+			s.Run("press 1", "wait 0.5");
+			Assert.Equal(127, Paging.page.Money);
+			Assert.Equal("Stale Bread", ItemFloatingScript.thisItem.name);
+			s.Run(Over(Pack(1, 1)), "click", "wait 0.5");
+			Assert.Equal("Stale Bread", Field<List<actor>>("actors")[1].pack[1].name);
+
+			string map = s.Run("press Done", "wait 1", "press Okay", "wait 1", "show");
+			Assert.DoesNotContain("\"Buy\"", map);
+			Assert.Contains("\"127$\"", map);
+			Assert.False(Field<bool>("suspend"));
 		}
 	}
 
 	[Fact]
-	public void Scratch()
+	public void J21_ShopRefusesWithoutMoneyOrRoom()
 	{
 		using (Session s = Post())
 		{
-			var traces = new List<string>();
-			System.AppDomain.CurrentDomain.FirstChanceException += (a, e) => { if (e.Exception is System.IndexOutOfRangeException && traces.Count < 3) traces.Add(System.Environment.StackTrace); };
-			string o = Trade(s, 13, 12);
-			o += s.Run("press 0", "wait 1", "show");
-			o += "MONEY " + Paging.page.Money + " HAND " + ItemFloatingScript.thisItem.name + "\n";
-			o += s.Run("press 1", "wait 1", "show");
-			o += "MONEY " + Paging.page.Money + " HAND " + ItemFloatingScript.thisItem.name + "\n";
-			o += s.Run("press 1", "wait 1", "show");
-			o += "MONEY " + Paging.page.Money + " HAND " + ItemFloatingScript.thisItem.name + "\n";
-			o += s.Run(Over(Field<statblock[]>("sb")[0].itemPanels[0]), "click", "wait 1");
-			o += "PACK " + string.Join(",", Field<List<actor>>("actors")[0].pack.Select(p => p.name)) + " HAND " + ItemFloatingScript.thisItem.name + "\n";
-			o += s.Run("press Done", "wait 1", "show", "press Okay", "wait 1", "show");
-			System.IO.File.WriteAllText("/tmp/trade-scratch2.txt", o + string.Join("\n----\n", traces));
-			System.IO.File.WriteAllText("/tmp/trade-scratch.txt", s.Out);
+			Trade(s, 13, 12);
+			s.Run("press 0", "wait 0.5");
+			Assert.Equal(29, Paging.page.Money);
+			Assert.Equal("Healing Potion", ItemFloatingScript.thisItem.name);
+			// 29$ left: the potion's Buy is greyed out and does nothing.
+			s.Run("press 0", "wait 0.5");
+			Assert.Equal(29, Paging.page.Money);
+			// The bread is affordable, but the hand still holds the potion.
+			string full = s.Run("press 1", "wait 0.2", "show");
+			Assert.Contains("Hands Full!", full);
+			Assert.Equal(29, Paging.page.Money);
+			Assert.Equal("Healing Potion", ItemFloatingScript.thisItem.name);
+		}
+	}
+
+	[Fact]
+	public void J21_LocksmithSellsKeysItCanBePaidFor()
+	{
+		using (Session s = Post())
+		{
+			Paging.page.Money = 1200;
+			string panel = Trade(s, 11, 12);
+			Assert.Contains("\"Normal Key\"", panel);
+			Assert.Contains("\"Rare Key\"", panel);
+			Assert.Contains("\"1000$\"", panel);
+			s.Run("press 0", "wait 0.5");
+			Assert.Equal(1, Paging.page.kNor);
+			Assert.Equal(700, Paging.page.Money);
+			// A rare key costs 1000: refused.
+			s.Run("press 1", "wait 0.5");
+			Assert.Equal(0, Paging.page.kRar);
+			Assert.Equal(700, Paging.page.Money);
+			string map = s.Run("press Done", "wait 1", "press Okay", "wait 1", "show");
+			Assert.DoesNotContain("\"Normal Key\"", map);
+		}
+	}
+
+	[Fact]
+	public void J21_BlacksmithCombinesByRecipeAndRefusesOtherPairs()
+	{
+		using (Session s = Post())
+		{
+			Assert.Contains("\"Forge\"", Trade(s, 12, 13));
+			s.Run(Over(Pack(0, 0)), "click", "wait 0.2", Over(Slot("smith", 0)), "click", "wait 0.2");
+			s.Run(Over(Pack(0, 1)), "click", "wait 0.2", Over(Slot("smith", 1)), "click", "wait 0.5");
+			Assert.Contains("\"Worn Knife\"", s.Run("show"));
+			s.Run("press Combine", "wait 0.5");
+			Assert.Equal("Dagger", ItemFloatingScript.thisItem.name);
+			Assert.Equal(string.Empty, Slot("smith", 0).thisItem.name);
+
+			// A dagger and a loaf of bread make nothing.
+			s.Run(Over(Slot("smith", 0)), "click", "wait 0.2", Over(Pack(1, 0)), "click", "wait 0.2", Over(Slot("smith", 1)), "click", "wait 0.5");
+			string refused = s.Run("press Combine", "wait 0.2", "show");
+			Assert.Contains("Unsuccessful", refused);
+			Assert.Equal("Dagger", Slot("smith", 0).thisItem.name);
+			Assert.Equal("Stale Bread", Slot("smith", 1).thisItem.name);
+
+			// Done leaves what is still on the forge at the leader's feet.
+			s.Run("press Done", "wait 1", "press Okay", "wait 1");
+			Assert.Contains(MapExplore.activeFile.floatingList, f => f.thisItem.name == "Dagger" && f.position.Equals(new Point(12, 12)));
+			Assert.Contains(MapExplore.activeFile.floatingList, f => f.thisItem.name == "Stale Bread");
+		}
+	}
+
+	[Fact]
+	public void J28_StrongholdManagementHiresAndCancelsServices()
+	{
+		using (Session s = Post(true))
+		{
+			string manage = s.Run("key C", "wait 1", "show");
+			foreach (string label in new[] { "Manpower", "Upkeep", "Surplus", "Capacity", "Vacancy", "Potential Services", "Quartermaster\\nMax 1", "None" })
+			{
+				Assert.Contains("\"" + label + "\"", manage);
+			}
+			// Quartermaster and Porter hired; the greyed Quartermaster leaves the press to the
+			// hired one, which cancels it.
+			s.Run("press servicepanel0", "wait 0.5", "press servicepanel5", "wait 0.5");
+			Assert.Contains("\"Porter\\n400\"", s.Run("show"));
+			s.Run("press servicepanel0", "wait 0.5", "key C", "wait 1");
+			Assert.Equal(new[] { "Porter" }, Paging.page.selectedServices);
+			Assert.DoesNotContain("\"Manpower\"", s.Run("show"));
+		}
+	}
+
+	[Fact]
+	public void J28_StrongholdInventoryMovesItemsBetweenStashQuartermasterSaleAndPorter()
+	{
+		using (Session s = Post(true))
+		{
+			string inventory = s.Run("key F", "wait 1", "show");
+			foreach (string label in new[] { "Stash", "Quartermaster", "Try to Sell", "Porter" })
+			{
+				Assert.Contains("\"" + label + "\"", inventory);
+			}
+			// Left click picks the left hero, right click the right one.
+			tk2dSprite[] people = Field<tk2dSprite[]>("peopleSlice");
+			s.Run(Over(people[0]), "click", "wait 0.5", Over(people[1]), "click right", "wait 0.5");
+			Assert.Equal("Greave", Field<TextMesh>("LSLabel").text);
+			Assert.Equal("Moria", Field<TextMesh>("RSLabel").text);
+			Assert.Equal("Worn Knife", Slot("itemCache", 3).thisItem.name);
+
+			// The stash loaf dragged to the quartermaster.
+			s.Run(Over(Slot("stash", 0)), "down", "wait 0.2", Over(Slot("qm", 0)), "up", "wait 0.2");
+			// A knife taken from Greave's pack (the pack is laid out again as it leaves) and put
+			// up for sale; the other one given to the porter.
+			s.Run(Over(Slot("itemCache", 3)), "down", "wait 0.2", Over(Slot("sale", 0)), "up", "click", "wait 0.2");
+			s.Run(Over(Slot("itemCache", 4)), "down", "wait 0.2", Over(Slot("porterInventory", 0)), "up", "click", "wait 0.2");
+			s.Run("key F", "wait 1");
+			Assert.Equal(string.Empty, Paging.page.stash[0]);
+			Assert.Equal("Stale Bread", Paging.page.qm[0]);
+			Assert.Equal("Worn Knife", Paging.page.sale[0]);
+			Assert.Equal("Worn Knife", Paging.page.porterInventory[0]);
+			Assert.DoesNotContain("Worn Knife", Paging.page.heroes[0].inventory);
 		}
 	}
 }
