@@ -88,12 +88,12 @@ namespace UnityEngine
 						object r = Call(mb, "Start");
 						if (r is IEnumerator e) StartCoroutine(mb, e, null);
 					}
+			MouseEvents();
 			foreach (GameObject g in objs)
 				foreach (MonoBehaviour mb in Behaviours(g))
 					if (mb.started && mb.enabled && !g.destroyed && g.activeInHierarchy) Call(mb, "Update");
 
 			RunCoroutines();
-			MouseEvents();
 
 			objs = SceneObjects().ToArray();
 			foreach (GameObject g in objs)

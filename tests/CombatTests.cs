@@ -9,22 +9,8 @@ using Xunit;
 /// J18, J19, J20, J30: encounters in MapExplore on Lukatt Road (a room with the Lukatt Guard in
 /// sight of the start), after a new game with the player "Ash" and the rescuer Greave.
 /// </summary>
-public class CombatTests : System.IDisposable
+public class CombatTests
 {
-	// The stand-in reports exceptions in game code on the error stream, and the frame goes on.
-	private readonly StringWriter errors = new StringWriter();
-	private readonly TextWriter console = System.Console.Error;
-
-	public CombatTests()
-	{
-		System.Console.SetError(errors);
-	}
-
-	public void Dispose()
-	{
-		System.Console.SetError(console);
-	}
-
 	// What a new game leaves behind: the player's Roster portrait and the heroes in Paging.page.
 	private static void NewGame(string dir, params string[] party)
 	{
@@ -108,15 +94,6 @@ public class CombatTests : System.IDisposable
 		return typeof(MapExplore).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Explore(), args);
 	}
 
-	static string Dump()
-	{
-		string r = "whoseTurn=" + Field<int>("whoseTurn") + " turnBase=" + Field<bool>("turnBase") + " ready=" + Field<bool>("ready")
-			+ " CR=" + string.Join(",", Field<List<int>>("CombatRoster")) + " AR=" + string.Join(",", Field<List<int>>("ActiveRoster")) + " FR=" + string.Join(",", Field<List<int>>("FinishedRoster")) + "\n";
-		foreach (actor a in Field<List<actor>>("actors"))
-			r += a.name + " b=" + a.behavior + " p=" + a.position.x + "," + a.position.y + " hp=" + a.HP + "/" + a.HPMax + " risk=" + a.risk + " g=" + a.guile + " cond=" + string.Join("|", a.conditions.Select(c => c.thisCondition)) + "\n";
-		return r;
-	}
-
 	private static List<actor> Actors()
 	{
 		return Field<List<actor>>("actors");
@@ -127,35 +104,47 @@ public class CombatTests : System.IDisposable
 		return Actors().Skip(4).FirstOrDefault(a => a.name == "Lukatt Guard");
 	}
 
-	// The pointer over a map tile, from where the camera is now.
+	// The pointer over a map tile, from where the camera is now (MapExplore's own cursor rule).
 	private static string Tile(Point p)
 	{
-		Vector3 c = Camera.main.transform.position;
+		Vector3 c = Camera.main.transform.localPosition;
 		return "mouse " + (int)(40 * (p.x - p.y) - c.x + Screen.width / 2) + " " + (int)(c.y + Screen.height / 2 - (20 * (p.x + p.y) + 20));
 	}
 
 	private static string RightClick(Session s, Point p)
 	{
-		// The camera settles on whoever acts first.
-		s.Run("wait 0.5", Tile(p));
+		// The camera glides after whoever acts; the pointer follows until it settles.
+		string at = string.Empty;
+		for (int i = 0; i < 60 && at != Tile(p); i++)
+		{
+			at = Tile(p);
+			s.Run(at, "frames 3");
+		}
 		return s.Run("click right", "wait 2");
 	}
 
-	// Plays on until a hero holds the turn and the game waits for input.
+	// Plays on, while the combat lasts, until a hero holds the turn and the game waits for input.
 	private static int HeroTurn(Session s)
 	{
-		for (int i = 0; i < 40 && Explore() != null && !(Field<bool>("ready") && Field<bool>("turnBase") && Field<int>("whoseTurn") < 4); i++)
+		for (int i = 0; i < 40 && Explore() != null && Field<bool>("turnBase") && !(Field<bool>("ready") && Field<int>("whoseTurn") < 4); i++)
 		{
 			s.Run("wait 0.5");
 		}
 		return Explore() == null ? -1 : Field<int>("whoseTurn");
 	}
 
-	// Heroes out of the guard's reach wait on their own tile until one stands beside it.
+	// The game asks for a clear line both ways before an attack.
+	private static bool InSight(Point a, Point b)
+	{
+		return (bool)Call("ClearPathBetween", a, b, false) && (bool)Call("ClearPathBetween", b, a, false);
+	}
+
+	// Heroes out of the guard's reach (or with a bandmate in the line) wait on their own tile
+	// until one stands beside it.
 	private static int HeroBesideTheGuard(Session s)
 	{
 		int h = HeroTurn(s);
-		while ((int)Gmath.Hyp(Actors()[h].position, Guard().position) > 1)
+		while ((int)Gmath.Hyp(Actors()[h].position, Guard().position) > 1 || !InSight(Actors()[h].position, Guard().position))
 		{
 			RightClick(s, Actors()[h].position);
 			h = HeroTurn(s);
@@ -193,17 +182,10 @@ public class CombatTests : System.IDisposable
 
 			// A reckless (Shift) attack sends the hero to the back of the queue for another action.
 			h = HeroBesideTheGuard(s);
-			s.Run("wait 0.5", Tile(Guard().position), "frames 1");
-			RaycastHit hit;
-			bool rh = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit);
-			File.AppendAllText("/tmp/ct/j18.txt", "=======\n" + Dump() + Tile(Guard().position) + " cam " + Camera.main.transform.position + " hit " + rh + " " + (rh ? hit.collider.gameObject.name : "") + " mapC " + Field<Point>("mapC").x + "," + Field<Point>("mapC").y + "\n");
-			Input.SetKey(KeyCode.LeftShift, true);
-			Assert.Contains("Reckless", s.Run("frames 2", "show"));
+			Assert.Contains("Reckless", s.Run("keydown LeftShift", "frames 2", "show"));
 			RightClick(s, Guard().position);
-			Input.SetKey(KeyCode.LeftShift, false);
-			s.Run("frames 2");
-			File.AppendAllText("/tmp/ct/j18.txt", "-------\n" + Dump() + errors);
-			Assert.True(Actors()[h].risk > 0 || Field<List<int>>("FinishedRoster").Contains(h));
+			s.Run("keyup LeftShift", "frames 2");
+			Assert.True(Actors()[h].risk > 0);
 			Assert.Contains(h, Field<List<int>>("ActiveRoster"));
 
 			// The last blow: the guard drops its shiv, the XP bonus grows and combat ends.
@@ -218,7 +200,7 @@ public class CombatTests : System.IDisposable
 			Assert.True(Explore().XPBonus >= 0.1f);
 			Assert.False(Field<bool>("turnBase"));
 			Assert.Equal(0, Engine.Objects.Count(o => o.name == "QP"));
-			Assert.Equal(string.Empty, errors.ToString());
+			Assert.DoesNotContain("Exception", s.Out);
 		}
 	}
 
@@ -236,7 +218,7 @@ public class CombatTests : System.IDisposable
 			Assert.Contains("[scene] GameOver", s.Out);
 			Assert.True(File.Exists(s.File("Temp/GOS.png")));
 			Assert.True(Paging.page.heroes.Single(h => h.name == "Ash").incapacitated);
-			Assert.Equal(string.Empty, errors.ToString());
+			Assert.DoesNotContain("Exception", s.Out);
 		}
 	}
 
@@ -266,9 +248,14 @@ public class CombatTests : System.IDisposable
 			Assert.Equal(1, Paging.page.enemiesSpared);
 
 			// The guard is offered ransom or recruitment; recruited, it joins the band.
-			for (int i = 0; i < 8 && Guard() != null; i++)
+			for (int i = 0; i < 10 && Guard() != null; i++)
 			{
-				HeroTurn(s);
+				int h = HeroTurn(s);
+				if (!(bool)Call("ClearPathBetween", Guard().position, Actors()[h].position, false))
+				{
+					RightClick(s, Actors()[h].position);
+					continue;
+				}
 				Call("AddCondition", Guard(), condition.Hesitant);
 				RightClick(s, Guard().position);
 				string offer = s.Run("press Negotiate", "wait 1", "show");
@@ -279,7 +266,7 @@ public class CombatTests : System.IDisposable
 			}
 			Assert.Contains(Paging.page.heroes, h => h.name == "Lukatt Guard");
 			Assert.Equal("Lukatt Guard", Actors()[2].name);
-			Assert.Equal(string.Empty, errors.ToString());
+			Assert.DoesNotContain("Exception", s.Out);
 		}
 	}
 
@@ -326,7 +313,7 @@ public class CombatTests : System.IDisposable
 			Assert.Contains(Paging.page.heroes, h => h.name == "Kirilo");
 			Assert.Equal("Kirilo", Actors()[2].name);
 			Assert.Contains("Kirilo - Rescuer", s.Run("show"));
-			Assert.Equal(string.Empty, errors.ToString());
+			Assert.DoesNotContain("Exception", s.Out);
 		}
 	}
 
@@ -362,7 +349,7 @@ public class CombatTests : System.IDisposable
 			Assert.DoesNotContain(Paging.page.heroes, h => h.name == "Borgnina");
 			Assert.DoesNotContain(Actors(), a => a.name == "Borgnina");
 			Assert.Equal(1, Paging.page.alliesAbandoned);
-			Assert.Equal(string.Empty, errors.ToString());
+			Assert.DoesNotContain("Exception", s.Out);
 		}
 	}
 
@@ -419,7 +406,7 @@ public class CombatTests : System.IDisposable
 			Guard().HP = 1;
 			for (int i = 0; i < 8 && Guard() != null; i++)
 			{
-				if (!Actors()[4].conditions.Any(c => c.thisCondition == condition.Poison))
+				if (!Guard().conditions.Any(c => c.thisCondition == condition.Poison))
 				{
 					Call("AddCondition", Guard(), condition.Poison);
 				}
@@ -429,7 +416,7 @@ public class CombatTests : System.IDisposable
 			s.Run("wait 1");
 			Assert.False(Field<bool>("turnBase"));
 			Assert.DoesNotContain(greave.conditions, c => c.thisCondition == condition.Poison);
-			Assert.Equal(string.Empty, errors.ToString());
+			Assert.DoesNotContain("Exception", s.Out);
 		}
 	}
 

@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// One run of the program on a temporary copy of game/: starts the host in the boot scene and
-/// plays input lines as a user types them. Out holds what the program printed.
+/// plays input lines as a user types them. Out holds what the program printed (errors too).
 /// </summary>
 public sealed class Session : IDisposable
 {
@@ -15,6 +15,7 @@ public sealed class Session : IDisposable
 	public readonly GameHost Host;
 	private readonly StringWriter output = new StringWriter();
 	private readonly TextWriter console = Console.Out;
+	private readonly TextWriter errors = Console.Error;
 
 	public Session(Action<string> prepare = null, string scene = "Initialize")
 	{
@@ -25,6 +26,7 @@ public sealed class Session : IDisposable
 			prepare(Data);
 		}
 		Console.SetOut(output);
+		Console.SetError(output);
 		Host = new GameHost(Data);
 		Host.Start(scene);
 	}
@@ -52,6 +54,7 @@ public sealed class Session : IDisposable
 	public void Dispose()
 	{
 		Console.SetOut(console);
+		Console.SetError(errors);
 		UnityEngine.Engine.LoadLevel("Empty");
 		try { Directory.Delete(Data, true); } catch (IOException) { }
 	}
