@@ -80,11 +80,7 @@ public class EditorTests : System.IDisposable
 			s.Run("button File", "button Interpret a PNG", "button Room", "button Discard current map and interpret", "button Floor Plan");
 
 			// A floor drag from (76, 92) to (78, 94); the annex gets a wall rim.
-			s.Run("mouse " + Cell(76, 92));
-			Input.SetMouseButton(0, true);
-			s.Run("frames 1", "mouse " + Cell(78, 94));
-			Input.SetMouseButton(0, false);
-			s.Run("frames 1");
+			s.Run("mouse " + Cell(76, 92), "down", "mouse " + Cell(78, 94), "up");
 
 			// Wall swatch 5 is a door; one locked, one the exit. D sets the drop-off under the pointer.
 			s.Run("click 230 450", "click " + Cell(81, 83), "click " + Cell(76, 88),

@@ -362,11 +362,9 @@ public class ExploreTests
 			s.Run("press Okay", "wait 1");
 			// H held: the help page comes up over the map (opaque), and goes when H is let go.
 			MeshFilter help = Engine.Objects.First(o => o.name == "Help").GetComponent<MeshFilter>();
-			Input.SetKey(KeyCode.H, true);
-			s.Run("wait 0.2");
+			s.Run("keydown H", "wait 0.2");
 			Assert.Equal(255, help.mesh.colors32[0].a);
-			Input.SetKey(KeyCode.H, false);
-			s.Run("wait 0.2");
+			s.Run("keyup H", "wait 0.2");
 			Assert.Equal(0, help.mesh.colors32[0].a);
 
 			// K brings the skills panel forward, K again puts it back.
@@ -382,10 +380,8 @@ public class ExploreTests
 			Assert.Contains("text \"Healing Potion\"", tip);
 
 			// Escape held counts down, then the title page loads.
-			Input.SetKey(KeyCode.Escape, true);
-			Assert.Contains("Quit to Title in 3", s.Run("wait 0.5", "show"));
-			string title = s.Run("wait 2");
-			Input.SetKey(KeyCode.Escape, false);
+			Assert.Contains("Quit to Title in 3", s.Run("keydown Escape", "wait 0.5", "show"));
+			string title = s.Run("wait 2", "keyup Escape");
 			Assert.Contains("[scene] TitlePage", title);
 		}
 	}

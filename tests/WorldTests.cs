@@ -110,9 +110,7 @@ public class WorldTests
 	/// <summary>Turns an input axis for a few frames, as the mouse wheel or a stick does.</summary>
 	private static void Axis(Session s, string axis, float value, int frames = 1)
 	{
-		Input.SetAxis(axis, value);
-		s.Run("frames " + frames);
-		Input.SetAxis(axis, 0);
+		s.Run("axis " + axis + " " + value, "frames " + (frames - 1), "axis " + axis + " 0");
 	}
 
 	/// <summary>The text of the info panel's title.</summary>
