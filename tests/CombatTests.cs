@@ -27,12 +27,7 @@ public class CombatTests
 		{
 			record[20 + i * 4] = 255;
 		}
-		Texture2D portrait = new Texture2D(64, 64);
-		for (int i = 0; i < 60; i++)
-		{
-			portrait.SetPixel(i % 2 * 63, i / 2, new Color32(record[i * 3], record[i * 3 + 1], record[i * 3 + 2], 255));
-		}
-		File.WriteAllBytes(Path.Combine(dir, "Roster/Ash.png"), portrait.EncodeToPNG());
+		Session.Portrait(Path.Combine(dir, "Roster/Ash.png"), record);
 
 		Paging.page = new Progress();
 		Paging.page.party = new string[] { "Ash", string.Empty, string.Empty, string.Empty };

@@ -90,7 +90,7 @@ public class CreationTests
 		{
 			record[20 + i * 4] = 128;
 		}
-		using (Session s = new Session(prepare: dir => Portrait(Path.Combine(dir, "Roster/Tia.png"), record)))
+		using (Session s = new Session(prepare: dir => Session.Portrait(Path.Combine(dir, "Roster/Tia.png"), record)))
 		{
 			s.Run(NewCharacter);
 			s.Run("press Load Outfit", "wait 1", "press Tia", "wait 1");
@@ -169,16 +169,6 @@ public class CreationTests
 			Assert.Contains("text \"Unspent Points : 1\"", shown);
 			Assert.DoesNotContain("text \"Timid\"", shown);
 		}
-	}
-
-	private static void Portrait(string file, byte[] record)
-	{
-		Texture2D t = new Texture2D(64, 64);
-		for (int i = 0; i < 60; i++)
-		{
-			t.SetPixel(63 * (i % 2), i / 2, new Color32(record[i * 3], record[1 + i * 3], record[2 + i * 3], 0));
-		}
-		File.WriteAllBytes(file, t.EncodeToPNG());
 	}
 
 	private static T Field<T>(object o, string name)

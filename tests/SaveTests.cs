@@ -48,12 +48,7 @@ public class SaveTests
 			{
 				record[20 + i * 4] = 255;
 			}
-			Texture2D t = new Texture2D(64, 64);
-			for (int i = 0; i < 60; i++)
-			{
-				t.SetPixel(63 * (i % 2), i / 2, new Color32(record[i * 3], record[i * 3 + 1], record[i * 3 + 2], 0));
-			}
-			File.WriteAllBytes(Path.Combine(data, "Roster", h.name + ".png"), t.EncodeToPNG());
+			Session.Portrait(Path.Combine(data, "Roster", h.name + ".png"), record);
 		}
 	}
 

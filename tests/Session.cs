@@ -46,6 +46,20 @@ public sealed class Session : IDisposable
 		return output.ToString().Substring(from);
 	}
 
+	/// <summary>
+	/// Writes a roster portrait carrying the 180-byte character record in its columns 0 and 63,
+	/// in clear pixels, as character creation writes it.
+	/// </summary>
+	public static void Portrait(string file, byte[] record)
+	{
+		UnityEngine.Texture2D t = new UnityEngine.Texture2D(64, 64);
+		for (int i = 0; i < 60; i++)
+		{
+			t.SetPixel(63 * (i % 2), i / 2, new UnityEngine.Color32(record[i * 3], record[1 + i * 3], record[2 + i * 3], 0));
+		}
+		System.IO.File.WriteAllBytes(file, t.EncodeToPNG());
+	}
+
 	public string File(string relative)
 	{
 		return Path.Combine(Data, relative);
