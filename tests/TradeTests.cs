@@ -13,27 +13,10 @@ public class TradeTests
 {
 	private const string Map = "Trade Post";
 
-	// The trade post: a walled room, the party starting at (12,12) with the merchant east, the
-	// locksmith west and the blacksmith south of it, and sleeping spots along the far wall.
+	// The trade post: a walled room, the party starting at (12,12) with the shipped merchant east,
+	// locksmith west and blacksmith south of it, and sleeping spots along the far wall.
 	private static void TradePost(string dir, bool stronghold)
 	{
-		List<item> catalogue = (List<item>)EasySerializer.DeserializeObjectFromFile(Path.Combine(dir, "CATALOGUE/cat.bbc"));
-		item knife = new item();
-		knife.name = "Worn Knife";
-		knife.index = 2;
-		knife.slot = itemSlot.Weapon;
-		item dagger = new item();
-		dagger.name = "Dagger";
-		dagger.index = 3;
-		dagger.slot = itemSlot.Weapon;
-		catalogue.Add(knife);
-		catalogue.Add(dagger);
-		EasySerializer.SerializeObjectToFile(catalogue, Path.Combine(dir, "CATALOGUE/cat.bbc"));
-
-		Sheet(dir, "Guard", "Mercer", 4, "Healing Potion", "Stale Bread");
-		Sheet(dir, "Guard", "Lockwood", 7);
-		Sheet(dir, "Guard", "Smithy", 9);
-
 		ushort[,] floor = new ushort[160, 160];
 		ushort[,] solid = new ushort[160, 160];
 		ushort[,] special = new ushort[160, 160];
@@ -108,19 +91,6 @@ public class TradeTests
 			}
 			Paging.page.stash[0] = "Stale Bread";
 		}
-	}
-
-	// An NPC sheet copied from a shipped one, with its behaviour code and bound wares.
-	private static void Sheet(string dir, string from, string name, int behaviour, params string[] wares)
-	{
-		NPC sheet = (NPC)EasySerializer.DeserializeObjectFromFile(Path.Combine(dir, "NPCRoster/Lukatt " + from + ".npc"));
-		sheet.cBehaviour = behaviour;
-		sheet.boundItems = new string[8];
-		for (int i = 0; i < 8; i++)
-		{
-			sheet.boundItems[i] = i < wares.Length ? wares[i] : string.Empty;
-		}
-		EasySerializer.SerializeObjectToFile(sheet, Path.Combine(dir, "NPCRoster/" + name + ".npc"));
 	}
 
 	private static Session Post(bool stronghold = false)
