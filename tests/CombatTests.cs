@@ -315,7 +315,7 @@ public class CombatTests
 	[Fact]
 	public void J20_ABandmateAtTheStrongholdTalksAndIsDismissed()
 	{
-		// Lukatt Road held as the band's stronghold, with three sleeping spots.
+		// Lukatt Road held as the band's stronghold, with three sleeping spots in place of its own.
 		using (Session s = Road(dir =>
 		{
 			NewGame(dir, "Ash", "Greave", "Borgnina");
@@ -327,6 +327,16 @@ public class CombatTests
 			EditMap(dir, map =>
 			{
 				map.attendee[15, 11] = null;
+				for (int x = 0; x < 160; x++)
+				{
+					for (int y = 0; y < 160; y++)
+					{
+						if (map.specialData[x, y] >= 200)
+						{
+							map.specialData[x, y] = 0;
+						}
+					}
+				}
 				map.specialData[12, 10] = 201;
 				map.specialData[13, 12] = 202;
 				map.specialData[12, 13] = 203;
