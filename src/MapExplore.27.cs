@@ -70,7 +70,15 @@ public partial class MapExplore : MonoBehaviour
 			}
 		}
 		
-		coords = new Vector2(Screen.width/2-80+32, Screen.height/2-2*60-142-80+32);
+		MakeChallengeButtons(ButtonHandler_HealInjury);
+	}
+	
+	/// <summary>
+	/// The twelve dice buttons of a challenge, wired to onClick.
+	/// </summary>
+	void MakeChallengeButtons(System.Action<tk2dUIItem> onClick)
+	{
+		Vector2 coords = new Vector2(Screen.width/2-80+32, Screen.height/2-2*60-142-80+32);
 		
 		challengeButtons = new GameObject[12];
 		
@@ -79,7 +87,8 @@ public partial class MapExplore : MonoBehaviour
 			int x = 0;
 			int y = 0;
 			
-			// Same 2-4-4-2 diamond as DoChallenge.
+			// The twelve buttons form a 2-4-4-2 diamond. Rows 0 and 3 use columns 1..2, and
+			// rows 1 and 2 use columns 0..3.
 			if (i < 2)
 			{
 				x = 1+i;
@@ -100,11 +109,12 @@ public partial class MapExplore : MonoBehaviour
 				y = 2;
 			}
 			
+		
 			Vector2 iconPos = new Vector2(x*32, y*32);
-			
+
 			challengeButtons[i] = PGUI.MakeGUIChallengeButton(cam, (coords + iconPos));
-			uiIBtn = challengeButtons[i].GetComponent<tk2dUIItem>();
-			uiIBtn.OnClickUIItem+= ButtonHandler_HealInjury;
+		    tk2dUIItem uiIBtn = challengeButtons[i].GetComponent<tk2dUIItem>();
+		    uiIBtn.OnClickUIItem+= onClick;
 			
 			priorityGui.Add(challengeButtons[i]);
 		}

@@ -63,29 +63,7 @@ public partial class MapExplore : MonoBehaviour
             slot.slot = ware.slot;
             priorityGui.Add(shop.merch[i].icon.gameObject);
 
-            shop.merch[i].nameLabel = PGUI.MakeLabel("MerchName" + i.ToString(), rowPos + new Vector3(24, 0, 0), ware.name, 1, 200, false, TextAnchor.MiddleLeft);
-            shop.merch[i].nameLabel.transform.parent = cam.transform;
-            priorityGui.Add(shop.merch[i].nameLabel.gameObject);
-
-            shop.merch[i].priceLabel = PGUI.MakeLabel("MerchPrice" + i.ToString(), rowPos + new Vector3(240, 0, 0), price.ToString() + "$", 1, 80, false, TextAnchor.MiddleRight);
-            shop.merch[i].priceLabel.transform.parent = cam.transform;
-            priorityGui.Add(shop.merch[i].priceLabel.gameObject);
-
-            // ButtonHandler_BuyItem reads the row index back from the button's name.
-            button = PGUI.MakeGUIButton(cam, row + new Vector2(330, 0), "Buy");
-            button.name = i.ToString();
-            uiIBtn = button.GetComponent<tk2dUIItem>();
-            uiIBtn.OnClickUIItem+=ButtonHandler_BuyItem;
-            shop.merch[i].button = button;
-            priorityGui.Add(button);
-
-            if (Paging.page.Money < shop.merch[i].price)
-            {
-                shop.merch[i].nameLabel.color = Color.grey;
-                shop.merch[i].priceLabel.color = Color.grey;
-                shop.merch[i].button.GetComponentInChildren<TextMesh>().renderer.enabled = false;
-                shop.merch[i].button.GetComponent<tk2dUIItem>().enabled = false;
-            }
+            MerchRow(i, ware.name, row, rowPos, ButtonHandler_BuyItem);
         }
 
         button = PGUI.MakeGUIButton(cam, coords+new Vector2(0,138), "Done");
@@ -135,35 +113,43 @@ public partial class MapExplore : MonoBehaviour
             shop.merch[i].icon.transform.parent = cam.transform;
             priorityGui.Add(shop.merch[i].icon.gameObject);
 
-            shop.merch[i].nameLabel = PGUI.MakeLabel("MerchName" + i.ToString(), rowPos + new Vector3(24, 0, 0), shop.merch[i].name, 1, 200, false, TextAnchor.MiddleLeft);
-            shop.merch[i].nameLabel.transform.parent = cam.transform;
-            priorityGui.Add(shop.merch[i].nameLabel.gameObject);
-
-            shop.merch[i].priceLabel = PGUI.MakeLabel("MerchPrice" + i.ToString(), rowPos + new Vector3(240, 0, 0), shop.merch[i].price.ToString() + "$", 1, 80, false, TextAnchor.MiddleRight);
-            shop.merch[i].priceLabel.transform.parent = cam.transform;
-            priorityGui.Add(shop.merch[i].priceLabel.gameObject);
-
-            // ButtonHandler_BuyKey reads the key kind back from the button's name.
-            button = PGUI.MakeGUIButton(cam, row + new Vector2(330, 0), "Buy");
-            button.name = i.ToString();
-            uiIBtn = button.GetComponent<tk2dUIItem>();
-            uiIBtn.OnClickUIItem+=ButtonHandler_BuyKey;
-            shop.merch[i].button = button;
-            priorityGui.Add(button);
-
-            if (Paging.page.Money < shop.merch[i].price)
-            {
-                shop.merch[i].nameLabel.color = Color.grey;
-                shop.merch[i].priceLabel.color = Color.grey;
-                shop.merch[i].button.GetComponentInChildren<TextMesh>().renderer.enabled = false;
-                shop.merch[i].button.GetComponent<tk2dUIItem>().enabled = false;
-            }
+            MerchRow(i, shop.merch[i].name, row, rowPos, ButtonHandler_BuyKey);
         }
 
         button = PGUI.MakeGUIButton(cam, coords+new Vector2(0,18), "Done");
         uiIBtn = button.GetComponent<tk2dUIItem>();
         uiIBtn.OnClickUIItem+=ButtonHandler_EventCloseShop;
         priorityGui.Add(button);
+    }
+
+    /// <summary>
+    /// The name label, price and Buy button of trade row i; the buy handler reads the row back from the
+    /// button's name. Rows the band can't afford are greyed out and their button disabled, as the
+    /// buy handlers do after a purchase.
+    /// </summary>
+    void MerchRow(int i, string label, Vector2 row, Vector3 rowPos, Action<tk2dUIItem> buy)
+    {
+        shop.merch[i].nameLabel = PGUI.MakeLabel("MerchName" + i.ToString(), rowPos + new Vector3(24, 0, 0), label, 1, 200, false, TextAnchor.MiddleLeft);
+        shop.merch[i].nameLabel.transform.parent = cam.transform;
+        priorityGui.Add(shop.merch[i].nameLabel.gameObject);
+
+        shop.merch[i].priceLabel = PGUI.MakeLabel("MerchPrice" + i.ToString(), rowPos + new Vector3(240, 0, 0), shop.merch[i].price.ToString() + "$", 1, 80, false, TextAnchor.MiddleRight);
+        shop.merch[i].priceLabel.transform.parent = cam.transform;
+        priorityGui.Add(shop.merch[i].priceLabel.gameObject);
+
+        GameObject button = PGUI.MakeGUIButton(cam, row + new Vector2(330, 0), "Buy");
+        button.name = i.ToString();
+        button.GetComponent<tk2dUIItem>().OnClickUIItem+=buy;
+        shop.merch[i].button = button;
+        priorityGui.Add(button);
+
+        if (Paging.page.Money < shop.merch[i].price)
+        {
+            shop.merch[i].nameLabel.color = Color.grey;
+            shop.merch[i].priceLabel.color = Color.grey;
+            shop.merch[i].button.GetComponentInChildren<TextMesh>().renderer.enabled = false;
+            shop.merch[i].button.GetComponent<tk2dUIItem>().enabled = false;
+        }
     }
 
     /// <summary>
