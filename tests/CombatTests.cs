@@ -14,20 +14,7 @@ public class CombatTests
 	// What a new game leaves behind: the player's Roster portrait and the heroes in Paging.page.
 	private static void NewGame(string dir, params string[] party)
 	{
-		byte[] record = new byte[180];
-		record[0] = 3;
-		for (int i = 5; i <= 10; i++)
-		{
-			record[i] = 3;
-		}
-		record[17] = 1;
-		record[18] = 3;
-		record[19] = 6;
-		for (int i = 0; i < 40; i++)
-		{
-			record[20 + i * 4] = 255;
-		}
-		Session.Portrait(Path.Combine(dir, "Roster/Ash.png"), record);
+		Session.Ash(dir);
 
 		Paging.page = new Progress();
 		Paging.page.party = new string[] { "Ash", string.Empty, string.Empty, string.Empty };
@@ -99,20 +86,13 @@ public class CombatTests
 		return Actors().Skip(4).FirstOrDefault(a => a.name == "Lukatt Guard");
 	}
 
-	// The pointer over a map tile, from where the camera is now (MapExplore's own cursor rule).
-	private static string Tile(Point p)
-	{
-		Vector3 c = Camera.main.transform.localPosition;
-		return "mouse " + (int)(40 * (p.x - p.y) - c.x + Screen.width / 2) + " " + (int)(c.y + Screen.height / 2 - (20 * (p.x + p.y) + 20));
-	}
-
 	private static string RightClick(Session s, Point p)
 	{
 		// The camera glides after whoever acts; the pointer follows until it settles.
 		string at = string.Empty;
-		for (int i = 0; i < 60 && at != Tile(p); i++)
+		for (int i = 0; i < 60 && at != Session.Tile(p.x, p.y); i++)
 		{
-			at = Tile(p);
+			at = Session.Tile(p.x, p.y);
 			s.Run(at, "frames 3");
 		}
 		return s.Run("click right", "wait 2");
@@ -276,7 +256,7 @@ public class CombatTests
 			if ((int)Gmath.Hyp(me, p) > 1)
 			{
 				Point beside = me.x != p.x ? new Point(p.x + System.Math.Sign(me.x - p.x), p.y) : new Point(p.x, p.y + System.Math.Sign(me.y - p.y));
-				s.Run(Tile(beside), "click", "wait 3");
+				s.Run(Session.Tile(beside.x, beside.y), "click", "wait 3");
 			}
 			else
 			{

@@ -14,20 +14,7 @@ public class ExploreTests
 	// What a new game leaves behind: the player's Roster portrait and both heroes in Paging.page.
 	private static void NewGame(string dir)
 	{
-		byte[] record = new byte[180];
-		record[0] = 3;
-		for (int i = 5; i <= 10; i++)
-		{
-			record[i] = 3;
-		}
-		record[17] = 1;
-		record[18] = 3;
-		record[19] = 6;
-		for (int i = 0; i < 40; i++)
-		{
-			record[20 + i * 4] = 255;
-		}
-		Session.Portrait(Path.Combine(dir, "Roster/Ash.png"), record);
+		Session.Ash(dir);
 
 		Paging.page = new Progress();
 		Paging.page.party = new string[] { "Ash", "Greave", string.Empty, string.Empty };
@@ -53,19 +40,10 @@ public class ExploreTests
 		return s;
 	}
 
-	// The pointer over a map tile, from where the camera is now (the inverse of MapExplore's cursor rule).
-	private static string Tile(int x, int y)
-	{
-		Vector3 c = Camera.main.transform.position;
-		float wx = 40 * (x - y);
-		float wy = 20 * (x + y) + 20;
-		return "mouse " + (int)(wx - c.x + Screen.width / 2) + " " + (int)(c.y + Screen.height / 2 - wy);
-	}
-
 	// Moves the pointer to a tile and clicks there.
 	private static string Go(Session s, int x, int y, bool right = false)
 	{
-		s.Run(Tile(x, y));
+		s.Run(Session.Tile(x, y));
 		return s.Run(right ? "click right" : "click", "wait 3");
 	}
 
@@ -85,7 +63,7 @@ public class ExploreTests
 		string shown = string.Empty;
 		foreach (int x in new[] { 25, 31, 37, 43 })
 		{
-			s.Run(Tile(x, 12), "click");
+			s.Run(Session.Tile(x, 12), "click");
 			for (int i = 0; i < 6; i++)
 			{
 				shown += s.Run("wait 0.5", "show");

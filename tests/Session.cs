@@ -60,6 +60,39 @@ public sealed class Session : IDisposable
 		System.IO.File.WriteAllBytes(file, t.EncodeToPNG());
 	}
 
+	/// <summary>
+	/// The roster portrait a new game leaves for its player "Ash".
+	/// </summary>
+	public static void Ash(string dir)
+	{
+		byte[] record = new byte[180];
+		record[0] = 3;
+		for (int i = 5; i <= 10; i++)
+		{
+			record[i] = 3;
+		}
+		record[17] = 1;
+		record[18] = 3;
+		record[19] = 6;
+		for (int i = 0; i < 40; i++)
+		{
+			record[20 + i * 4] = 255;
+		}
+		Portrait(Path.Combine(dir, "Roster/Ash.png"), record);
+	}
+
+	/// <summary>
+	/// The input line that puts the pointer over a level's map tile, from where the camera is now
+	/// (the inverse of MapExplore's cursor rule).
+	/// </summary>
+	public static string Tile(int x, int y)
+	{
+		UnityEngine.Vector3 c = UnityEngine.Camera.main.transform.position;
+		float wx = 40 * (x - y);
+		float wy = 20 * (x + y) + 20;
+		return "mouse " + (int)(wx - c.x + UnityEngine.Screen.width / 2) + " " + (int)(c.y + UnityEngine.Screen.height / 2 - wy);
+	}
+
 	public string File(string relative)
 	{
 		return Path.Combine(Data, relative);

@@ -100,19 +100,10 @@ public class TradeTests
 		return s;
 	}
 
-	// The pointer over a map tile, from where the camera is now (the inverse of MapExplore's cursor rule).
-	private static string Tile(int x, int y)
-	{
-		Vector3 c = Camera.main.transform.position;
-		float wx = 40 * (x - y);
-		float wy = 20 * (x + y) + 20;
-		return "mouse " + (int)(wx - c.x + Screen.width / 2) + " " + (int)(c.y + Screen.height / 2 - wy);
-	}
-
 	// Right-clicks the trader on a tile, then Chat and Trade.
 	private static string Trade(Session s, int x, int y)
 	{
-		s.Run(Tile(x, y), "click right", "wait 1", "press Chat", "wait 1", "press Trade", "wait 1");
+		s.Run(Session.Tile(x, y), "click right", "wait 1", "press Chat", "wait 1", "press Trade", "wait 1");
 		return s.Run("show");
 	}
 
