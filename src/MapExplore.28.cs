@@ -12,22 +12,9 @@ public partial class MapExplore : MonoBehaviour
     /// </summary>
     void DoEventShop(int actorIndex)
     {
-        suspend = true;
-
-        GameObject panel; GameObject button;
-
-        tk2dUIItem uiIBtn;
-
         Vector2 coords = new Vector2(Screen.width/2, Screen.height/2-2*60);
         Vector3 corner = cam.transform.position - new Vector3(Screen.width/2, Screen.height/2, 0);
-
-        panel = PGUI.MakeGUISquarePanel(cam, coords+new Vector2(0,-142), actors[actorIndex].name);
-        priorityGui.Add(panel);
-
-        shop = new shopPanel();
-        shop.panel = panel.GetComponent<tk2dSprite>();
-        shop.actorIndex = actorIndex;
-        shop.merch = new merchandise[8];
+        OpenShop(actorIndex, coords, 8);
 
         bool lo = false;
         foreach (SavedHero s in Paging.page.serviceProviders)
@@ -66,10 +53,7 @@ public partial class MapExplore : MonoBehaviour
             MerchRow(i, ware.name, row, rowPos, ButtonHandler_BuyItem);
         }
 
-        button = PGUI.MakeGUIButton(cam, coords+new Vector2(0,138), "Done");
-        uiIBtn = button.GetComponent<tk2dUIItem>();
-        uiIBtn.OnClickUIItem+=ButtonHandler_EventCloseShop;
-        priorityGui.Add(button);
+        ShopDoneButton(coords+new Vector2(0,138));
     }
 
     /// <summary>
@@ -80,22 +64,9 @@ public partial class MapExplore : MonoBehaviour
     /// </summary>
     void DoEventLockshop(int actorIndex)
     {
-        suspend = true;
-
-        GameObject panel; GameObject button;
-
-        tk2dUIItem uiIBtn;
-
         Vector2 coords = new Vector2(Screen.width/2, Screen.height/2-2*60);
         Vector3 corner = cam.transform.position - new Vector3(Screen.width/2, Screen.height/2, 0);
-
-        panel = PGUI.MakeGUISquarePanel(cam, coords+new Vector2(0,-142), actors[actorIndex].name);
-        priorityGui.Add(panel);
-
-        shop = new shopPanel();
-        shop.panel = panel.GetComponent<tk2dSprite>();
-        shop.actorIndex = actorIndex;
-        shop.merch = new merchandise[3];
+        OpenShop(actorIndex, coords, 3);
 
         // The same key icons as the HUD counters: 106 normal, 107 rare, 105 precious.
         int[] keyIcons = new int[]{106, 107, 105};
@@ -116,9 +87,29 @@ public partial class MapExplore : MonoBehaviour
             MerchRow(i, shop.merch[i].name, row, rowPos, ButtonHandler_BuyKey);
         }
 
-        button = PGUI.MakeGUIButton(cam, coords+new Vector2(0,18), "Done");
-        uiIBtn = button.GetComponent<tk2dUIItem>();
-        uiIBtn.OnClickUIItem+=ButtonHandler_EventCloseShop;
+        ShopDoneButton(coords+new Vector2(0,18));
+    }
+
+    /// <summary>
+    /// Suspends the map and opens a trade panel titled with the trader's name, with room for the
+    /// given number of rows.
+    /// </summary>
+    void OpenShop(int actorIndex, Vector2 coords, int rows)
+    {
+        suspend = true;
+        GameObject panel = PGUI.MakeGUISquarePanel(cam, coords+new Vector2(0,-142), actors[actorIndex].name);
+        priorityGui.Add(panel);
+
+        shop = new shopPanel();
+        shop.panel = panel.GetComponent<tk2dSprite>();
+        shop.actorIndex = actorIndex;
+        shop.merch = new merchandise[rows];
+    }
+
+    void ShopDoneButton(Vector2 at)
+    {
+        GameObject button = PGUI.MakeGUIButton(cam, at, "Done");
+        button.GetComponent<tk2dUIItem>().OnClickUIItem+=ButtonHandler_EventCloseShop;
         priorityGui.Add(button);
     }
 
