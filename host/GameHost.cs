@@ -20,8 +20,20 @@ public class GameHost
 	{
 		// As in a Unity build, the working folder is the game's folder: some paths are relative to it.
 		Directory.SetCurrentDirectory(dataFolder);
+		MakeEmptyFolders(".");
 		Application.dataPath = Path.Combine(Directory.GetCurrentDirectory(), "Data");
 		Engine.SceneBuilder = Scenes.Build;
+	}
+
+	/// <summary>
+	/// The empty folders a build ships, which the code lists without creating.
+	/// </summary>
+	public static void MakeEmptyFolders(string dataFolder)
+	{
+		foreach (string folder in new[] { "Roster", "Save", "Temp", "PCCustom/Nude" })
+		{
+			Directory.CreateDirectory(Path.Combine(dataFolder, folder));
+		}
 	}
 
 	public void Start(string scene = "Initialize")

@@ -30,12 +30,18 @@ public static partial class Scenes
 		Script<LookupScript>("LookupScript");
 		MapExplore m = Script<MapExplore>("MapExplore");
 		m.MenuSkin = new GUISkin();
-		// The HUD pieces are placed by index up to 32, inside each hero's 320-wide block, eight a row.
+		// The HUD pieces 0-27 are placed inside each hero's 320-wide block, eight a row (the camera
+		// turns world y down the screen, so the block sits at the screen's foot).
 		m.HudCoords = new Vector3[33];
-		for (int i = 0; i < m.HudCoords.Length; i++)
+		for (int i = 0; i < 28; i++)
 		{
 			m.HudCoords[i] = new Vector3(20 + 36 * (i % 8), 20 + 30 * (i / 8), 0);
 		}
+		// The money and key counters, from the camera centre: below the minimap.
+		m.HudCoords[28] = new Vector3(480, -40, 0);
+		// The pack, which MakeInventoryPanel shifts by half a screen twice: its slots sit on top of the
+		// hero's block, 200 px in, at the height of the grouped packs.
+		m.HudCoords[32] = new Vector3(840, 384, 0);
 		m.customCharShader = Shader.Find("CustomChar");
 		m.floorMat = Mat("Floor", 1024, 1024);
 		m.wallMat = Mat("Wall", 1024, 1024);

@@ -110,7 +110,8 @@ public static partial class Scenes
 		pg.GUIFollowButton = Prefab("GUIFollowButton", typeof(MeshRenderer), typeof(TextMesh), typeof(tk2dSprite), typeof(BoxCollider), typeof(tk2dUIItem));
 		pg.QueueArrow = Prefab("QueueArrow", typeof(MeshRenderer), typeof(tk2dSlicedSprite));
 		pg.MainMenuButton = WithText(Prefab("MainMenuButton", typeof(MeshRenderer), typeof(BoxCollider), typeof(tk2dUIItem)), 1, 300, 32);
-		pg.MainMenuAdjust = WithText(Prefab("MainMenuAdjust", typeof(MeshRenderer), typeof(BoxCollider), typeof(tk2dUIItem)), 1, 300, 32);
+		// The option choices sit 120 apart: each one's collider takes only the clicks on that choice.
+		pg.MainMenuAdjust = WithText(Prefab("MainMenuAdjust", typeof(MeshRenderer), typeof(BoxCollider), typeof(tk2dUIItem)), 1, 100, 32);
 		GameObject quick = Prefab("QuickPanel", typeof(LOC));
 		for (int i = 0; i < 3; i++)
 		{

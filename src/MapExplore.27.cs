@@ -11,8 +11,6 @@ public partial class MapExplore : MonoBehaviour
 		
 		GameObject panel;
 		
-		tk2dUIItem uiIBtn;
-		
 		Vector2 coords = new Vector2(Screen.width/2, Screen.height/2-2*60);
 		
 		int timesHealed = 0;

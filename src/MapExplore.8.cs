@@ -865,7 +865,46 @@ public partial class MapExplore : MonoBehaviour
 				}
 			}
 			
-			MakeChallengeButtons(ButtonHandler_ChallengeIDSelf);
+			coords = new Vector2(Screen.width/2-80+32, Screen.height/2-2*60-142-80+32);
+			
+			challengeButtons = new GameObject[12];
+			
+			for (int i = 0; i < 12; i++)
+			{
+				int x = 0;
+				int y = 0;
+				
+				// The twelve buttons form a 2-4-4-2 diamond. Rows 0 and 3 use columns 1..2, and
+				// rows 1 and 2 use columns 0..3.
+				if (i < 2)
+				{
+					x = 1+i;
+				}
+				else if (i >= 10)
+				{
+					x = i-9;
+					y = 3;
+				}
+				else if (i >= 2 && i < 6)
+				{
+					x = i-2;
+					y = 1;
+				}
+				else
+				{
+					x = i-6;
+					y = 2;
+				}
+				
+			
+				Vector2 iconPos = new Vector2(x*32, y*32);
+
+				challengeButtons[i] = PGUI.MakeGUIChallengeButton(cam, (coords + iconPos));
+			    uiIBtn = challengeButtons[i].GetComponent<tk2dUIItem>();
+			    uiIBtn.OnClickUIItem+= ButtonHandler_ChallengeIDSelf;
+				
+				priorityGui.Add(challengeButtons[i]);
+			}
 		}
 		else
 		{

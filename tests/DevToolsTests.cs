@@ -34,8 +34,10 @@ public class DevToolsTests
 	{
 		using (Session s = new Session(prepare: d => Pack(d, "Plain"), scene: "CharacterCreation2"))
 		{
-			s.Run("wait 1", NameField, "type Brom", CrimeSlider, "button Appearance", "button ---", "click 541 558", "button Basics", "button Save Current");
+			Assert.DoesNotContain("gui grid", s.Run("wait 1", "show"));
+			s.Run(NameField, "type Brom", CrimeSlider, "button Appearance", "button ---", "click 541 558", "button Basics", "button Save Current");
 			Assert.True(File.Exists(s.File("Roster/Brom.png")));
+			Assert.Single(s.Run("show").Split('\n'), l => l.StartsWith("gui grid"));
 
 			s.Run(NameField, "type Other", "click 11 625", "button Appearance", "button New", "button Basics", "button Brom", "button Load Selected", "wait 1");
 			string basics = s.Run("show");

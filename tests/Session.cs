@@ -21,6 +21,7 @@ public sealed class Session : IDisposable
 	{
 		Data = Path.Combine(Path.GetTempPath(), "bbtest-" + Guid.NewGuid().ToString("N"));
 		Copy(Path.Combine(RepoRoot(), "game"), Data);
+		GameHost.MakeEmptyFolders(Data);
 		if (prepare != null)
 		{
 			prepare(Data);
@@ -123,7 +124,7 @@ public sealed class Session : IDisposable
 		{
 			Directory.CreateDirectory(d.Replace(from, to));
 		}
-		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".keep")))
+		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
 		{
 			System.IO.File.Copy(f, f.Replace(from, to));
 		}

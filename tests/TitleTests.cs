@@ -28,11 +28,15 @@ public class TitleTests
 	{
 		using (Session s = new Session())
 		{
-			s.Run("wait 5", "press Options", "wait 3", "press -", "press Rushed", "press Off", "press Back to Main Menu", "wait 3");
+			// Each choice is clicked where it is shown: music -, audio Never, visual Combat, Devil, Grouped, On, Rushed.
+			s.Run("wait 5", "press Options", "wait 3", "click 380 550", "click 560 426", "click 440 346", "click 500 266",
+				"click 940 426", "click 780 346", "click 900 266", "press Back to Main Menu", "wait 3");
 			config saved = (config)EasySerializer.DeserializeObjectFromFile(s.File("Config/BastardBondsConfig.bbc"));
 			Assert.Equal(0.9f, saved.musicVolume, 3);
-			Assert.True(saved.fastMovement);
-			Assert.False(saved.textStatusUpdate);
+			Assert.Equal(1f, saved.effectsVolume, 3);
+			Assert.Equal(2, saved.turnAlertAudio);
+			Assert.Equal(1, saved.turnAlertVisual);
+			Assert.True(saved.originalTitle && saved.inventoryGrouped && saved.textStatusUpdate && saved.fastMovement);
 
 			GameHost again = new GameHost(s.Data);
 			again.Start();

@@ -121,6 +121,8 @@ public class TradeTests
 	private static string Over(Component c)
 	{
 		Vector3 p = Camera.main.WorldToScreenPoint(c.transform.position);
+		Assert.InRange(p.x, 0, Screen.width);
+		Assert.InRange(p.y, 0, Screen.height);
 		return "mouse " + (int)p.x + " " + (int)p.y;
 	}
 
