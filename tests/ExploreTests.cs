@@ -304,17 +304,29 @@ public class ExploreTests
 	{
 		using (Session s = Level())
 		{
+			// A band staged by earlier experience, with a wounded bandmate outside the party: leaving
+			// gives it a healing challenge.
+			SavedHero bram = new SavedHero { name = "Bram", crime = "Forger", incapacitated = true };
+			Paging.page.heroes.Add(bram);
+			Paging.page.stage = true;
 			WalkToTheYard(s);
 			Go(s, 46, 12);
 			string ask = Go(s, 47, 12, true) + s.Run("show");
 			Assert.Contains("Leave The Stocks of Lukatt?", ask);
-			// The exit screens pass (no fight, so no experience), then the story goes on.
+			// The exit screens pass (no fight, so no experience), then the one click of the healing.
 			string next = s.Run("press Exit Area");
-			for (int i = 0; i < 12; i++)
+			for (int i = 0; i < 6; i++)
 			{
 				next += s.Run("wait 0.5", "show");
 			}
 			Assert.Contains("No Experience Awarded", next);
+			Assert.Contains("Healing Bram", next);
+			next += s.Run("press GUIChallengeButton", "wait 0.3", "show");
+			for (int i = 0; i < 12; i++)
+			{
+				next += s.Run("wait 0.5", "show");
+			}
+			Assert.True(bram.incapacitated ? bram.timesHealed == 1 && next.Contains("Bram's condition has not changed.") : next.Contains("Bram has recovered!"));
 			LocationPagingData stocks = Paging.page.locationState.Single(l => l.name == "The Stocks of Lukatt");
 			// A new game holds the prison with status 4, which leaving keeps.
 			Assert.Equal(4, stocks.status);
