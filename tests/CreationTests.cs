@@ -114,6 +114,15 @@ public class CreationTests
 			log += s.Run("press Orc3", "press Next Step", "wait 4", "type Tia", "press Submit this Name", "wait 4",
 				"press Heresy", "wait 4", "press Tell the court I have committed heresy.", "wait 4",
 				"press It is true. I am a heretic.", "wait 3");
+			// Every aptitude label and cell of the pane is on screen.
+			string pane = s.Run("show");
+			foreach (string label in new[] { "Force", "Attack", "Utility", "Labour", "Thwart", "Weave" })
+			{
+				Assert.Contains("text \"" + label + "\\n1\"", pane);
+			}
+			List<GameObject> cells = Engine.Objects.Where(o => o != null && o.name.StartsWith("hit_")).ToList();
+			Assert.NotEmpty(cells);
+			Assert.All(cells, o => Assert.InRange(Camera.main.WorldToScreenPoint(o.transform.position).x, 0, Screen.width));
 			log += s.Run(Points("hit_2", 10));
 			log += s.Run("press Escape from your cell", "wait 4", "press Timid", "wait 5");
 
