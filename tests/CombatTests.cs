@@ -208,9 +208,7 @@ public class CombatTests
 			EditMap(dir, map => map.attendee[15, 13] = "Lukatt Deserter");
 		}))
 		{
-			// Hesitant, as the AI leaves a beaten enemy; the heroes can command it.
-			Actors()[0].skills.Add(skill.Command);
-			Actors()[1].skills.Add(skill.Command);
+			// Hesitant, as the AI leaves a beaten enemy; guards and heroes are intelligent and can talk.
 			actor deserter = Actors().Single(a => a.name == "Lukatt Deserter");
 			Call("AddCondition", deserter, condition.Hesitant);
 			HeroTurn(s);
@@ -267,28 +265,63 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J20_AnNpcTalksAndJoinsTheBand()
+	public void J20_TamsinInTheMarketTalksAndJoinsTheBand()
 	{
 		using (Session s = Road(dir =>
 		{
 			NewGame(dir, "Ash", "Greave");
-			EditMap(dir, map =>
-			{
-				map.attendee[15, 11] = null;
-				map.attendee[14, 13] = "Kirilo";
-			});
+			Paging.page.location = "Lukatt Market";
 		}))
 		{
 			Assert.False(Field<bool>("turnBase"));
-			Assert.Contains("Keep your voice down.", TalkTo(s, "Kirilo"));
+			Assert.Contains("Keep your voice down.", TalkTo(s, "Tamsin"));
 			Assert.Contains("The guards sleep after the bell.", s.Run("press Chat", "wait 1", "show"));
 			Assert.Contains("Take me with you?", s.Run("press Recruit", "wait 1", "show"));
 			Assert.Contains("Lead the way.", s.Run("press Accept", "wait 1", "show"));
 			s.Run("press Okay", "wait 1", "press Join Now", "wait 2");
-			Assert.Contains(Paging.page.heroes, h => h.name == "Kirilo");
-			Assert.Equal("Kirilo", Actors()[2].name);
-			Assert.Contains("Kirilo - Rescuer", s.Run("show"));
+			Assert.Contains(Paging.page.heroes, h => h.name == "Tamsin");
+			Assert.Equal("Tamsin", Actors()[2].name);
+			Assert.Contains("Tamsin - Deserter", s.Run("show"));
+			Assert.Equal(0.1f, Explore().XPBonus, 3);
 			Assert.DoesNotContain("Exception", s.Out);
+		}
+	}
+
+	[Fact]
+	public void J32_ClearingLukattRoadGivesANewBandALevel()
+	{
+		// Entered from the world map, which records the place at the band's level.
+		using (Session s = Road(dir =>
+		{
+			NewGame(dir, "Ash", "Greave");
+			Paging.page.locationState.Add(new LocationPagingData { name = "Lukatt Road", level = 1, status = 1 });
+		}))
+		{
+			// Every foe of the road, the guard and the footpads in the side rooms, falls as a blow kills it.
+			List<actor> foes = Actors().Skip(4).Where(a => a.behavior >= 6 && a.behavior != 8).ToList();
+			foreach (actor a in foes)
+			{
+				a.HP = 0;
+			}
+			while ((bool)Call("CheckForDeath"))
+			{
+			}
+			Assert.Equal(7, Paging.page.enemiesKilled);
+			// Held Delete skips walking every tile: the area is secured and the bonus grows by half.
+			s.Run("wait 3", "hold Delete 3", "wait 2");
+			Assert.InRange(Explore().XPBonus, 1.05f, 1.06f);
+			// Six tiles a move: to the door in three.
+			foreach (int x in new[] { 17, 23, 24 })
+			{
+				s.Run(Session.Tile(x, 12), "click", "wait 3");
+			}
+			string log = RightClick(s, new Point(25, 12)) + s.Run("press Exit Area");
+			for (int i = 0; i < 20 && !log.Contains("[scene] LevelUp"); i++)
+			{
+				log += s.Run("wait 1");
+			}
+			Assert.Contains("Unspent : 1", s.Run("wait 2", "show"));
+			Assert.All(Paging.page.heroes, h => Assert.Equal(2, (int)h.level));
 		}
 	}
 

@@ -252,6 +252,30 @@ public class TradeTests
 	}
 
 	[Fact]
+	public void J28_ChosenServicesAreHiredOnTheReturnAfterExperience()
+	{
+		// Quartermaster and porter chosen, none hired yet; the band comes back from an area that gave experience.
+		using (Session s = new Session(prepare: dir =>
+		{
+			TradePost(dir, true);
+			Paging.page.serviceProviders.Clear();
+			Paging.page.selectedServices.Add("Quartermaster");
+			Paging.page.selectedServices.Add("Porter");
+			Paging.page.stage = true;
+		}, scene: "MapExplore"))
+		{
+			string inventory = s.Run("wait 2", "key F", "wait 1", "show");
+			Assert.Contains(Paging.page.serviceProviders[0].crime, new[] { "Denmother", "Barkeep", "Provisioner" });
+			Assert.Contains(Paging.page.serviceProviders[1].crime, new[] { "Lug", "Porter", "Courier", "Manservant", "Aide", "Strongman" });
+			foreach (string label in new[] { "Quartermaster", "Try to Sell", "Porter" })
+			{
+				Assert.Contains("\"" + label + "\"", inventory);
+			}
+			Assert.False(Paging.page.stage);
+		}
+	}
+
+	[Fact]
 	public void J28_StrongholdInventoryMovesItemsBetweenStashQuartermasterSaleAndPorter()
 	{
 		using (Session s = Post(true))
