@@ -82,15 +82,6 @@ public class ExploreTests
 		return (List<actor>)typeof(MapExplore).GetField("actors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Explore());
 	}
 
-	// The pointer over a HUD object (an item slot).
-	private static string Over(Component c)
-	{
-		Vector3 p = Camera.main.WorldToScreenPoint(c.transform.position);
-		Assert.InRange(p.x, 0, Screen.width);
-		Assert.InRange(p.y, 0, Screen.height);
-		return "mouse " + (int)p.x + " " + (int)p.y;
-	}
-
 	private static T Field<T>(string name)
 	{
 		return (T)typeof(MapExplore).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Explore());
@@ -186,12 +177,12 @@ public class ExploreTests
 			Go(s, 10, 12);
 			Go(s, 10, 13, true);
 			Assert.Equal("Rusty Shiv", ItemFloatingScript.thisItem.name);
-			s.Run(Over(Hud(0).weapon), "click", "wait 1");
+			s.Run(Session.Over(Hud(0).weapon), "click", "wait 1");
 			Assert.Equal("Rusty Shiv", Actors()[0].weapon.name);
 			Assert.DoesNotContain(MapExplore.activeFile.floatingList, f => f.thisItem.name == "Rusty Shiv");
 
 			// Taken off again and dropped where the hero stands.
-			s.Run(Over(Hud(0).weapon), "click", "wait 1");
+			s.Run(Session.Over(Hud(0).weapon), "click", "wait 1");
 			Assert.Equal("Rusty Shiv", ItemFloatingScript.thisItem.name);
 			Go(s, 10, 11, true);
 			Assert.Contains(MapExplore.activeFile.floatingList, f => f.thisItem.name == "Rusty Shiv" && f.position.Equals(new Point(10, 12)));
@@ -200,7 +191,7 @@ public class ExploreTests
 			// The potion: into the pack, then drunk by holding the right button on it.
 			Go(s, 11, 12);
 			Go(s, 12, 13, true);
-			s.Run(Over(Hud(0).itemPanels[0]), "click", "wait 1");
+			s.Run(Session.Over(Hud(0).itemPanels[0]), "click", "wait 1");
 			Assert.Equal("Healing Potion", Actors()[0].pack[0].name);
 			Actors()[0].HP -= 12;
 			int hurt = Actors()[0].HP;
@@ -266,7 +257,7 @@ public class ExploreTests
 			// The dice are clicked as a user does, until the clicks run out.
 			foreach (int i in new[] { 0, 5, 10 })
 			{
-				s.Run(Over(Field<GameObject[]>("challengeButtons")[i].transform), "click", "wait 0.3");
+				s.Run(Session.Over(Field<GameObject[]>("challengeButtons")[i].transform), "click", "wait 0.3");
 			}
 			string end = s.Run("wait 4", "show");
 			bool rewarded = MapExplore.activeFile.floatingList.Any(f => f.thisItem.name == "Stale Bread");
@@ -362,8 +353,8 @@ public class ExploreTests
 
 			// Hovering an item in the pack names it in the detail panel.
 			Go(s, 12, 13, true);
-			s.Run(Over(Hud(0).itemPanels[0]), "click", "wait 0.5", "mouse 640 400", "wait 0.5");
-			string tip = s.Run(Over(Hud(0).itemPanels[0]), "wait 0.5", "show");
+			s.Run(Session.Over(Hud(0).itemPanels[0]), "click", "wait 0.5", "mouse 640 400", "wait 0.5");
+			string tip = s.Run(Session.Over(Hud(0).itemPanels[0]), "wait 0.5", "show");
 			Assert.Contains("text \"Healing Potion\"", tip);
 
 			// Escape held counts down, then the title page loads.

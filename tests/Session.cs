@@ -94,6 +94,17 @@ public sealed class Session : IDisposable
 		return "mouse " + (int)(wx - c.x + UnityEngine.Screen.width / 2) + " " + (int)(c.y + UnityEngine.Screen.height / 2 - wy);
 	}
 
+	/// <summary>
+	/// The input line that puts the pointer over a HUD or panel object, which must be on screen.
+	/// </summary>
+	public static string Over(UnityEngine.Component c)
+	{
+		UnityEngine.Vector3 p = UnityEngine.Camera.main.WorldToScreenPoint(c.transform.position);
+		Assert.InRange(p.x, 0, UnityEngine.Screen.width);
+		Assert.InRange(p.y, 0, UnityEngine.Screen.height);
+		return "mouse " + (int)p.x + " " + (int)p.y;
+	}
+
 	public string File(string relative)
 	{
 		return Path.Combine(Data, relative);

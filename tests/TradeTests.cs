@@ -117,15 +117,6 @@ public class TradeTests
 		return (T)typeof(MapExplore).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Explore());
 	}
 
-	// The pointer over a HUD or panel object.
-	private static string Over(Component c)
-	{
-		Vector3 p = Camera.main.WorldToScreenPoint(c.transform.position);
-		Assert.InRange(p.x, 0, Screen.width);
-		Assert.InRange(p.y, 0, Screen.height);
-		return "mouse " + (int)p.x + " " + (int)p.y;
-	}
-
 	// The pack slot of a hero's HUD block.
 	private static ItemSlotScript Pack(int hero, int slot)
 	{
@@ -152,7 +143,7 @@ public class TradeTests
 			s.Run("press 1", "wait 0.5");
 			Assert.Equal(127, Paging.page.Money);
 			Assert.Equal("Stale Bread", ItemFloatingScript.thisItem.name);
-			s.Run(Over(Pack(1, 1)), "click", "wait 0.5");
+			s.Run(Session.Over(Pack(1, 1)), "click", "wait 0.5");
 			Assert.Equal("Stale Bread", Field<List<actor>>("actors")[1].pack[1].name);
 
 			string map = s.Run("press Done", "wait 1", "press Okay", "wait 1", "show");
@@ -210,15 +201,15 @@ public class TradeTests
 		using (Session s = Post())
 		{
 			Assert.Contains("\"Forge\"", Trade(s, 12, 13));
-			s.Run(Over(Pack(0, 0)), "click", "wait 0.2", Over(Slot("smith", 0)), "click", "wait 0.2");
-			s.Run(Over(Pack(0, 1)), "click", "wait 0.2", Over(Slot("smith", 1)), "click", "wait 0.5");
+			s.Run(Session.Over(Pack(0, 0)), "click", "wait 0.2", Session.Over(Slot("smith", 0)), "click", "wait 0.2");
+			s.Run(Session.Over(Pack(0, 1)), "click", "wait 0.2", Session.Over(Slot("smith", 1)), "click", "wait 0.5");
 			Assert.Contains("\"Worn Knife\"", s.Run("show"));
 			s.Run("press Combine", "wait 0.5");
 			Assert.Equal("Dagger", ItemFloatingScript.thisItem.name);
 			Assert.Equal(string.Empty, Slot("smith", 0).thisItem.name);
 
 			// A dagger and a loaf of bread make nothing.
-			s.Run(Over(Slot("smith", 0)), "click", "wait 0.2", Over(Pack(1, 0)), "click", "wait 0.2", Over(Slot("smith", 1)), "click", "wait 0.5");
+			s.Run(Session.Over(Slot("smith", 0)), "click", "wait 0.2", Session.Over(Pack(1, 0)), "click", "wait 0.2", Session.Over(Slot("smith", 1)), "click", "wait 0.5");
 			string refused = s.Run("press Combine", "wait 0.2", "show");
 			Assert.Contains("Unsuccessful", refused);
 			Assert.Equal("Dagger", Slot("smith", 0).thisItem.name);
@@ -287,17 +278,17 @@ public class TradeTests
 			}
 			// Left click picks the left hero, right click the right one.
 			tk2dSprite[] people = Field<tk2dSprite[]>("peopleSlice");
-			s.Run(Over(people[0]), "click", "wait 0.5", Over(people[1]), "click right", "wait 0.5");
+			s.Run(Session.Over(people[0]), "click", "wait 0.5", Session.Over(people[1]), "click right", "wait 0.5");
 			Assert.Equal("Greave", Field<TextMesh>("LSLabel").text);
 			Assert.Equal("Moria", Field<TextMesh>("RSLabel").text);
 			Assert.Equal("Worn Knife", Slot("itemCache", 3).thisItem.name);
 
 			// The stash loaf dragged to the quartermaster.
-			s.Run(Over(Slot("stash", 0)), "down", "wait 0.2", Over(Slot("qm", 0)), "up", "wait 0.2");
+			s.Run(Session.Over(Slot("stash", 0)), "down", "wait 0.2", Session.Over(Slot("qm", 0)), "up", "wait 0.2");
 			// A knife taken from Greave's pack (the pack is laid out again as it leaves) and put
 			// up for sale; the other one given to the porter.
-			s.Run(Over(Slot("itemCache", 3)), "down", "wait 0.2", Over(Slot("sale", 0)), "up", "click", "wait 0.2");
-			s.Run(Over(Slot("itemCache", 4)), "down", "wait 0.2", Over(Slot("porterInventory", 0)), "up", "click", "wait 0.2");
+			s.Run(Session.Over(Slot("itemCache", 3)), "down", "wait 0.2", Session.Over(Slot("sale", 0)), "up", "click", "wait 0.2");
+			s.Run(Session.Over(Slot("itemCache", 4)), "down", "wait 0.2", Session.Over(Slot("porterInventory", 0)), "up", "click", "wait 0.2");
 			s.Run("key F", "wait 1");
 			Assert.Equal(string.Empty, Paging.page.stash[0]);
 			Assert.Equal("Stale Bread", Paging.page.qm[0]);
