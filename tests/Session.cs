@@ -116,6 +116,9 @@ public sealed class Session : IDisposable
 		Console.SetError(errors);
 		UnityEngine.Engine.LoadLevel("Empty");
 		try { Directory.Delete(Data, true); } catch (IOException) { }
+		// The next session starts as the program does: no hero queued for LevelUp, no cutscene queued.
+		Paging.HOHero = new System.Collections.Generic.List<holdoverHero>();
+		Paging.LoadScene = cutscene.None;
 	}
 
 	private static string RepoRoot()
