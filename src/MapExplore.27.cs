@@ -68,15 +68,7 @@ public partial class MapExplore : MonoBehaviour
 			}
 		}
 		
-		MakeChallengeButtons(ButtonHandler_HealInjury);
-	}
-	
-	/// <summary>
-	/// The twelve dice buttons of a challenge, wired to onClick.
-	/// </summary>
-	void MakeChallengeButtons(System.Action<tk2dUIItem> onClick)
-	{
-		Vector2 coords = new Vector2(Screen.width/2-80+32, Screen.height/2-2*60-142-80+32);
+		coords = new Vector2(Screen.width/2-80+32, Screen.height/2-2*60-142-80+32);
 		
 		challengeButtons = new GameObject[12];
 		
@@ -85,8 +77,7 @@ public partial class MapExplore : MonoBehaviour
 			int x = 0;
 			int y = 0;
 			
-			// The twelve buttons form a 2-4-4-2 diamond. Rows 0 and 3 use columns 1..2, and
-			// rows 1 and 2 use columns 0..3.
+			// Same 2-4-4-2 diamond as DoChallenge.
 			if (i < 2)
 			{
 				x = 1+i;
@@ -107,12 +98,11 @@ public partial class MapExplore : MonoBehaviour
 				y = 2;
 			}
 			
-		
 			Vector2 iconPos = new Vector2(x*32, y*32);
-
+			
 			challengeButtons[i] = PGUI.MakeGUIChallengeButton(cam, (coords + iconPos));
-		    tk2dUIItem uiIBtn = challengeButtons[i].GetComponent<tk2dUIItem>();
-		    uiIBtn.OnClickUIItem+= onClick;
+			tk2dUIItem uiIBtn = challengeButtons[i].GetComponent<tk2dUIItem>();
+			uiIBtn.OnClickUIItem+= ButtonHandler_HealInjury;
 			
 			priorityGui.Add(challengeButtons[i]);
 		}
