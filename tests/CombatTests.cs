@@ -288,6 +288,40 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void J28_LeavingTheMarketWithARecruitSellsWhatTheQuartermasterHolds()
+	{
+		// The stronghold's provisioner already hired, a potion put up for sale.
+		using (Session s = Road(dir =>
+		{
+			NewGame(dir, "Ash", "Greave");
+			Paging.page.location = "Lukatt Market";
+			Paging.page.locationState.Add(new LocationPagingData { name = "Lukatt Market", level = 1, status = 1 });
+			Paging.page.serviceProviders.Add(new SavedHero { name = "Can", crime = "Provisioner" });
+			Paging.page.sale[0] = "Healing Potion";
+		}))
+		{
+			TalkTo(s, "Hollis");
+			s.Run("press Chat", "wait 1", "press Recruit", "wait 1", "press Accept", "wait 1", "press Okay", "wait 1", "press Join Now", "wait 2");
+			Assert.Contains(Paging.page.heroes, h => h.name == "Hollis");
+			foreach (int x in new[] { 13, 16 })
+			{
+				s.Run(Session.Tile(x, 12), "click", "wait 3");
+			}
+			string shown = RightClick(s, new Point(17, 12)) + s.Run("press Exit Area");
+			for (int i = 0; i < 40 && !shown.Contains("[scene]"); i++)
+			{
+				shown += s.Run("wait 0.5", "show");
+			}
+			Assert.Contains("Can's sales efforts", shown);
+			// A potion sells four times in five, for half its price.
+			bool sold = shown.Contains("Healing Potion - Sold!\\n60$");
+			Assert.True(sold || shown.Contains("Healing Potion - No Sale"));
+			Assert.Equal(sold ? 60 : 0, Paging.page.Money);
+			Assert.Equal(sold ? null : "Healing Potion", Paging.page.sale[0]);
+		}
+	}
+
+	[Fact]
 	public void J32_ClearingLukattRoadGivesANewBandALevel()
 	{
 		// Entered from the world map, which records the place at the band's level.
