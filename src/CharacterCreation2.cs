@@ -713,10 +713,10 @@ public class CharacterCreation2 : MonoBehaviour {
 						cUniqueSkills.RemoveAt(uSkill);
 					}
 				}
-				// Turns the list row into a skill value by adding 65, plus 1 more once the sum
-				// reaches 99. Row 0 gives 65.
+				// Turns the list row into a skill value by adding 65, plus 1 more from row 34 on,
+				// so the rows after Archer (98) skip HeroSkills (99). Row 0 gives 65, row 34 gives 100.
 				int chosenSkill = selectedSkill + 64;
-				if (chosenSkill >= 99) {
+				if (chosenSkill >= 98) {
 					chosenSkill++;
 				}
 				chosenSkill++;
@@ -1356,6 +1356,9 @@ public class CharacterCreation2 : MonoBehaviour {
 
 	void DialoguePackLoad () {
 		// cDialogue indexes the sorted list from PopulateFilesList.
+		if (cDialogue < 0 || cDialogue >= availableDialogues.Length) {
+			return;
+		}
 		String openedPath = Application.dataPath + "/../Dialogue/" + availableDialogues[cDialogue] + ".bbd";
 		Dialogue dialoguePack = new Dialogue();
 		dialoguePack = (Dialogue)EasySerializer.DeserializeObjectFromFile(openedPath);
@@ -1929,17 +1932,10 @@ public class CharacterCreation2 : MonoBehaviour {
 				cOutfit[i] = any[cc+1];
 			}
 
-			// A zero channel byte leaves that channel of cColor as it was, so a pure black channel
-			// cannot be loaded from the file.
-			if (any[cc+2] > 0) {
-				cColor[i].r = any[cc+2]/255f;
-			}
-			if (any[cc+3] > 0) {
-				cColor[i].g = any[cc+3]/255f;
-			}
-			if (any[cc+4] > 0) {
-				cColor[i].b = any[cc+4]/255f;
-			}
+			// Every channel byte is copied into cColor, including zero channels.
+			cColor[i].r = any[cc+2]/255f;
+			cColor[i].g = any[cc+3]/255f;
+			cColor[i].b = any[cc+4]/255f;
 			if (cColor[i].r + cColor[i].g + cColor[i].b > 0f) {
 				cColor[i].a = 255f;
 			}
