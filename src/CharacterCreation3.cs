@@ -1266,9 +1266,9 @@ public class CharacterCreation3 : MonoBehaviour
                 col.g = data[where + 3] / 255f;
             if (data[where + 4] > 0)
                 col.b = data[where + 4] / 255f;
-            // A colour is added only when at least one channel is non-zero. An empty slot
-            // therefore adds nothing to either list.
-            if (col.r + col.g + col.b > 0)
+            // A colour is added whenever a piece is added, so both lists stay the same length. An
+            // empty slot therefore adds nothing to either list.
+            if (data[where + 1] <= 64)
             {
                 col.a = 255;
                 outfitColors.Add(col);
