@@ -1265,10 +1265,11 @@ public class Cutscene : MonoBehaviour
 				StartCoroutine(ScrollText(scrollText));
 				
 				while (textScrolling) yield return new WaitForSeconds(0f);
+				yield return null;
 				
 				// A second Return or click is needed to move to the next page. The click that cut
-				// the typing short is still "down" in the same frame, so reading it here could
-				// skip a page at once.
+				// the typing short is still "down" in the same frame, so one frame is waited
+				// before reading input here.
 				while (!Input.GetKeyDown(KeyCode.Return) && !Input.GetMouseButtonDown(0)) { yield return new WaitForSeconds(0f); }
 				Destroy(scrollText.gameObject);
 			}
