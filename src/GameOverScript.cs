@@ -24,7 +24,7 @@ public class GameOverScript : MonoBehaviour {
 	/// </summary>
 	private Vector3 screenhalf = new Vector3((float)(Screen.width/2), (float)(Screen.height/2), 0f);
 	private GameObject[] mmb = new GameObject[2];
-	private bool ready = true;
+	private bool ready = false;
 	private string debugMessage = string.Empty;
 	private TextMesh gameOverText;
 	
