@@ -934,12 +934,14 @@ public class LevelUp : MonoBehaviour {
 		} else if (Physics.Raycast(ray, out hit) && hit.collider.gameObject.name == "PersonalSkill") {
 			highlight.enableEmission = false;
 			
-			// This reads the trait label, which UpdateLevelUpPanel always blanks, so the text
-			// handed to Enum.Parse is empty.
+			// This reads the trait label, which UpdateLevelUpPanel always blanks, so an empty
+			// text is skipped rather than handed to Enum.Parse.
 			string workname = LevelUpGameObject[2].GetComponent<TextMesh>().text.Split('\n')[0];
-			skill lookup = (skill)System.Enum.Parse(typeof(skill), workname, true);
-			
-			LevelUpGameObject[130].GetComponent<TextMesh>().text = MapExplore.LookupSkillDescription(lookup);
+			if (workname != string.Empty) {
+				skill lookup = (skill)System.Enum.Parse(typeof(skill), workname, true);
+				
+				LevelUpGameObject[130].GetComponent<TextMesh>().text = MapExplore.LookupSkillDescription(lookup);
+			}
 		} else if (Physics.Raycast(ray, out hit) && hit.collider.gameObject.name == "Alignment") {
 			highlight.enableEmission = false;
 			
