@@ -212,7 +212,8 @@ public class LoadFiles : MonoBehaviour
 					label += "\n" + "Band of " + progress.heroes.Count.ToString();
 					label += "\n" + progress.location;
 					// check to see if a portrait exists
-					skin = DecodePngToTexture(Application.dataPath + "/../Save/" + i.ToString() + ".png");
+					if(File.Exists(Application.dataPath + "/../Save/" + i.ToString() + ".png"))
+						skin = DecodePngToTexture(Application.dataPath + "/../Save/" + i.ToString() + ".png");
 				}
 				catch
 				{
