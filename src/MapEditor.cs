@@ -365,7 +365,7 @@ public class MapEditor : MonoBehaviour
 			StartCoroutine (ZoomTo(dropoffLocation));
 		}
 		GUI.Label(new Rect(inBalQul+330,15,200,40), "Dropoff Point "+activeFile.startX+","+activeFile.startY+"\nPress D Key");
-		if(Input.GetKeyUp(KeyCode.D))
+		if(Input.GetKeyUp(KeyCode.D)&&onGrid)
 		{
 			// The drop-off is stored as bytes, so only cells 0..255 survive, which covers the
 			// 160-cell grid.
