@@ -157,7 +157,7 @@ public partial class MapExplore : MonoBehaviour {
             porterInventory = new ItemSlotScript[12];
             // Each porter adds four slots in two columns. Two porters give 8 slots in 4 rows. The
             // panel sprite index above also grows by one per porter.
-            for (int i = 0; i < porters * 4; i++)
+            for (int i = 0; i < Mathf.Min(porters * 4, porterInventory.Length); i++)
             {
                 Vector3 slotPos = worldPos + new Vector3(132.5f + (36 * (i % 2)), 46.5f + (36 * (i / 2)), -1);
                 tk2dSprite _slot = sprite.MakeSprite("port" + i.ToString(), slotPos, 7, 0, Color.white, 1.0f);
