@@ -67,10 +67,10 @@ public partial class MapExplore : MonoBehaviour {
 			}
 			string tName = string.Empty;
 			if (response == "hadopelagia") {
-				// Loops until it lands on an actor whose name is not empty; the index is masked
-				// with 4, so it is only ever 0 or 4.
+				// Loops until it lands on an actor whose name is not empty; the index is taken
+				// modulo 4, so it is always 0 to 3.
 				while (tName == string.Empty) {
-					tName = actors[UnityEngine.Random.Range(0, 1000) & 4].name;
+					tName = actors[UnityEngine.Random.Range(0, 1000) % 4].name;
 				}
 			}
 			// Runs after every choice, so any move whose range is shorter than the nearest
