@@ -24,6 +24,10 @@ public partial class MapExplore : MonoBehaviour
 		// per-hero lookups below have entries to read.
 		if (Paging.page.heroes == null || Paging.page.heroes.Count == 0)
 		{
+			if (Paging.page.heroes == null)
+			{
+				Paging.page.heroes = new List<SavedHero>();
+			}
 			for (int i = 0; i < 4; i++)
 			{
 				SavedHero added = new SavedHero();
@@ -280,6 +284,7 @@ public partial class MapExplore : MonoBehaviour
 			valSet.name = LevelToLoad;
 			valSet.level = useThisLevel;
 			valSet.status = 1;
+			Paging.page.locationState.Add(valSet);
 		}
 		
 						for (int i = 0; i < actors.Count; i++)
