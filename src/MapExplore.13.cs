@@ -346,7 +346,7 @@ public partial class MapExplore : MonoBehaviour
 					switch (j)
 					{
 					case 0:
-						if (Gmath.StringIsEmpty(actors[i].weapon.name))
+						if (actors[i].weapon == null || Gmath.StringIsEmpty(actors[i].weapon.name))
 						{
 							// Sprite 97 marks an empty slot.
 							invPips[i*8+j].SetSprite(97);
@@ -357,7 +357,7 @@ public partial class MapExplore : MonoBehaviour
 						}
 						break;
 					case 1:
-						if (Gmath.StringIsEmpty(actors[i].armour.name))
+						if (actors[i].armour == null || Gmath.StringIsEmpty(actors[i].armour.name))
 						{
 							invPips[i*8+j].SetSprite(97);
 						}
@@ -367,7 +367,7 @@ public partial class MapExplore : MonoBehaviour
 						}
 						break;
 					case 2:
-						if (Gmath.StringIsEmpty(actors[i].accessory.name))
+						if (actors[i].accessory == null || Gmath.StringIsEmpty(actors[i].accessory.name))
 						{
 							invPips[i*8+j].SetSprite(97);
 						}
@@ -384,7 +384,7 @@ public partial class MapExplore : MonoBehaviour
 						// pack size are left unchanged.
 						if (actors[i].pack.Count >= inv-2)
 						{
-							if (Gmath.StringIsEmpty(actors[i].pack[inv-3].name))
+							if (actors[i].pack[inv-3] == null || Gmath.StringIsEmpty(actors[i].pack[inv-3].name))
 							{
 								invPips[i*8+j].SetSprite(97);
 							}
