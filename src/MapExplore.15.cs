@@ -90,10 +90,10 @@ public partial class MapExplore : MonoBehaviour {
                             break;
                         }
     
-                    // Each pass replaces damage with a fresh CalculateBaseDamage result. Zero
-                    // extraRolls keeps the first roll.
+                    // Each pass rolls CalculateBaseDamage again and keeps the better or worse
+                    // result. Zero extraRolls keeps the first roll.
                     for (var i = 0; i < Math.Abs(extraRolls); i++) {
-                        damage = CalculateBaseDamage(perp);
+                        roll = CalculateBaseDamage(perp);
                         if ((extraRolls < 0 && roll < damage) || (extraRolls > 0 && roll > damage))
                             damage = roll;
                     }
@@ -1091,7 +1091,8 @@ public partial class MapExplore : MonoBehaviour {
                                     yield return new WaitForSeconds(0.3f);
                                 }
     
-                                for (var i = 0; i < CombatRoster.Count; i++)
+                                for (var r = 0; r < CombatRoster.Count; r++) {
+                                    var i = CombatRoster[r];
                                     if (actors[i].behavior == actors[whoseTurn].behavior) {
                                         if (actors[whoseTurn].skills.Contains(skill.EnergyWave)) {
                                             actors[i].risk = 0;
@@ -1106,6 +1107,7 @@ public partial class MapExplore : MonoBehaviour {
                                             yield return new WaitForSeconds(0.3f);
                                         }
                                     }
+                                }
     
                                 // ProcessSlip runs before the turn ends on all three turn-ending
                                 // paths.
