@@ -233,7 +233,7 @@ public partial class MapExplore : MonoBehaviour {
 							yield return new WaitForSeconds (0.3f);
 						}
 						
-						for (int i=0; i<CombatRoster.Count; i++) {
+						foreach (int i in new List<int> (CombatRoster)) {
 							if (actors[i].behavior == actors[whoseTurn].behavior) {
 								if (actors[whoseTurn].skills.Contains (skill.EnergyWave)) {
 									actors[i].risk = 0.0f;
@@ -939,9 +939,8 @@ public partial class MapExplore : MonoBehaviour {
 							yield return new WaitForSeconds (0.3f);
 						}
 						
-						// Loop index i is used directly as an actor index, which assumes
-						// CombatRoster entries match actor indices 0..Count-1.
-						for (int i=0; i<CombatRoster.Count; i++) {//cloistery 'buff heal' effects
+						// i takes each actor index held in a snapshot of CombatRoster.
+						foreach (int i in new List<int> (CombatRoster)) {//cloistery 'buff heal' effects
 							if (actors[i].behavior == actors[whoseTurn].behavior) {
 								if (actors[whoseTurn].skills.Contains (skill.EnergyWave)) {
 									actors[i].risk = 0.0f;
