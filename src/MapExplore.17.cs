@@ -323,9 +323,10 @@ public partial class MapExplore : MonoBehaviour
                             HealActor(whoseTurn, actors[whoseTurn].HPMax / actorOffset);
                             yield return new WaitForSeconds(0.3f);
                         }
-                        // actors[i] is indexed by the loop counter rather than by CombatRoster[i].
-                        for (int i = 0; i < CombatRoster.Count; i++)
+                        // actors[i] is indexed by the CombatRoster entry at each loop position.
+                        for (int n = 0; n < CombatRoster.Count; n++)
                         {
+                            int i = CombatRoster[n];
                             if (actors[i].behavior == actors[whoseTurn].behavior)
                             {
                                 if (actors[whoseTurn].skills.Contains(skill.EnergyWave))
@@ -965,9 +966,10 @@ public partial class MapExplore : MonoBehaviour
                             HealActor(whoseTurn, actors[whoseTurn].HPMax / actorOffset);
                             yield return new WaitForSeconds(0.3f);
                         }
-                        // actors[i] is indexed by the loop counter rather than by CombatRoster[i].
-                        for (int i = 0; i < CombatRoster.Count; i++)
+                        // actors[i] is indexed by the CombatRoster entry at each loop position.
+                        for (int n = 0; n < CombatRoster.Count; n++)
                         {
+                            int i = CombatRoster[n];
                             if (actors[i].behavior == actors[whoseTurn].behavior)
                             {
                                 if (actors[whoseTurn].skills.Contains(skill.EnergyWave))
