@@ -49,11 +49,11 @@ public partial class MapExplore : MonoBehaviour
             lpd.level = useThisLevel;
             // Status 4 is kept as it is. Statuses 5 and 6 become 2 if the area was secured and 6
             // otherwise. Every other status becomes 2 or 1, except that 3 is left unchanged.
-            if (Paging.page.locationState[useLoc].status == 4)
+            if (useLoc >= 0 && Paging.page.locationState[useLoc].status == 4)
             {
                 lpd.status = 4;
             }
-            else if (Paging.page.locationState[useLoc].status == 5 || Paging.page.locationState[useLoc].status == 6)
+            else if (useLoc >= 0 && (Paging.page.locationState[useLoc].status == 5 || Paging.page.locationState[useLoc].status == 6))
             {
                 if (areaSecured)
                 {
