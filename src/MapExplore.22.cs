@@ -37,9 +37,9 @@ public partial class MapExplore : MonoBehaviour {
 
 		// Status codes: 1 open, 2 secured, 3 gily returning, 4 stronghold, 6 house or guild in
 		// progress. A stronghold keeps 4 whether or not the area is secured.
-		if(Paging.page.locationState[useLoc].status == 4){
+		if(useLoc >= 0 && Paging.page.locationState[useLoc].status == 4){
 			lpd.status = 4; //4 = stronghold
-		}else if(Paging.page.locationState[useLoc].status == 5 || Paging.page.locationState[useLoc].status == 6){ //House of prosperity = 5, guild = 6. both operate textbook
+		}else if(useLoc >= 0 && (Paging.page.locationState[useLoc].status == 5 || Paging.page.locationState[useLoc].status == 6)){ //House of prosperity = 5, guild = 6. both operate textbook
 			if(areaSecured){
 				lpd.status = 2; //House of prosperity closed, or guild quest completed
 			}else{
