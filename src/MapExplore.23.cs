@@ -52,7 +52,7 @@ public partial class MapExplore : MonoBehaviour
 					workingString = workingString.Substring (i + 1, workingString.Length - i - 1);
 					i = 0;
 				}
-				if (workingString.Substring (i, 1) == "}") {
+				if (i < workingString.Length && workingString.Substring (i, 1) == "}") {
 					//Save what's inbetween
 					sublist.Add (workingString.Substring (0, i));
 					
@@ -94,7 +94,7 @@ public partial class MapExplore : MonoBehaviour
                 if (processing[j].Length > 1 && processing[j].Substring(0, 1) == "}")
                 {
                     string weBoth = processing[j].Substring(0, 1);
-                    string weKeep = processing[j].Substring(1, processing[j].Length - 2);
+                    string weKeep = processing[j].Substring(1, processing[j].Length - 1);
                     processing[j] = weKeep;
                     processing.Insert(j, weBoth);
                     
@@ -891,7 +891,7 @@ public partial class MapExplore : MonoBehaviour
 							ps = propMeshTracker [tp];
 							SCD = sprite.spriteCollections [5];
 							activeFile.solidData [ed.position.x, ed.position.y] = 912;
-							ind = activeFile.solidData [ed.position.x, ed.position.y] - 300;
+							ind = activeFile.solidData [ed.position.x, ed.position.y] - 301;
 							propUV [ps.vertices [0]] = SCD.spriteDefinitions [ind].uvs [2];
 							propUV [ps.vertices [1]] = SCD.spriteDefinitions [ind].uvs [3];
 							propUV [ps.vertices [2]] = SCD.spriteDefinitions [ind].uvs [1];
