@@ -546,9 +546,9 @@ public partial class MapExplore : MonoBehaviour {
                             HealActor(whoseTurn, actors[whoseTurn].HPMax / actorOffset);
                             yield return new WaitForSeconds(0.3f);
                         }
-						// Loops over indices up to CombatRoster.Count and uses them directly as
-						// actor indices, not roster entries.
-						for (int i = 0; i < CombatRoster.Count; i++) {
+						// Loops over a snapshot of the combat roster entries, each used as an
+						// actor index.
+						foreach (int i in CombatRoster.ToList()) {
 							if (actors[i].behavior != actors[whoseTurn].behavior) {
 								continue;
 							}
@@ -852,7 +852,7 @@ public partial class MapExplore : MonoBehaviour {
                         yield return new WaitForSeconds(0.3f);
                     }
 
-                    for (int i = 0; i < CombatRoster.Count; i++) {
+                    foreach (int i in CombatRoster.ToList()) {
                         if (actors[i].behavior != actors[whoseTurn].behavior) {
                             continue;
                         }
