@@ -284,6 +284,9 @@ public class NameBrain : MonoBehaviour {
         saveFile = "generated" + baseFile;
         LoadNewWordList();
         AnalyzeWordList(words);
+        if (words.Count == 0) {
+            chosen = null;
+        }
     }
 
 
@@ -364,7 +367,7 @@ public class NameBrain : MonoBehaviour {
                         line = sr.ReadLine();
                         if (line != null) {
                             string[] entries = line.Split(' ');
-                            if (entries.Length > 0) {
+                            if (entries.Length > 0 && entries[0].Length > 0) {
                                 words.Add(entries[0]);
                             }
 
