@@ -110,9 +110,8 @@ public class PixelGUI : MonoBehaviour
 		//flipthrough script variables
 		frameScript.element = elements;
 		frameScript.currentIndex = index;
-		// The first element is shown whatever the index is; the label shows the index's element
-		// only after the first flip. An empty array throws here.
-		frameScript.label = MakeLabel("Label",Coords + Padding/2 - ZOffset*2, frameScript.element[0],1,width,true,TextAnchor.UpperCenter);
+		// The label starts on the element at the given index. An empty array throws here.
+		frameScript.label = MakeLabel("Label",Coords + Padding/2 - ZOffset*2, frameScript.element[frameScript.currentIndex],1,width,true,TextAnchor.UpperCenter);
 		frameScript.label.transform.parent = frame.transform;
 			
 		
