@@ -260,7 +260,7 @@ public class SaveFiles : MonoBehaviour {
 			}
 			// do an alpha scan - if src is transparent, leave repsective custom.setPixels alone
 			// else, change this to the new pixel
-		}else{
+		}else if(File.Exists(Application.dataPath + "/../Roster/"+Paging.page.heroes[0].name + ".png")){
 			int[] layers = new int[40];
 			Color[] recolor = new Color[40];
 
@@ -360,9 +360,9 @@ public class SaveFiles : MonoBehaviour {
 					
 					for(int j = 0;j < 64;j++){
 						for(int k = 0;k < 40;k++){
-							Color src = charOL.GetPixel(pointX + k,pointY + j);
+							Color src = charOL.GetPixel(pointX + k,pointY + j) * recolor[i];
 							if(src.a != 0){
-								image.SetPixel(k,j,src * recolor[i]);
+								image.SetPixel(k,j,src);
 							}
 						}
 					}
