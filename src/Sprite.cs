@@ -30,10 +30,12 @@ public class Sprite : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Clears the shared reference even if this object was not the registered instance.
+	/// Clears the shared reference only if this object is the registered instance.
 	/// </summary>
 	void OnDestroy() {
-		instance = null;
+		if (instance == this) {
+			instance = null;
+		}
 	}
 	
 	/// <summary>
