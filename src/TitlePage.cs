@@ -126,6 +126,7 @@ public class TitlePage
     {
         if (ready)
         {
+            ready = false;
             StartCoroutine(Credits());
             gaudio.PlaySFX(4, 1f, 1f, 0f, 0f, 0);
             Debug.Log("Show the Credits");
@@ -145,6 +146,7 @@ public class TitlePage
     {
         if (ready)
         {
+            ready = false;
             StartCoroutine(Options());
             gaudio.PlaySFX(4, 1f, 1f, 0f, 0f, 0);
             Debug.Log("Show game Options");
@@ -585,8 +587,8 @@ public class TitlePage
             end[i] = 150;
         }
 
-        // ready is cleared here, but neither the Credits nor the Options handler clears it when
-        // the panel opens, so main-menu clicks can still start actions while the panel is showing.
+        // ready is cleared here, and the Credits and Options handlers also clear it when the
+        // panel opens, so main-menu clicks cannot start actions while the panel is showing.
         ready = false;
         while (phase[5] < 1f)
         {
