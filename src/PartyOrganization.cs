@@ -488,9 +488,9 @@ public class PartyOrganization : MonoBehaviour {
                         for (int loop = 0; loop < 64; loop++) {
                             for (int loopb = 0; loopb < 40; loopb++) {
                                 //for each px in this chunk
-                                Color olcol = charOL.GetPixel(startx + loopb, starty + loop);
+                                Color olcol = charOL.GetPixel(startx + loopb, starty + loop) * colors[i];
                                 if (olcol.a != 0) {
-                                    fullTex.SetPixel(loopb + 20, loop, olcol * colors[i]);
+                                    fullTex.SetPixel(loopb + 20, loop, olcol);
                                 }
                             }
                         }
