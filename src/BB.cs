@@ -44,6 +44,8 @@ public class BB : MonoBehaviour {
 
 	 void OnDestroy () {
 		// Clears the static reference so a reloaded scene can register a fresh instance.
-		instance = null;
+		if (instance == this) {
+			instance = null;
+		}
 	}
 }

@@ -19,7 +19,9 @@ public class CoroutineHolder : MonoBehaviour {
 	}
 	
 	void OnDestroy () {
-		instance = null;
+		if (instance == this) {
+			instance = null;
+		}
 	}
 
 	/// <summary>

@@ -28,7 +28,9 @@ public class Effects : MonoBehaviour {
 	}
 
 	void OnDestroy () {
-		instance = null;
+		if (instance == this) {
+			instance = null;
+		}
 	}
 
 	/// <summary>

@@ -52,7 +52,9 @@ public class GAudio : MonoBehaviour {
 	}
 
 	void OnDestroy () {
-		Instance = null;
+		if (Instance == this) {
+			Instance = null;
+		}
 	}
 
 	void Update () {

@@ -44,7 +44,9 @@ public class GPalette : MonoBehaviour {
 	}
 
 	void OnDestroy () {
-		instance = null;
+		if (instance == this) {
+			instance = null;
+		}
 	}
 
 }

@@ -13,7 +13,9 @@ public class Icons : MonoBehaviour {
 	}
 	
 	void OnDestroy () {
-		instance = null;
+		if (instance == this) {
+			instance = null;
+		}
 	}
 	
 	public GameObject icon;

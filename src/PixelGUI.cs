@@ -80,9 +80,11 @@ public class PixelGUI : MonoBehaviour
 	/// </summary>
 	void OnDestroy ()
 	{
-		// This clears the static reference even when the object being destroyed is not the
-		// registered instance.
-		instance = null;
+		// Only the registered instance clears the static reference.
+		if (instance == this)
+		{
+			instance = null;
+		}
 	}
 	
 	#endregion
