@@ -32,7 +32,7 @@ public partial class MapExplore : MonoBehaviour
 				// the slots are rebuilt further down. The rebuild reads those names back, so
 				// porter contents survive a HUD rebuild. Only n_service*4 slots are copied, the
 				// same count the rebuild creates.
-				for(int p=0;p < n_service*4; p++)
+				for(int p=0;p < Mathf.Min(n_service*4, porterInventory.Length); p++)
 				{
 					Paging.page.porterInventory[p] = porterInventory[p].thisItem.name;
 				}
@@ -337,7 +337,7 @@ public partial class MapExplore : MonoBehaviour
 				// with n_service.
 				tk2dSprite porterBackground = sprite.MakeSprite("PorterPanel", porterBack + new Vector3(0,276+(72*(3-n_service)),5), 7, 360+n_service,Color.white,1);
 				porterBackground.transform.parent = backPanel.transform;
-				for(int i = 0; i < n_service*4; i++)
+				for(int i = 0; i < Mathf.Min(n_service*4, porterInventory.Length); i++)
 				{
 					// Slots form two columns 36 apart, with rows 36 apart going up, offset by the
 					// same 72-per-missing-provider shift. Example: with n_service=3, i=5 sits at x
