@@ -406,11 +406,11 @@ public class CombatTests
 	}
 
 	// An attack of hero on the guard, begun as a right-click begins it; the guard's HP lost.
-	private static int Attack(Session s, int hero, int seed, out string shown)
+	private static int Attack(Session s, int hero, int seed, out string shown, string action = "ActionFight")
 	{
 		int before = Guard().HP;
 		UnityEngine.Random.seed = seed;
-		Explore().StartCoroutine((System.Collections.IEnumerator)Call("ActionFight", hero, Actors().IndexOf(Guard()), false));
+		Explore().StartCoroutine((System.Collections.IEnumerator)Call(action, hero, Actors().IndexOf(Guard()), false));
 		UnityEngine.Random.seed = System.Environment.TickCount;
 		shown = s.Run("wait 0.5", "show");
 		s.Run("wait 1");
@@ -439,6 +439,21 @@ public class CombatTests
 			// +100% and a blow of 2 + level/2 before the percentage: (d + 2 + 0) * 2 + 4 against d + 2.
 			Assert.Equal(2 * (plain + (int)(Actors()[1].level / 2f)) + 4, critical);
 			Assert.Contains("Critical " + critical, shown);
+		}
+	}
+
+	[Fact]
+	public void Rule_ABlastAgainstAStrongerWardKeepsTheWorseRoll()
+	{
+		using (Session s = Road(dir => NewGame(dir, "Ash", "Greave")))
+		{
+			HeroTurn(s);
+			Guard().HPMax = Guard().HP = 200;
+			// The guard's magic x defense is more than twice Greave's magic x attack: the worst of
+			// three rolls (at least 1), and the 2 that a blast at 100% adds.
+			Guard().magic = Guard().defense = 40;
+			string shown;
+			Assert.InRange(Attack(s, 1, 11, out shown, "ActionBlast"), 3, 200);
 		}
 	}
 

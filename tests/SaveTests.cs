@@ -80,11 +80,17 @@ public class SaveTests
 	public void LoadListsEmptyAndUnreadableSlotsAndLoadsNeither()
 	{
 		GameInProgress();
-		using (Session s = new Session(prepare: dir => File.WriteAllText(Path.Combine(dir, "Save", "save1"), "torn"), scene: "TitlePage"))
+		using (Session s = new Session(prepare: dir =>
+		{
+			File.WriteAllText(Path.Combine(dir, "Save", "save1"), "torn");
+			// A whole save whose portrait is missing is still listed.
+			EasySerializer.SerializeObjectToFile(Paging.page, Path.Combine(dir, "Save", "save2"));
+		}, scene: "TitlePage"))
 		{
 			string shown = s.Run("wait 5", "press Load Game", "wait 4", "show");
 			Assert.Contains("\\nIncomplete Data.\\nUnable to load.", shown);
-			Assert.Equal(7, shown.Split("\"\\nNew Save\"").Length - 1);
+			Assert.Contains("\\nLevel 3 Thief\\nBand of 4\\nLukatt Road", shown);
+			Assert.Equal(6, shown.Split("\"\\nNew Save\"").Length - 1);
 			string held = s.Run("point SaveFile1", "holdclick 1", "point SaveFile0", "holdclick 1", "wait 1");
 			Assert.DoesNotContain("[scene]", held);
 			Assert.Equal("Ada", Paging.page.heroes[0].name);

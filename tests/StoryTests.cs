@@ -98,8 +98,11 @@ public class StoryTests
 		Band("Forfshire Overwatch");
 		using (Session s = new Session(scene: "GameOver"))
 		{
+			// A click while the buttons still slide in, before the text is written, does nothing.
+			Assert.DoesNotContain("[scene]", s.Run("wait 1.5", "press Return to Title", "wait 2"));
 			Assert.Contains("Ada is dead.\\nJustice has been served.", s.Run("wait 5", "show"));
 			Assert.Contains("[scene] TitlePage", s.Run("press Return to Title", "wait 3"));
+			Assert.DoesNotContain("Exception", s.Out);
 		}
 	}
 
