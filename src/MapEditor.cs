@@ -108,7 +108,7 @@ public class MapEditor : MonoBehaviour
 		
 		//Plot mouse position
 		Vector2 floatCursorOffset = new Vector2(cameraOffset.x,cameraOffset.y);
-		Vector2 TbriQul = new Vector2(40f,20f);
+		Vector2 tileSize = new Vector2(40f,20f);
 		Vector2 mousePositionReal = new Vector2(mouseVpos.x+floatCursorOffset.x, mouseVpos.y+ floatCursorOffset.y);
 		oldCursorPos = cursorPos;
 		// Converts the panned mouse position to grid cells on a 2:1 isometric diamond, where each
@@ -116,7 +116,7 @@ public class MapEditor : MonoBehaviour
 		// Example: mouse (400, 300) with zero camera offset gives x = ceil(15 + 10) - 90 = -65,
 		// which is off the grid. While the context menu is open the cursor stays frozen, so the
 		// popup keeps editing the tile that was clicked.
-		if(!contextMenu)cursorPos = new Vector2(Mathf.CeilToInt(mousePositionReal.y/TbriQul.y+mousePositionReal.x/TbriQul.x)-90,Mathf.CeilToInt(mousePositionReal.y/TbriQul.y-mousePositionReal.x/TbriQul.x)+75);
+		if(!contextMenu)cursorPos = new Vector2(Mathf.CeilToInt(mousePositionReal.y/tileSize.y+mousePositionReal.x/tileSize.x)-90,Mathf.CeilToInt(mousePositionReal.y/tileSize.y-mousePositionReal.x/tileSize.x)+75);
 		
 		mousePositionReal = new Vector2((Screen.width-sideBarWidth)/2+floatCursorOffset.x, (Screen.height-topBarHeight)/2+floatCursorOffset.y);
 		// onGrid gates every edit below. Cells outside 0..159 would index past the 160x160 map
@@ -125,7 +125,7 @@ public class MapEditor : MonoBehaviour
 		{
 			// This is the inverse of the cell mapping: screen x = (x - y) * 20 and screen y = 10 +
 			// (x + y) * 10. Cell (10, 4) lands at (120, 150).
-			editCursorIcon.transform.position = new Vector3((cursorPos.x-cursorPos.y)*(TbriQul.x/2), 10f+(cursorPos.x+cursorPos.y)*(TbriQul.y/2), 1);
+			editCursorIcon.transform.position = new Vector3((cursorPos.x-cursorPos.y)*(tileSize.x/2), 10f+(cursorPos.x+cursorPos.y)*(tileSize.y/2), 1);
 			editCursorIcon.color = Color.white;
 			onGrid = true;
 		}
@@ -330,14 +330,14 @@ public class MapEditor : MonoBehaviour
 		//DRAW MAIN BAR AT TOP
 		GUI.Box(new Rect(0,0,Screen.width,topBarHeight), "Bastard Bonds Editor Utility v0.01");
 		GUI.BeginGroup(new Rect(0,0,Screen.width,topBarHeight));
-		int inBalQul = 600;
-		toolbarInt = GUI.Toolbar(new Rect(5,5,inBalQul,40), toolbarInt, toolbarStrings);
+		int topBarX = 600;
+		toolbarInt = GUI.Toolbar(new Rect(5,5,topBarX,40), toolbarInt, toolbarStrings);
 		
-		GUI.Label(new Rect(inBalQul+50,0,100,20), "FX Preview");
-		VFXTog = GUI.Toggle(new Rect(inBalQul+20,15,80,20), VFXTog, "Visual");
-		SFXTog = GUI.Toggle(new Rect(inBalQul+100,15,80,20), SFXTog, "Audio");
+		GUI.Label(new Rect(topBarX+50,0,100,20), "FX Preview");
+		VFXTog = GUI.Toggle(new Rect(topBarX+20,15,80,20), VFXTog, "Visual");
+		SFXTog = GUI.Toggle(new Rect(topBarX+100,15,80,20), SFXTog, "Audio");
 		
-		if(GUI.Button(new Rect(inBalQul+180,5,60,40),"Zoom to Exit"))
+		if(GUI.Button(new Rect(topBarX+180,5,60,40),"Zoom to Exit"))
 		{
 			initialLocation = new Vector2(hSbarValue,vSbarValue);
 			StartCoroutine (ZoomTo(exitLocation));
@@ -351,20 +351,20 @@ public class MapEditor : MonoBehaviour
 			case 2: frm += "\nAll"; break;
 		}
 		// Tab cycles peek modes as None, Near, All.
-		if(GUI.Button(new Rect(inBalQul+245,5,70,40),frm)||Input.GetKeyUp(KeyCode.Tab))
+		if(GUI.Button(new Rect(topBarX+245,5,70,40),frm)||Input.GetKeyUp(KeyCode.Tab))
 		{
 			peekMode = (peekMode+1)%3;
 			UpdateAllTransparency();
 		}
-		inBalQul+=70;
+		topBarX+=70;
 		
-		if(GUI.Button(new Rect(inBalQul+245,5,70,40),"Zoom to Dropoff"))
+		if(GUI.Button(new Rect(topBarX+245,5,70,40),"Zoom to Dropoff"))
 		{
 			initialLocation = new Vector2(hSbarValue,vSbarValue);
 			Vector2 dropoffLocation = new Vector2(activeFile.startX/160f-activeFile.startY/160f, activeFile.startY/160f+activeFile.startX/160f-1);
 			StartCoroutine (ZoomTo(dropoffLocation));
 		}
-		GUI.Label(new Rect(inBalQul+330,15,200,40), "Dropoff Point "+activeFile.startX+","+activeFile.startY+"\nPress D Key");
+		GUI.Label(new Rect(topBarX+330,15,200,40), "Dropoff Point "+activeFile.startX+","+activeFile.startY+"\nPress D Key");
 		if(Input.GetKeyUp(KeyCode.D)&&onGrid)
 		{
 			// The drop-off is stored as bytes, so only cells 0..255 survive, which covers the

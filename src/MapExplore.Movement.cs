@@ -357,22 +357,22 @@ public partial class MapExplore : MonoBehaviour
 							// below runs even when the event is rejected.
 							if (ev.position.Equals(mapC) && ev.enabled && inRange)
 							{
-								bool touchyizot = true;
+								bool clickable = true;
 								// mustTouch events need the actor within distance below 2. stepOn
 								// and invisible events cannot be clicked at all.
 								if (ev.mustTouch && Gmath.Hyp(actors[whoseTurn].position, ev.position) >= 2)
 								{
-									touchyizot = false;
+									clickable = false;
 								}
 								if (ev.stepOn)
 								{
-									touchyizot = false;
+									clickable = false;
 								}
 								if (ev.invisible)
 								{
-									touchyizot = false;
+									clickable = false;
 								}
-								if (touchyizot)
+								if (clickable)
 								{
 									if (turnBase)
 									{
