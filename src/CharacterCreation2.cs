@@ -1360,8 +1360,7 @@ public class CharacterCreation2 : MonoBehaviour {
 			return;
 		}
 		String openedPath = Application.dataPath + "/../Dialogue/" + availableDialogues[cDialogue] + ".bbd";
-		Dialogue dialoguePack = new Dialogue();
-		dialoguePack = (Dialogue)EasySerializer.DeserializeObjectFromFile(openedPath);
+		Dialogue dialoguePack = (Dialogue)EasySerializer.DeserializeObjectFromFile(openedPath);
 		dName = dialoguePack.name;
 		dHostileIntro = dialoguePack.hostileIntro;
 		dHostileRelease = dialoguePack.hostileRelease;
@@ -1816,8 +1815,7 @@ public class CharacterCreation2 : MonoBehaviour {
 
 	void LoadNPC () {
 		String path = Application.dataPath + "/../NPCRoster/" + availableNPCs[NPCFile] + ".npc";
-		NPC future = new NPC();
-		future = (NPC)EasySerializer.DeserializeObjectFromFile(path);
+		NPC future = (NPC)EasySerializer.DeserializeObjectFromFile(path);
 		// The name comes from the file name, not from the file's content.
 		cName = availableNPCs[NPCFile];
 		sCrime = future.sCrime;

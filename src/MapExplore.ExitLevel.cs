@@ -172,7 +172,6 @@ public partial class MapExplore : MonoBehaviour
             {
                 // The matching entry is replaced in place. Without a match, the state is added as
                 // a new entry.
-                Paging.page.locationState[useLoc] = new LocationPagingData();
                 Paging.page.locationState[useLoc] = lpd;
             }
             else
@@ -643,7 +642,6 @@ public partial class MapExplore : MonoBehaviour
                                 }
                             }
                         }
-                        Paging.page.heroes[indexOfCurrent] = new SavedHero();
                         Paging.page.heroes[indexOfCurrent] = sh;
                     }
                     else

@@ -129,7 +129,6 @@ public partial class MapExplore : MonoBehaviour {
 		// An existing entry for this level is replaced in place, so the level never appears twice
 		// in locationState.
 		if(useLoc >= 0){
-			Paging.page.locationState[useLoc] = new LocationPagingData();
 			Paging.page.locationState[useLoc] = lpd;
 		}else{
 			Paging.page.locationState.Add(lpd);
@@ -216,7 +215,6 @@ public partial class MapExplore : MonoBehaviour {
 						sh.trust += 0.05f;
 					}
 
-					Paging.page.heroes[indexOfCurrent] = new SavedHero();
 					Paging.page.heroes[indexOfCurrent] = sh;
 				}else{ //This shouldn't happen except in Paging.stage = 0 situations. And also hacked routes
 					sh.trust = 0f;

@@ -734,8 +734,7 @@ public partial class MapExplore : MonoBehaviour
                         // Random.value of exactly 1 would give an index equal to the list count,
                         // one past the end.
                         int pick = (int)(Random.value * haveTheseLocksmithsPlease.Count);
-                        actor temp = new actor();
-                        temp = GetHero(haveTheseLocksmithsPlease[pick]);
+                        actor temp = GetHero(haveTheseLocksmithsPlease[pick]);
 
                         SavedHero tempSaved = new SavedHero();
                         tempSaved.name = AssignNameToMonster(temp);
@@ -779,8 +778,7 @@ public partial class MapExplore : MonoBehaviour
                     if (Paging.page.selectedServices.Contains("Blacksmith"))
                     {
                         int pick = (int)(Random.value * haveTheseBlacksmithPlease.Count);
-                        actor temp = new actor();
-                        temp = GetHero(haveTheseBlacksmithPlease[pick]);
+                        actor temp = GetHero(haveTheseBlacksmithPlease[pick]);
 
                         SavedHero tempSaved = new SavedHero();
                         tempSaved.name = AssignNameToMonster(temp);
@@ -844,8 +842,7 @@ public partial class MapExplore : MonoBehaviour
                     }
 
                     int pick2 = (int)(Random.value * haveTheseHealersPlease.Count);
-                    actor temp = new actor();
-                    temp = GetHero(haveTheseHealersPlease[pick2]);
+                    actor temp = GetHero(haveTheseHealersPlease[pick2]);
 
                     SavedHero tempSaved = new SavedHero();
                     tempSaved.name = AssignNameToMonster(temp);
@@ -904,8 +901,7 @@ public partial class MapExplore : MonoBehaviour
                     }
 
                     int pick2 = (int)(Random.value * haveThesePortersPlease.Count);
-                    actor temp = new actor();
-                    temp = GetHero(haveThesePortersPlease[pick2]);
+                    actor temp = GetHero(haveThesePortersPlease[pick2]);
 
                     SavedHero tempSaved = new SavedHero();
                     tempSaved.name = AssignNameToMonster(temp);
