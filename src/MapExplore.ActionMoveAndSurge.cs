@@ -244,7 +244,7 @@ public partial class MapExplore : MonoBehaviour
                 // |2t-1|) gives -10 at mid-step and 0 at each end.
                 Vector3 p2 = GetCoordsFromPoint(path[path.Count - 1]);
 
-                ((Component)a.mini).transform.position = new Vector3(
+                a.mini.transform.position = new Vector3(
                     Mathf.SmoothStep(p1.x, p2.x, stepLength),
                     Mathf.SmoothStep(p1.y, p2.y, stepLength) + Mathf.SmoothStep(-10, 0, System.Math.Abs((stepLength * 2) - 1)),
                     Mathf.SmoothStep(p1.z, p2.z, stepLength)
@@ -334,7 +334,7 @@ public partial class MapExplore : MonoBehaviour
                                     actors[i].risk = 0;
                                     if (ActiveRoster.Contains(i))
                                     {
-                                        activeEffects.Add(effects.spawnEffect(21, ((Component)actors[i].mini).transform.position + new Vector3(0, -30, 0)));
+                                        activeEffects.Add(effects.spawnEffect(21, actors[i].mini.transform.position + new Vector3(0, -30, 0)));
                                         gaudio.PlaySFX(24, 0.8f, 1f, 0.2f);
                                     }
                                 }
@@ -843,25 +843,25 @@ public partial class MapExplore : MonoBehaviour
                 damage = 999;
             }
 
-            activeEffects.Add(effects.spawnEffect(24, ((Component)actors[perp].mini).transform.position - new Vector3(0f, 32f, 50f), new Color(1f, 1f, 1f)));
+            activeEffects.Add(effects.spawnEffect(24, actors[perp].mini.transform.position - new Vector3(0f, 32f, 50f), new Color(1f, 1f, 1f)));
             gaudio.PlaySFX(24, 1f, 0.61f);
 
             StartCoroutine(CameraShake(40, 2f));
             gaudio.PlaySFX(255, 0.67f, 0.34f, 0.1f);
 
             gaudio.PlaySFX(50, 1f, 1f);
-            activeEffects.Add(effects.spawnEffect(78, ((Component)actors[perp].mini).transform.position, true));
+            activeEffects.Add(effects.spawnEffect(78, actors[perp].mini.transform.position, true));
             gaudio.PlaySFX(33, 1f, 0.58f);
 
             yield return new WaitForSeconds(0.3f);
 
-            Vector2 zoomTarget = new Vector2(((Component)actors[def].mini).transform.position.x, ((Component)actors[def].mini).transform.position.y);
+            Vector2 zoomTarget = new Vector2(actors[def].mini.transform.position.x, actors[def].mini.transform.position.y);
             StartCoroutine(ZoomTo(zoomTarget, 1));
 
-            activeEffects.Add(effects.spawnEffect(79, ((Component)actors[def].mini).transform.position - new Vector3(0f, 32f, 50f), new Color(1f, 1f, 1f)));
+            activeEffects.Add(effects.spawnEffect(79, actors[def].mini.transform.position - new Vector3(0f, 32f, 50f), new Color(1f, 1f, 1f)));
             yield return new WaitForSeconds(1.5f);
 
-            activeEffects.Add(effects.spawnEffect(78, ((Component)actors[def].mini).transform.position - new Vector3(0f, 0f, 50f), new Color(1f, 1f, 1f)));
+            activeEffects.Add(effects.spawnEffect(78, actors[def].mini.transform.position - new Vector3(0f, 0f, 50f), new Color(1f, 1f, 1f)));
             gaudio.PlaySFX(50, 1f, 1f, 0.2f);
 
             // The main target takes damage * 1.2. A damage of exactly 0 is passed as a separate
@@ -890,8 +890,8 @@ public partial class MapExplore : MonoBehaviour
                 {
                     splashdam = (int)(splashdam * 0.8f);
                     yield return new WaitForSeconds(0.3f);
-                    zoomTarget = new Vector2(((Component)actors[i].mini).transform.position.x, ((Component)actors[i].mini).transform.position.y);
-                    activeEffects.Add(effects.spawnEffect(78, ((Component)actors[i].mini).transform.position - new Vector3(0f, 0f, 50f), new Color(1f, 1f, 1f)));
+                    zoomTarget = new Vector2(actors[i].mini.transform.position.x, actors[i].mini.transform.position.y);
+                    activeEffects.Add(effects.spawnEffect(78, actors[i].mini.transform.position - new Vector3(0f, 0f, 50f), new Color(1f, 1f, 1f)));
                     gaudio.PlaySFX(50, 1f, 1f, 0.2f);
                     ApplyDamage(i, splashdam, 0, false, 0, false, false);
                 }
@@ -977,7 +977,7 @@ public partial class MapExplore : MonoBehaviour
                                     actors[i].risk = 0;
                                     if (ActiveRoster.Contains(i))
                                     {
-                                        activeEffects.Add(effects.spawnEffect(21, ((Component)actors[i].mini).transform.position + new Vector3(0, -30, -50)));
+                                        activeEffects.Add(effects.spawnEffect(21, actors[i].mini.transform.position + new Vector3(0, -30, -50)));
                                         gaudio.PlaySFX(24, 0.8f, 1f, 0.2f);
                                     }
                                 }

@@ -898,7 +898,7 @@ public partial class MapExplore : MonoBehaviour
 							propUV [ps.vertices [3]] = SCD.spriteDefinitions [ind].uvs [0];
 							propMF.mesh.uv = propUV;
 							
-							Color32 slc = (Color)new Color (0, 0, 0);
+							Color32 slc = new Color (0, 0, 0);
 							activeFile.eventsList [index].lightR = slc.r;
 							activeFile.eventsList [index].lightG = slc.g;
 							activeFile.eventsList [index].lightB = slc.b;
@@ -1153,7 +1153,7 @@ public partial class MapExplore : MonoBehaviour
 					{
 						// Floats are converted from 0 to 1 into bytes. For example, 1.0 gives 255
 						// and 0.5 gives 128.
-						Color32 slc = (Color)new Color (float.Parse (subCommand [1]), float.Parse (subCommand [2]), float.Parse (subCommand [3]));
+						Color32 slc = new Color (float.Parse (subCommand [1]), float.Parse (subCommand [2]), float.Parse (subCommand [3]));
 						activeFile.eventsList [index].lightR = slc.r;
 						activeFile.eventsList [index].lightG = slc.g;
 						activeFile.eventsList [index].lightB = slc.b;
