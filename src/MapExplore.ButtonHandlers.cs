@@ -99,7 +99,7 @@ public partial class MapExplore : MonoBehaviour
 		ready = false;
 		// All door-opening handlers write this same value into specialData for the current cell
 		// before starting the open animation.
-		activeFile.specialData[mapC.x,mapC.y] = 10000;
+		activeFile.specialData[mapC.x,mapC.y] = OpenDoorVal;
 		if(helperSprites[mapC.x,mapC.y] != null)
 		{
 			GameObject.Destroy(helperSprites[mapC.x,mapC.y].gameObject);
@@ -136,7 +136,7 @@ public partial class MapExplore : MonoBehaviour
 			AddMoney(500);
 		}
 		gaudio.PlaySFX(8, 1f, 1f, 0f, 0f, 1);
-		activeFile.specialData[mapC.x,mapC.y] = 10000;
+		activeFile.specialData[mapC.x,mapC.y] = OpenDoorVal;
 		GameObject.Destroy(helperSprites[mapC.x,mapC.y].gameObject);
 		StartCoroutine(OpenDoor());
 		foreach(GameObject thisGo in priorityGui)
@@ -155,7 +155,7 @@ public partial class MapExplore : MonoBehaviour
 			AddKey(key.Normal, 1);
 		}
 		gaudio.PlaySFX(8, 1f, 1f, 0f, 0f, 1);
-		activeFile.specialData[mapC.x,mapC.y] = 10000;
+		activeFile.specialData[mapC.x,mapC.y] = OpenDoorVal;
 		GameObject.Destroy(helperSprites[mapC.x,mapC.y].gameObject);
 		StartCoroutine(OpenDoor());
 		foreach(GameObject thisGo in priorityGui)
@@ -174,7 +174,7 @@ public partial class MapExplore : MonoBehaviour
 			AddKey(key.Rare, 1);
 		}
 		gaudio.PlaySFX(8, 1f, 1f, 0f, 0f, 1);
-		activeFile.specialData[mapC.x,mapC.y] = 10000;
+		activeFile.specialData[mapC.x,mapC.y] = OpenDoorVal;
 		GameObject.Destroy(helperSprites[mapC.x,mapC.y].gameObject);
 		StartCoroutine(OpenDoor());
 		foreach(GameObject thisGo in priorityGui)

@@ -846,7 +846,7 @@ public partial class MapExplore : MonoBehaviour {
 		if (ActiveRoster.Count > 0){
 			EndCombatTurn(ActiveRoster[0]);
 		}
-		yield return new WaitForSeconds(0.016666668f);
+		yield return new WaitForSeconds(oneFrame);
 		ready = true;
 		if (ActiveRoster.Count > 0){
 			whoseTurn = ActiveRoster[0];

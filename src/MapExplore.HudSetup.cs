@@ -518,7 +518,7 @@ public partial class MapExplore : MonoBehaviour
 					case 3:
 						// Special markers 1 to 3 become 10000 and lose their helper sprites. Any
 						// other value keeps its sprite.
-						activeFile.specialData[x,y] = 10000;
+						activeFile.specialData[x,y] = OpenDoorVal;
 						Destroy(helperSprites[x,y].gameObject);
 						break;
 					}

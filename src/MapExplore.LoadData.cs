@@ -427,7 +427,7 @@ public partial class MapExplore : MonoBehaviour {
 				// Indices below 100, and exactly 10000, are written into the special data grid.
 				// Indices 100..199 become persistent effects with ids 0..99. All others are
 				// dropped.
-				if(sdp.index < 100 || sdp.index == 10000){
+				if(sdp.index < 100 || sdp.index == OpenDoorVal){
 					activeFile.specialData[sdp.position.x,sdp.position.y] = sdp.index;
 				}else if(sdp.index < 200 && sdp.index < 10000){
 					ongoingEffects.Add(new persistentEffect(sdp.index-100,sdp.position));

@@ -824,7 +824,7 @@ public partial class MapExplore : MonoBehaviour
 					ready = false;
 					// The special-tile marker 10000 is written so the door no longer acts as a
 					// door tile.
-					activeFile.specialData [p.x, p.y] = 10000;
+					activeFile.specialData [p.x, p.y] = OpenDoorVal;
 					if (helperSprites [p.x, p.y] != null) {
 						Destroy (helperSprites [p.x, p.y].gameObject);
 					}

@@ -589,7 +589,7 @@ public partial class MapExplore : MonoBehaviour
 				
 				// The tile is marked with 10000 before the door opens, so it is no longer treated
 				// as a closed door.
-				activeFile.specialData[mapC.x, mapC.y] = 10000;
+				activeFile.specialData[mapC.x, mapC.y] = OpenDoorVal;
 				
 				if (helperSprites[mapC.x, mapC.y] != null)
 				{
