@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J18, J19, J20, J30: encounters in MapExplore on Lukatt Road (a room with the Lukatt Guard in
+/// Encounters in MapExplore on Lukatt Road (a room with the Lukatt Guard in
 /// sight of the start), after a new game with the player "Ash" and the rescuer Greave.
 /// </summary>
 public class CombatTests
@@ -128,7 +128,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J18_FightBlastWaitRecklessAndTheKill()
+	public void FightBlastWaitRecklessAndTheKill()
 	{
 		using (Session s = Road(dir => NewGame(dir, "Ash", "Greave")))
 		{
@@ -180,7 +180,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J30_TheLeaderDiesAndTheGameIsOver()
+	public void TheLeaderDiesAndTheGameIsOver()
 	{
 		using (Session s = Road(dir => NewGame(dir, "Ash")))
 		{
@@ -198,7 +198,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J19_AHesitantEnemyIsReleasedOrRecruited()
+	public void AHesitantEnemyIsReleasedOrRecruited()
 	{
 		// A second guard, the deserter, stands in the room as well.
 		using (Session s = Road(dir =>
@@ -265,7 +265,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J20_TamsinInTheMarketTalksAndJoinsTheBand()
+	public void TamsinInTheMarketTalksAndJoinsTheBand()
 	{
 		using (Session s = Road(dir =>
 		{
@@ -288,7 +288,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J28_LeavingTheMarketWithARecruitSellsWhatTheQuartermasterHolds()
+	public void LeavingTheMarketWithARecruitSellsWhatTheQuartermasterHolds()
 	{
 		// The stronghold's provisioner already hired, a potion put up for sale.
 		using (Session s = Road(dir =>
@@ -322,7 +322,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J32_ClearingLukattRoadGivesANewBandALevel()
+	public void ClearingLukattRoadGivesANewBandALevel()
 	{
 		// Entered from the world map, which records the place at the band's level.
 		using (Session s = Road(dir =>
@@ -360,7 +360,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J20_ABandmateAtTheStrongholdTalksAndIsDismissed()
+	public void ABandmateAtTheStrongholdTalksAndIsDismissed()
 	{
 		// Lukatt Road held as the band's stronghold, with three sleeping spots in place of its own.
 		using (Session s = Road(dir =>

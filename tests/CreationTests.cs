@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J5-J7: character creation, the new game's trial (CharacterCreation3) and the template maker
+/// Character creation, the new game's trial (CharacterCreation3) and the template maker
 /// (CharacterCreationLight), driven by input lines as a user types them.
 /// </summary>
 public class CreationTests

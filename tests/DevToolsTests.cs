@@ -4,7 +4,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// J39-J43: the developer tools (character and NPC editor, content report, name generator),
+/// The developer tools (character and NPC editor, content report, name generator),
 /// driven by input lines as a user types them. Text fields take typing after a click in them.
 /// </summary>
 public class DevToolsTests

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J35-J38: the map editor, started as its own scene and driven by input lines. Screen point
+/// The map editor, started as its own scene and driven by input lines. Screen point
 /// (640, 360) is map cell (75, 82) in a new map; one cell right is (+20, -10), one cell down (-20, -10).
 /// </summary>
 public class EditorTests : System.IDisposable

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J16, J17, J22-J27, J29: a level of MapExplore, entered as after a new game (the player "Ash"
+/// A level of MapExplore, entered as after a new game (the player "Ash"
 /// and the rescuer Greave in The Stocks of Lukatt), driven by input lines.
 /// </summary>
 public class ExploreTests
@@ -98,7 +98,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J16_TheLevelLoadsWithHudPartyAndStartMessage()
+	public void TheLevelLoadsWithHudPartyAndStartMessage()
 	{
 		using (Session s = Level())
 		{
@@ -113,7 +113,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J17_ClickWalksTheHeroAndTabSwitches()
+	public void ClickWalksTheHeroAndTabSwitches()
 	{
 		using (Session s = Level())
 		{
@@ -137,7 +137,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J22_LockedDoorNeedsAKeyAndUnlockSpendsIt()
+	public void LockedDoorNeedsAKeyAndUnlockSpendsIt()
 	{
 		using (Session s = Level())
 		{
@@ -164,7 +164,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J23_PickUpEquipDropAndDrink()
+	public void PickUpEquipDropAndDrink()
 	{
 		using (Session s = Level())
 		{
@@ -202,7 +202,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J24_EventsRunTheirScripts()
+	public void EventsRunTheirScripts()
 	{
 		using (Session s = Level())
 		{
@@ -235,7 +235,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J25_ChallengeDiceThenRewardOrDamage()
+	public void ChallengeDiceThenRewardOrDamage()
 	{
 		using (Session s = Level())
 		{
@@ -266,7 +266,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J26_NoEnemyAndTheMapRevealedSecuresTheArea()
+	public void NoEnemyAndTheMapRevealedSecuresTheArea()
 	{
 		using (Session s = Level())
 		{
@@ -291,7 +291,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J27_LeavingRecordsTheLocationAndMovesOn()
+	public void LeavingRecordsTheLocationAndMovesOn()
 	{
 		using (Session s = Level())
 		{
@@ -333,7 +333,7 @@ public class ExploreTests
 	}
 
 	[Fact]
-	public void J29_HelpSkillsTooltipAndEscapeToTitle()
+	public void HelpSkillsTooltipAndEscapeToTitle()
 	{
 		using (Session s = Level())
 		{

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J8-J10: saving, loading and choosing the party, driven by input lines as a user types them.
+/// Saving, loading and choosing the party, driven by input lines as a user types them.
 /// </summary>
 public class SaveTests
 {

@@ -3,7 +3,7 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// J32-J34: the story scenes (LevelUp, Cutscene, GameOver), started through their real entry
+/// The story scenes (LevelUp, Cutscene, GameOver), started through their real entry
 /// states (Paging.HOHero, Paging.page, Paging.LoadScene) and driven by input lines as a user types them.
 /// </summary>
 public class StoryTests

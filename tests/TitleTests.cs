@@ -2,7 +2,7 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// J1-J4, J44: the title page, driven by input lines as a user types them.
+/// The title page, driven by input lines as a user types them.
 /// </summary>
 public class TitleTests
 {

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J21 (trade with a merchant, a locksmith and a blacksmith) and J28 (run the stronghold) in
+/// Trade with a merchant, a locksmith and a blacksmith, and running the stronghold, in
 /// MapExplore, on a small map written in the prepare step with the game's own saved types.
 /// </summary>
 public class TradeTests
@@ -129,7 +129,7 @@ public class TradeTests
 	}
 
 	[Fact]
-	public void J21_MerchantSellsIntoThePackAndClosesToTheMap()
+	public void MerchantSellsIntoThePackAndClosesToTheMap()
 	{
 		using (Session s = Post())
 		{
@@ -154,7 +154,7 @@ public class TradeTests
 	}
 
 	[Fact]
-	public void J21_ShopRefusesWithoutMoneyOrRoom()
+	public void ShopRefusesWithoutMoneyOrRoom()
 	{
 		using (Session s = Post())
 		{
@@ -174,7 +174,7 @@ public class TradeTests
 	}
 
 	[Fact]
-	public void J21_LocksmithSellsKeysItCanBePaidFor()
+	public void LocksmithSellsKeysItCanBePaidFor()
 	{
 		using (Session s = Post())
 		{
@@ -196,7 +196,7 @@ public class TradeTests
 	}
 
 	[Fact]
-	public void J21_BlacksmithCombinesByRecipeAndRefusesOtherPairs()
+	public void BlacksmithCombinesByRecipeAndRefusesOtherPairs()
 	{
 		using (Session s = Post())
 		{
@@ -223,7 +223,7 @@ public class TradeTests
 	}
 
 	[Fact]
-	public void J28_StrongholdManagementHiresAndCancelsServices()
+	public void StrongholdManagementHiresAndCancelsServices()
 	{
 		using (Session s = Post(true))
 		{
@@ -243,7 +243,7 @@ public class TradeTests
 	}
 
 	[Fact]
-	public void J28_ChosenServicesAreHiredOnTheReturnAfterExperience()
+	public void ChosenServicesAreHiredOnTheReturnAfterExperience()
 	{
 		// Quartermaster and porter chosen, none hired yet; the band comes back from an area that gave experience.
 		using (Session s = new Session(prepare: dir =>
@@ -267,7 +267,7 @@ public class TradeTests
 	}
 
 	[Fact]
-	public void J28_StrongholdInventoryMovesItemsBetweenStashQuartermasterSaleAndPorter()
+	public void StrongholdInventoryMovesItemsBetweenStashQuartermasterSaleAndPorter()
 	{
 		using (Session s = Post(true))
 		{

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J11-J15: the world map (Overworld), started as a game in progress and driven by input lines.
+/// The world map (Overworld), started as a game in progress and driven by input lines.
 /// The tests write their own small world, so that its rules (links, capacity) are fixed. The
 /// panel's Enter Location and Claim Stronghold labels sit at the bottom right (1180,40 and
 /// 1180,110); Save, Party, Return to Stronghold and Quit to Title along the top.
@@ -132,7 +132,7 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void J11_ZoomPanAndTheInfoPanel()
+	public void ZoomPanAndTheInfoPanel()
 	{
 		using (Session s = Start(Road))
 		{
@@ -160,7 +160,7 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void J12_TravelGoesLinkByLinkAndNotToAnUnlinkedPlace()
+	public void TravelGoesLinkByLinkAndNotToAnUnlinkedPlace()
 	{
 		using (Session s = Start(Stocks))
 		{
@@ -185,7 +185,7 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void J13_EnterLocationSavesAndLoadsTheMap()
+	public void EnterLocationSavesAndLoadsTheMap()
 	{
 		using (Session s = Start(Road))
 		{
@@ -199,7 +199,7 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void J14_ClaimMovesTheStrongholdAndReturnTravelsThere()
+	public void ClaimMovesTheStrongholdAndReturnTravelsThere()
 	{
 		using (Session s = Start(Road, 3))
 		{
@@ -223,7 +223,7 @@ public class WorldTests
 	[InlineData("key F5", "SaveFiles")]
 	[InlineData("point Party", "PartyOrganization")]
 	[InlineData("mouse 100 705", "TitlePage")]
-	public void J15_SavePartyAndQuitToTitle(string input, string scene)
+	public void SavePartyAndQuitToTitle(string input, string scene)
 	{
 		using (Session s = Start(Stocks))
 		{
