@@ -1091,8 +1091,7 @@ public partial class MapExplore : MonoBehaviour {
                                     yield return new WaitForSeconds(0.3f);
                                 }
     
-                                for (var r = 0; r < CombatRoster.Count; r++) {
-                                    var i = CombatRoster[r];
+                                foreach (var i in new List<int>(CombatRoster))
                                     if (actors[i].behavior == actors[whoseTurn].behavior) {
                                         if (actors[whoseTurn].skills.Contains(skill.EnergyWave)) {
                                             actors[i].risk = 0;
@@ -1107,7 +1106,6 @@ public partial class MapExplore : MonoBehaviour {
                                             yield return new WaitForSeconds(0.3f);
                                         }
                                     }
-                                }
     
                                 // ProcessSlip runs before the turn ends on all three turn-ending
                                 // paths.

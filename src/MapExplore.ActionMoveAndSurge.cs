@@ -323,10 +323,9 @@ public partial class MapExplore : MonoBehaviour
                             HealActor(whoseTurn, actors[whoseTurn].HPMax / actorOffset);
                             yield return new WaitForSeconds(0.3f);
                         }
-                        // actors[i] is indexed by the CombatRoster entry at each loop position.
-                        for (int n = 0; n < CombatRoster.Count; n++)
+                        // i takes each actor index held in a snapshot of CombatRoster.
+                        foreach (int i in new List<int>(CombatRoster))
                         {
-                            int i = CombatRoster[n];
                             if (actors[i].behavior == actors[whoseTurn].behavior)
                             {
                                 if (actors[whoseTurn].skills.Contains(skill.EnergyWave))
@@ -966,10 +965,9 @@ public partial class MapExplore : MonoBehaviour
                             HealActor(whoseTurn, actors[whoseTurn].HPMax / actorOffset);
                             yield return new WaitForSeconds(0.3f);
                         }
-                        // actors[i] is indexed by the CombatRoster entry at each loop position.
-                        for (int n = 0; n < CombatRoster.Count; n++)
+                        // i takes each actor index held in a snapshot of CombatRoster.
+                        foreach (int i in new List<int>(CombatRoster))
                         {
-                            int i = CombatRoster[n];
                             if (actors[i].behavior == actors[whoseTurn].behavior)
                             {
                                 if (actors[whoseTurn].skills.Contains(skill.EnergyWave))

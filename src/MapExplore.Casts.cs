@@ -546,9 +546,8 @@ public partial class MapExplore : MonoBehaviour {
                             HealActor(whoseTurn, actors[whoseTurn].HPMax / actorOffset);
                             yield return new WaitForSeconds(0.3f);
                         }
-						// Loops over a snapshot of the combat roster entries, each used as an
-						// actor index.
-						foreach (int i in CombatRoster.ToList()) {
+						// i takes each actor index held in a snapshot of CombatRoster.
+						foreach (int i in new List<int>(CombatRoster)) {
 							if (actors[i].behavior != actors[whoseTurn].behavior) {
 								continue;
 							}
@@ -852,7 +851,7 @@ public partial class MapExplore : MonoBehaviour {
                         yield return new WaitForSeconds(0.3f);
                     }
 
-                    foreach (int i in CombatRoster.ToList()) {
+                    foreach (int i in new List<int>(CombatRoster)) {
                         if (actors[i].behavior != actors[whoseTurn].behavior) {
                             continue;
                         }
