@@ -1400,10 +1400,9 @@ public class CharacterCreationLight : MonoBehaviour
 								if (data[index+2] > 0) { col.r = data[index+2] / 255f; }
 								if (data[index+3] > 0) { col.g = data[index+3] / 255f; }
 								if (data[index+4] > 0) { col.b = data[index+4] / 255f; }
-								// A colour is added only when some channel is non-zero. Pieces and
-								// colours then pair up only while every loaded piece had a
-								// non-black colour.
-								if (col.r+col.g+col.b > 0) {col.a = 255f; outfitColors.Add(col);}
+								// A colour is added whenever a piece is added, black included, so
+								// pieces and colours pair up.
+								if (data[index+1] <= 64) {col.a = 255f; outfitColors.Add(col);}
 				}
 		}
 		/// <summary>

@@ -102,6 +102,16 @@ public class CreationTests
 			Assert.Equal(1, Field<int>(cc, "CCHue"));
 			Assert.Equal(new[] { 5 }, Field<List<int>>(cc, "outfitPieces"));
 			Assert.Contains("text \"Bandana\"", shown);
+
+			// The template maker loads a second piece dyed pure black with its colour.
+			record[24] = 7;
+			Session.Portrait(s.File("Roster/Tia.png"), record);
+			s.Run("hold Escape 3", "wait 1");
+			s.Run(Template.Concat(new[] { "press Load Outfit", "wait 1", "press Tia", "wait 1" }).ToArray());
+			CharacterCreationLight cl = GameObject.Find("CharacterCreationLight").GetComponent<CharacterCreationLight>();
+			Assert.Equal(new[] { 5, 7 }, Field<List<int>>(cl, "outfitPieces"));
+			Assert.Equal(2, Field<List<Color>>(cl, "outfitColors").Count);
+			Assert.DoesNotContain("Exception", s.Out);
 		}
 	}
 
