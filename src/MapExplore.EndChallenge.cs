@@ -80,7 +80,7 @@ public partial class MapExplore : MonoBehaviour {
                             challengeFailBurst.grid = actors[whoseTurn].position;
                             break;
                         case "guile":
-                            activeEffects.Add(effects.spawnEffect(actorOffset, new Vector3(challengeFailPos.x, challengeFailPos.y - 52f, 10f)));
+                            activeEffects.Add(effects.spawnEffect(10, new Vector3(challengeFailPos.x, challengeFailPos.y - 52f, 10f)));
                             challengeFailBurst.life = 1f;
                             challengeFailBurst.range = 8;
                             challengeFailBurst.color = new Color32(255, 200, 90, 255);
