@@ -115,13 +115,12 @@ public partial class MapExplore : MonoBehaviour{
 						for (int a2 = 0; a2 < 64; a2++) {
 							for (int b2 = 0; b2 < 80; b2++) {
 								// No alternate was loaded, so this copies the base sprite from the
-								// sheet itself into its slot 100 cells ahead. It reads from ss,
-								// though, which here still holds the last image that was loaded.
+								// sheet itself into its slot 100 cells ahead.
 								int c = Paging.modlist.Count % 12 * 80 + b2;
 								int d = Paging.modlist.Count / 12 * 64 + a2;
 								int e = (Paging.modlist.Count+p1) % 12 * 80 + b2;
 								int f = (Paging.modlist.Count+p1) / 12 * 64 + a2;
-								texture.SetPixel (e, f, ss.GetPixel (c, d));
+								texture.SetPixel (e, f, texture.GetPixel (c, d));
 							}
 						}
 					}

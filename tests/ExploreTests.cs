@@ -33,6 +33,14 @@ public class ExploreTests
 		Paging.page.location = "The Stocks of Lukatt";
 	}
 
+	private static void Image(string dir, string file, int width, int height, Color color)
+	{
+		Texture2D t = new Texture2D(width, height);
+		t.SetPixels(Enumerable.Repeat(color, width * height).ToArray());
+		Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file)));
+		File.WriteAllBytes(Path.Combine(dir, file), t.EncodeToPNG());
+	}
+
 	private static Session Level()
 	{
 		Session s = new Session(prepare: NewGame, scene: "MapExplore");
@@ -100,8 +108,20 @@ public class ExploreTests
 	[Fact]
 	public void TheLevelLoadsWithHudPartyAndStartMessage()
 	{
-		using (Session s = Level())
+		// A red mod sprite whose alternate in Nude is not 80x64: its alternate slot copies the red
+		// sprite.
+		using (Session s = new Session(prepare: dir =>
 		{
+			NewGame(dir);
+			Paging.modsprites = null;
+			Image(dir, "PCCustom/Zed.png", 80, 64, Color.red);
+			Image(dir, "PCCustom/Nude/Zed.png", 40, 40, Color.blue);
+		}, scene: "MapExplore"))
+		{
+			s.Run("wait 2");
+			Texture2D sheet = new Texture2D(4, 4);
+			sheet.LoadImage(File.ReadAllBytes(s.File("CustomSprites/AA-ModSprites.png")));
+			Assert.Equal(Color.red, sheet.GetPixel(100 % 12 * 80, 100 / 12 * 64));
 			string shown = s.Run("show");
 			Assert.Contains("scene MapExplore", shown);
 			Assert.Contains("Ash - Alleged", shown);
