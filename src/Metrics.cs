@@ -249,6 +249,13 @@ public class Metrics : MonoBehaviour
             holdact.name = tempm.name;
             holdact.behavior = hold.cBehaviour;
             holdact.boundItems = hold.boundItems;
+            if (hold.cSkillList != null)
+            {
+                foreach (int k in hold.cSkillList)
+                {
+                    holdact.skills.Add((skill)k);
+                }
+            }
             actors.Add(holdact);
         }
     }

@@ -116,7 +116,7 @@ public class DevToolsTests
 			Assert.Contains("\"Capacity - 10\"", shown);
 			Assert.Contains("\"Upkeep - 825\"", shown);
 			Assert.Contains("\"No Stronghold\"", shown);
-			Assert.Contains("Total Creatures - 3", shown);
+			Assert.Contains("Total Creatures - 4", shown);
 			Assert.Contains("Total Items - 4", shown);
 			foreach (string b in new[] { "Goblin", "Trader", "Lonely", "Drop 2", "Find 1" })
 			{
@@ -133,8 +133,9 @@ public class DevToolsTests
 		}
 	}
 
-	// A cave (in the world, capacity 10) where a hostile goblin stands twice and a dagger lies, a
-	// ruin the world does not list, a trader selling a key and a creature placed nowhere.
+	// A cave (in the world, capacity 10) where a hostile goblin stands twice, a boss whose knife is
+	// no ransom stands once and a dagger lies, a ruin the world does not list, a trader selling a
+	// key and a creature placed nowhere.
 	private static void Content(string data)
 	{
 		foreach (string dir in new[] { "MAPS", "NPCRoster", "CATALOGUE", "Core" })
@@ -150,9 +151,11 @@ public class DevToolsTests
 		Npc(data, "Goblin", 1, new[] { "Healing Herb", "Worn Knife" }.Concat(none.Skip(2)).ToArray());
 		Npc(data, "Trader", 4, new[] { "Rusty Key" }.Concat(none.Skip(1)).ToArray());
 		Npc(data, "Lonely", 0, none);
+		Npc(data, "Chief", 1, new[] { string.Empty, "Worn Knife" }.Concat(none.Skip(2)).ToArray(), skill.Boss);
 		string[,] attendee = new string[4, 4];
 		attendee[1, 1] = "Goblin";
 		attendee[2, 3] = "Goblin";
+		attendee[3, 3] = "Chief";
 		EventData chest = new EventData { script = "spawnItem(Dagger);\nchallenge(thwart|5)" };
 		EasySerializer.SerializeObjectToFile(new SaveData { properName = "Cave", attendee = attendee, eventsList = new List<EventData> { chest } }, Path.Combine(data, "MAPS/Cave.bbm"));
 		EasySerializer.SerializeObjectToFile(new SaveData { properName = "Ruins", attendee = new string[4, 4], eventsList = new List<EventData>() }, Path.Combine(data, "MAPS/Ruins.bbm"));
@@ -162,9 +165,9 @@ public class DevToolsTests
 		EasySerializer.SerializeObjectToFile(new List<DungeonDescription> { new DungeonDescription { name = "Cave", capacity = 10, averageDistance = 100 } }, Path.Combine(data, "Core/WDCodex.bbw"));
 	}
 
-	private static void Npc(string data, string name, int behaviour, string[] items)
+	private static void Npc(string data, string name, int behaviour, string[] items, params skill[] skills)
 	{
-		NPC npc = new NPC { cBehaviour = behaviour, boundItems = items, sDialogue = "Plain", cSkillList = new List<int>() };
+		NPC npc = new NPC { cBehaviour = behaviour, boundItems = items, sDialogue = "Plain", cSkillList = skills.Select(k => (int)k).ToList() };
 		EasySerializer.SerializeObjectToFile(npc, Path.Combine(data, "NPCRoster", name + ".npc"));
 	}
 
