@@ -536,8 +536,8 @@ public partial class MapExplore : MonoBehaviour
 			}
 			int origin = Paging.page.serviceProviders.Count;
 			// Heroes start at index 1, so hero 0 gets no spot. Their spots follow directly after
-			// the service providers' spots.
-			for(int h=1; h < Paging.page.heroes.Count; h ++)
+			// the service providers' spots, and heroes beyond the last spot get none.
+			for(int h=1; h < Paging.page.heroes.Count && h+origin < sleepingArrangement.Count; h ++)
 			{
 				Point a = FindValidSpace(new Point(sleepingArrangement[h+origin].coords.x+1,sleepingArrangement[h+origin].coords.y+1),false);
 				activeFile.attendee[a.x,a.y] = Paging.page.heroes[h].name;

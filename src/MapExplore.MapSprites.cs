@@ -542,9 +542,9 @@ public partial class MapExplore : MonoBehaviour
             }
 
             // When heroes and selected services together outnumber the spots, selected services
-            // are dropped from the end of the list. Heroes are never dropped, and if heroes alone
-            // outnumber the spots this runs until the list is empty and then fails.
-            while ((Paging.page.heroes.Count + Paging.page.selectedServices.Count) > sleepingArrangement.Count)
+            // are dropped from the end of the list. Heroes are never dropped; if heroes alone
+            // outnumber the spots, every service is dropped.
+            while (Paging.page.selectedServices.Count > 0 && (Paging.page.heroes.Count + Paging.page.selectedServices.Count) > sleepingArrangement.Count)
             {
                 Paging.page.selectedServices.RemoveAt(Paging.page.selectedServices.Count - 1);
             }
@@ -952,10 +952,10 @@ public partial class MapExplore : MonoBehaviour
             #endregion
 
             #region erase excess if applicable
-            // Providers are dropped from the end until heroes plus providers fit the spots, then
-            // spare far spots are trimmed so the count matches exactly.
+            // Providers are dropped from the end until heroes plus providers fit the spots, or none
+            // is left, then spare far spots are trimmed so the count matches exactly.
             int needed = Paging.page.heroes.Count + Paging.page.serviceProviders.Count;
-            for (; needed > sleepingArrangement.Count; needed--)
+            for (; needed > sleepingArrangement.Count && Paging.page.serviceProviders.Count > 0; needed--)
             {
                 Paging.page.serviceProviders.RemoveAt(Paging.page.serviceProviders.Count - 1);
             }
@@ -1031,7 +1031,8 @@ public partial class MapExplore : MonoBehaviour
 
             int offset = Paging.page.serviceProviders.Count;
 
-            for (int i = 0; i < Paging.page.heroes.Count; i++)
+            // Heroes beyond the last spot get no tent.
+            for (int i = 0; i < Paging.page.heroes.Count && i + offset < sleepingArrangement.Count; i++)
             {
                 sleepingArrangement[i + offset].occupant = Paging.page.heroes[i].name;
                 // Hero tents are 303 plus alignment, replaced by 306 for intelligence above zero

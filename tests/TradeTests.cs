@@ -267,6 +267,27 @@ public class TradeTests
 	}
 
 	[Fact]
+	public void ABandLargerThanTheCampDropsItsServicesAndStillLoads()
+	{
+		// Eight heroes come back to a camp of six sleeping spots with a porter chosen.
+		using (Session s = new Session(prepare: dir =>
+		{
+			TradePost(dir, true);
+			for (int i = 0; i < 6; i++)
+			{
+				Paging.page.heroes.Add(new SavedHero { name = "Hand " + i, crime = "Rescuer", level = 1 });
+			}
+			Paging.page.selectedServices.Add("Porter");
+			Paging.page.stage = true;
+		}, scene: "MapExplore"))
+		{
+			Assert.Contains("text \"Greave - ", s.Run("wait 2", "show"));
+			Assert.Empty(Paging.page.selectedServices);
+			Assert.DoesNotContain("Exception", s.Out);
+		}
+	}
+
+	[Fact]
 	public void StrongholdInventoryMovesItemsBetweenStashQuartermasterSaleAndPorter()
 	{
 		using (Session s = Post(true))
